@@ -18,7 +18,7 @@ namespace VelraLin
             // Resolved against the process working directory, not the executable folder, so a
             // launcher that starts the station from another directory reads and writes a different
             // plug-in record file.
-            return Environment.CurrentDirectory + "\\CalrebexRFpluginfos.json";
+            return System.IO.Path.Combine(Environment.CurrentDirectory, "CalrebexRFpluginfos.json");
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace VelraLin
         {
             // The instrument test module is expected next to the working directory;
             // InitRFTestEnvironment reads this file's bytes directly and fails if it is absent.
-            return Environment.CurrentDirectory + "\\InstrumentRFTest.dll";
+            return System.IO.Path.Combine(Environment.CurrentDirectory, "InstrumentRFTest.dll");
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace VelraLin
         {
             // Written by the custom package download in CheckRFVersion and read back straight
             // after it, so both steps must resolve to the same working directory.
-            return Environment.CurrentDirectory + "\\ItestCustomChipPlatform.xml";
+            return System.IO.Path.Combine(Environment.CurrentDirectory, "ItestCustomChipPlatform.xml");
         }
     }
 }

@@ -513,11 +513,10 @@ namespace VelraLin
             var result = 0;
 
             var method = this.type.GetMethod("CalrebexLineLossCalibration");
-            // Only the error strings are read back, so a line-loss value that the module replaces
-            // does not reach the caller's LineLoss reference.
             object[] parameters = { Comname, ch, PlatFormName, LineLoss, errorcode, errormsg };
             result = (int)method.Invoke(this.Instance, parameters);
 
+            LineLoss = (WIFI2_4LineLoss)parameters[3];
             errorcode = (string)parameters[4];
             errormsg = (string)parameters[5];
             return result;

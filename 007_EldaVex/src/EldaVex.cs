@@ -712,14 +712,22 @@ namespace EldaVex
     public enum RFTestMode
     {
         IQ,
+        FPGAMode = IQ,
         Itest,
+        ITestMode = Itest,
         ESP,
         BEKEN,
+        RFTestCMB = BEKEN,
         Welzek,
+        CW = Welzek,
         IQxstream,
+        CMW500GSMode = IQxstream,
         Silicon,
+        WifiRFGold = Silicon,
         CalrebexMode,
-        CMW100_GSD
+        PinCaliMode = CalrebexMode,
+        CMW100_GSD,
+        ITestCustomMode = CMW100_GSD
     }
 
 
