@@ -42,9 +42,8 @@ namespace Automatic_transfer_board
                     PinboardIO pinboard0 = new PinboardIO();
                     pinboard0.PAList = new List<string>() { "PA4", "PA5", "PA6", "PA7" };
                     pinboard0.PBList = new List<string>() { "PB0", "PB1", "PB2", "PB3", "PB4", "PB5", "PB6", "PB7", "PB8", "PB9", "PB10", "PB11", "PB12", "PB13", "PB14", "PB15" };
-                    // The descriptor is appended to a process-wide list, and Configuration always
-                    // sends element [0]. If Init runs again, whether in this instance or another,
-                    // the first board's descriptor is still the one sent.
+                    // The descriptor is appended to a process-wide list; Configuration sends the
+                    // last one, the one this Init registered.
                     SingletonInfo.GetInstance().PinboardIOList.Add(pinboard0);
                     break;
                 case 1:
@@ -152,9 +151,8 @@ namespace Automatic_transfer_board
                 //发送当前拨码盘的描述文件
                 if (SingletonInfo.GetInstance().PinboardIOList.Count > 0)
                 {
-                    // Only the first registered descriptor is sent, so it must describe this
-                    // board's type.
-                    msg.msg = SingletonInfo.GetInstance().PinboardIOList[0];
+                    // The last registered descriptor is the one BuildIOList added for this board.
+                    msg.msg = SingletonInfo.GetInstance().PinboardIOList.Last();
                     msg.receiveflag = "";
                     msg.Commandcode = (int)CommandCode.Configuration;
                     CommandQueue.Enqueue(msg);
