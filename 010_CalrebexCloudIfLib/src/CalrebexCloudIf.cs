@@ -24,6 +24,8 @@ namespace CalrebexCloudIfLib
         public const string UrlSetting = "CALREBEX_CLOUD_URL";
 
         private static readonly HttpClient m_http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        // 失败应答的 result 为 null，int 型 result 保持 0
+        private static readonly JsonSerializerSettings m_jsonSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
         private static _LoginUrlType m_urlType = _LoginUrlType.RELEASE;
         private static string m_sftVersion = "";
         private static string m_sftName = "";
@@ -75,7 +77,7 @@ namespace CalrebexCloudIfLib
                     if (!rsp.IsSuccessStatusCode)
                         return null;
                     using (var reader = new StreamReader(rsp.Content.ReadAsStream(), Encoding.UTF8))
-                        return JsonConvert.DeserializeObject<TRsp>(reader.ReadToEnd());
+                        return JsonConvert.DeserializeObject<TRsp>(reader.ReadToEnd(), m_jsonSettings);
                 }
             }
             catch (Exception)
