@@ -236,7 +236,7 @@ namespace CloudStub
                         JObject token = Token((string)d["tokenId"]);
                         AuthRecord a = m_auths.FirstOrDefault(x => x.TokenId == (string)token["id"] && x.AccessKey == (string)d["accessKey"] && x.Mac == Mac((string)d["mac"]));
                         bool validate = api.EndsWith("validate");
-                        if (a == null || validate && a.Uuid != (string)d["uuid"])
+                        if (a == null || validate && !string.Equals(a.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase))
                             throw new Refused("AUTH_NOT_ISSUED");
                         if (validate && !a.Validated)
                         {
@@ -249,7 +249,7 @@ namespace CloudStub
                     }
                 case "s.pt.dev.secret.key.check":
                     {
-                        AuthRecord a = m_auths.LastOrDefault(x => x.Uuid == (string)d["uuid"]);
+                        AuthRecord a = m_auths.LastOrDefault(x => string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
                         if (a == null)
                             throw new Refused("AUTH_NOT_ISSUED");
                         if ((d["keys"] as JArray ?? new JArray()).Any(k => (string)k["val"] != a.PskKey))
