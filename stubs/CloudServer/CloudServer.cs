@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
@@ -86,6 +87,9 @@ namespace CloudStub
             Url = m_app.Urls.First().TrimEnd('/') + "/";
             return this;
         }
+
+        /// <summary>Blocks until Ctrl+C or SIGTERM.</summary>
+        public void WaitForShutdown() => m_app.WaitForShutdown();
 
         public void Dispose()
         {

@@ -1,7 +1,6 @@
 // Starts the cloud stand-in (see CloudServer.cs): dotnet run --project stubs/CloudServer -- [--port N] [--seed file.json]
 using System;
 using System.IO;
-using System.Threading;
 
 namespace CloudStub
 {
@@ -20,9 +19,7 @@ namespace CloudStub
             }
             server.Start(port);
             Console.WriteLine("CALREBEX_CLOUD_URL=" + server.Url);
-            var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-            stop.Wait();
+            server.WaitForShutdown();
         }
     }
 }
