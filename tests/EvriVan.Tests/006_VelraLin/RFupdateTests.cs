@@ -28,6 +28,7 @@ namespace EvriVan.Tests.RFTest
         public void UpdatesAnOlderPlugInThenOffersNothing()
         {
             using var dir = new RFWorkDir();
+            CloudFixture.Login();
             CloudFixture.AddSoftware("Calrebex.RF.IQ.Base", "1.2.0", "Calrebex.RF.IQ.Base_1.2.0.zip", Package("Calrebex.RF.IQ.Base.dll", "IQ base 1.2.0"));
             Assert.False(new RFbusiness().CheckRFVersion(RFTestMode.CW, "BK7231N"));   // an IQ package is not for Welzek
 
@@ -43,6 +44,7 @@ namespace EvriVan.Tests.RFTest
         public void ItestModeInstallsThePlatformsCustomPackage()
         {
             using var dir = new RFWorkDir();
+            CloudFixture.Login();
             var platforms = new ItestCustomChipPlatform();
             platforms.ChipPlatformCollections.Add(new ChipPlatformItem { Name = "BK7231N", Package = "Calrebex.RF.Itest.BK7231N" });
             var xml = new StringWriter();
