@@ -64,6 +64,7 @@ namespace BartenderPrintSdk
             if (!string.IsNullOrEmpty(getBtAppFormat.errMessage))
             {
                 errmess = getBtAppFormat.errMessage;
+                btwPath = "";
                 return;
             }
             bool k= getBtAppFormat.Open_BTW(btwPath, ref errmess);
