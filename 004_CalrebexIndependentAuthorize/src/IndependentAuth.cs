@@ -11,7 +11,6 @@ using Calrebex.Util;
 using Calrebex.Model;
 using ICommunicationServer = Calrebex.Module.ICommunicationServer;
 using System.Linq;
-using Calrebex.IndependentAuthorize.Helper;
 using Calrebex.IndependentAuthorize.WiFi;
 using Calrebex.IndependentAuthorize.Android;
 using Calrebex.IndependentAuthorize.Linux;

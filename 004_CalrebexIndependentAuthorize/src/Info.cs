@@ -1,6 +1,4 @@
-using CalrebexTestCore.Const;
 using Newtonsoft.Json;
-using System.Management;
 using Calrebex.Module;
 
 using CalrebexCloudIfLib;

@@ -4,12 +4,10 @@ using System;
 using System.Reflection;
 using System.Dynamic;
 using Calrebex.IndependentAuthorize.Base;
-using Calrebex.IndependentAuthorize.Utility;
 using CalrebexCloudIfLib;
 using Calrebex.IndependentAuthorize.ComServer.Model.WiFi;
 using Calrebex.IndependentAuthorize.ComServer.WiFi;
 using Calrebex.IndependentAuthorize.MessageCodes;
-using Calrebex.IndependentAuthorize.ComServer.Model.Zigbee;
 
 
 #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Calrebex.IndependentAuthorize.Helper;
 using Calrebex.IndependentAuthorize.MessageCodes;
 using Calrebex.IndependentAuthorize.ComServer.Model.Bluetooth;
 using Calrebex.IndependentAuthorize.ComServer.Bluetooth;

@@ -1,6 +1,4 @@
-using Calrebex.IndependentAuthorize.DealInform;
 using Calrebex.IndependentAuthorize.MessageCodes;
-using Calrebex.IndependentAuthorize.Utility;
 
 namespace Calrebex.IndependentAuthorize.Event
 {

@@ -23,7 +23,7 @@ namespace Calrebex.IndependentAuthorize.Linux
 			set;
 		}
 
-		public LinuxAuthBLL(CalrebexWiFiComServer server, Calrebex.IndependentAuthorize.Base.Info _info, string requestId)
+		public LinuxAuthBLL(CalrebexWiFiComServer server, Info _info, string requestId)
 		{
 			m_server = server;
 			m_info = _info;

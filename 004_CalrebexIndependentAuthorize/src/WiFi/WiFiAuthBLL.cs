@@ -4,7 +4,6 @@ using Calrebex.IndependentAuthorize.ComServer.WiFi;
 using Calrebex.IndependentAuthorize.ComServer.Model.Common;
 using Calrebex.IndependentAuthorize.ComServer.Model.WiFi;
 using Calrebex.IndependentAuthorize.MessageCodes;
-using Calrebex.IndependentAuthorize.CloudInterface;
 using Calrebex.IndependentAuthorize.Base;
 using CalrebexCloudIfLib;
 using System.Reflection;
@@ -198,7 +197,7 @@ namespace Calrebex.IndependentAuthorize.WiFi
 
         private bool WiFiReadMac(ref string readMac,ref string readMuid)
         {
-            if (m_server.m_Protocol != ModuleConnectType.e_WifiPort)
+            if (m_server.m_Protocol != WiFiProtocolType.WiFi)
                 return Error(IndependentAuthorize.ErrorCode.E_IndependAuth.COMMON_PRODUCT_TEST_PROTOCOL_NOT_MATCH,
                 string.Format("Current protocol is {0},expect protocol is WiFi", m_server.m_Protocol));
 
@@ -220,7 +219,7 @@ namespace Calrebex.IndependentAuthorize.WiFi
 
         private bool WiFiWriteMac(string mac)
         {
-            if (m_server.m_Protocol != ModuleConnectType.e_WifiPort)
+            if (m_server.m_Protocol != WiFiProtocolType.WiFi)
                 return Error(IndependentAuthorize.ErrorCode.E_IndependAuth.COMMON_PRODUCT_TEST_PROTOCOL_NOT_MATCH,
                 string.Format("Current protocol is {0},expect protocol is WiFi", m_server.m_Protocol));
             WriteMACReq writeMACReq = new WriteMACReq();
@@ -237,7 +236,7 @@ namespace Calrebex.IndependentAuthorize.WiFi
 
         private bool WriteConfigInfo(IndependentAuthRsp AuthRsp, int wifiProtocolVer, EnterTestModeRsp enterTestModeRsp)
         {
-            if (m_server.m_Protocol != ModuleConnectType.e_WifiPort)
+            if (m_server.m_Protocol != WiFiProtocolType.WiFi)
                 return Error(IndependentAuthorize.ErrorCode.E_IndependAuth.COMMON_PRODUCT_TEST_PROTOCOL_NOT_MATCH,
                 string.Format("Current protocol is {0},expect protocol is WiFi", m_server.m_Protocol));
             // An ExpandoObject is used so that only the fields that apply are sent. prod_idx is

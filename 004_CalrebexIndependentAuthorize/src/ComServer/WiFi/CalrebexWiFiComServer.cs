@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using System.Text;
-using Calrebex.Core;
 using Calrebex.IndependentAuthorize.ComServer.Base;
 using Calrebex.IndependentAuthorize.ComServer.Model.Common;
 using Calrebex.IndependentAuthorize.ComServer.Model.WiFi;

@@ -5,11 +5,9 @@ using Newtonsoft.Json;
 using Calrebex.Util;
 using Calrebex.Model;
 using Calrebex.IndependentAuthorize.ComServer.Base;
-using Calrebex.IndependentAuthorize.Manager;
 using Calrebex.Module;
 using Newtonsoft.Json.Linq;
 using Calrebex.IndependentAuthorize.ComServer.Model.Zigbee;
-using Calrebex.Core.Debug;
 
 namespace Calrebex.IndependentAuthorize.ComServer.Zigbee
 {

@@ -8,6 +8,7 @@ namespace Calrebex.IndependentAuthorize.ComServer.Model.WiFi
         WiFi,
         Android,
         Linux,
+        MQTT = WiFi, LwIP = Android, LinuxLwIP = Linux,
     }
     /// <summary>
     /// Unlike the Bluetooth version, this one also has SPInfo.

@@ -11,6 +11,7 @@ namespace Calrebex.IndependentAuthorize.ComServer.Model.Zigbee
         /// </summary>
         Module,       // Module
         GateWay,        // IPC
+        Single,
     }
 
 
