@@ -1,7 +1,7 @@
 // Stand-in for the IoT modules on the production line (devices, not software): the base that
 // carries the 55 AA frame protocol over the far end of a socat pty pair or a 127.0.0.1 TCP port.
 // Frame: header(2) | version(1) | cmd(1) | length(2, big-endian) | data | sum(1), the sum being the
-// low byte of the sum of all bytes before it. Bytes that are not a frame (e.g. the 0D 0A after a
+// low byte of the sum of the bytes from version to the end of data. Bytes that are not a frame (e.g. the 0D 0A after a
 // Zigbee frame) are skipped. A family answers each command from its own state.
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,7 @@ namespace Stubs.Modules
         /// <summary>Answers on the far end of a pty pair (the path socat linked).</summary>
         public void OpenSerial(string farPath)
         {
+            running = true;
             serial = new SerialPort(farPath, 115200) { ReadTimeout = 50 };
             serial.Open();
             thread = new Thread(() =>
@@ -63,6 +64,7 @@ namespace Stubs.Modules
         /// <summary>Listens on 127.0.0.1 (port 0: any free port) and returns the port; one client at a time.</summary>
         public int ListenTcp(int port = 0)
         {
+            running = true;
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             thread = new Thread(() =>
@@ -131,7 +133,7 @@ namespace Stubs.Modules
         static byte Sum(byte[] bytes, int count)
         {
             int sum = 0;
-            for (int i = 0; i < count; i++) sum += bytes[i];
+            for (int i = 2; i < count; i++) sum += bytes[i];
             return (byte)sum;
         }
 

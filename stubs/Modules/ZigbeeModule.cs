@@ -6,7 +6,7 @@ namespace Stubs.Modules
 {
     public class ZigbeeModule : ModuleStandIn
     {
-        public string Mac { get; set; } = "0022A3000000B1C2";
+        public string Mac { get; set; } = "0022A3B1C2D3";
         public string Pid { get; set; } = "00000000";
         public string AuthKey { get; set; }
         public string Uuid { get; set; }
