@@ -769,7 +769,6 @@ namespace Calrebex.IndependentAuthorize
             {
                 return Error(E_IndependAuth.COMMON_UNDEFINED_TOKEN_TYPE, string.Format(" Token type:{0}", m_info.m_tokenInfo.type));
             }
-            this.RegisterServerLog();
             return true;
         }
 

@@ -36,13 +36,13 @@ namespace Calrebex.IndependentAuthorize.ComServer.Bluetooth
         }
         public virtual bool GetConfigInfo(out ConfigInfoReqAndRsp rsp, int sendRetryTimes = 1, int receiveRetryTimes = 5, int receiveRetryInterval = 300)
         {
-            return SendData<BaseReq, ConfigInfoReqAndRsp>(8, null, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval) && rsp != null;
+            return SendData<BaseReq, ConfigInfoReqAndRsp>(8, null, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
         }
 
         //写HID
         public virtual bool WriteHid(WriteHidReq req, out BaseRsp rsp, int sendRetryTimes = 1, int receiveRetryTimes = 10, int receiveRetryInterval = 100)
         {
-            return SendData(29, req, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval) && rsp != null;
+            return SendData(29, req, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
         }
 
         #region 通用配置区
