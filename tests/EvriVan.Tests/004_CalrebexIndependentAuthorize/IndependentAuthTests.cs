@@ -232,7 +232,7 @@ namespace EvriVan.Tests.IndependentAuthorize
         }
 
         [Fact]
-        public void Station_kind_and_order_are_checked_before_any_module_work()
+        public void Station_kind_order_and_port_are_checked_before_any_module_work()
         {
             var (order, _) = CloudFixture.AddOrder("wifi", 10);
             var module = new WiFiModule();
@@ -250,6 +250,9 @@ namespace EvriVan.Tests.IndependentAuthorize
             var (burnOrder, _) = CloudFixture.AddOrder("wifi", 10, "FIRMWARE");
             Assert.False(auth.AuthInit_SerialPort(burnOrder, "COM31", 115200, CloudFixture.AuthStation));
             Assert.Equal(E_IndependAuth.COMMON_WORKORDER_NOT_SUPPORT_INDEPENDENT_AUTH, ErrorOf(auth).Code);
+            // the port is opened once to see that it is free
+            Assert.False(auth.AuthInit_SerialPort(order, "COM34", 115200, CloudFixture.AuthStation));
+            Assert.Equal(E_IndependAuth.COMMON_COMPORT_OCCUPIED, ErrorOf(auth).Code);
         }
 
         [Fact]
