@@ -11,7 +11,6 @@ using Calrebex.Util;
 using Calrebex.Model;
 using ICommunicationServer = Calrebex.Module.ICommunicationServer;
 using System.Linq;
-using Calrebex.IndependentAuthorize.Helper;
 using Calrebex.IndependentAuthorize.WiFi;
 using Calrebex.IndependentAuthorize.Android;
 using Calrebex.IndependentAuthorize.Linux;
@@ -770,7 +769,6 @@ namespace Calrebex.IndependentAuthorize
             {
                 return Error(E_IndependAuth.COMMON_UNDEFINED_TOKEN_TYPE, string.Format(" Token type:{0}", m_info.m_tokenInfo.type));
             }
-            this.RegisterServerLog();
             return true;
         }
 
