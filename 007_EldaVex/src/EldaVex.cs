@@ -713,11 +713,13 @@ namespace EldaVex
     {
         IQ,
         FPGAMode = IQ,
+        IQ2010 = IQ,
         Itest,
         ITestMode = Itest,
         ESP,
         BEKEN,
         RFTestCMB = BEKEN,
+        BK = BEKEN,
         Welzek,
         CW = Welzek,
         IQxstream,
@@ -727,7 +729,13 @@ namespace EldaVex
         CalrebexMode,
         PinCaliMode = CalrebexMode,
         CMW100_GSD,
-        ITestCustomMode = CMW100_GSD
+        ITestCustomMode = CMW100_GSD,
+        CMW100 = CMW100_GSD,
+        WT208,
+        WT208B,
+        Telink,
+        XR806,
+        HSRPWM01
     }
 
 

@@ -217,6 +217,7 @@ namespace CloudStub
                         return (int)Token((string)Order(d)["tokenId"])["usedAmount"];
                     }
                 case "s.pt.dev.production.auth":
+                case "s.pt.dev.production.token.auth":
                     {
                         AuthRecord a = Issue(d, (string)d["mac"], null);
                         if ((bool?)d["lexin"] == true)
@@ -236,6 +237,8 @@ namespace CloudStub
                     }
                 case "s.pt.dev.production.auth.validate":
                 case "s.pt.dev.production.auth.check":
+                case "s.pt.dev.production.token.auth.validate":
+                case "s.pt.dev.production.token.auth.check":
                     {
                         JObject token = Token((string)d["tokenId"]);
                         AuthRecord a = m_auths.FirstOrDefault(x => x.TokenId == (string)token["id"] && x.AccessKey == (string)d["accessKey"] && x.Mac == Mac((string)d["mac"]));

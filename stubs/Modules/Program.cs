@@ -16,8 +16,8 @@ namespace Stubs.Modules
             string family = args.Length > 0 ? args[0] : "wifi";
             string where = args.Length > 1 ? args[1] : "COM20";
             using ModuleStandIn module = family == "zigbee" ? new ZigbeeModule()
-                : family == "ble" ? new BleModule()
-                : new WiFiModule { Family = family == "android" ? WiFiFamily.Android : family == "linux" ? WiFiFamily.Linux : WiFiFamily.WiFi };
+                : family == "ble" ? new BleProductionModule()
+                : new WiFiProductionModule { Family = family == "android" ? WiFiFamily.Android : family == "linux" ? WiFiFamily.Linux : WiFiFamily.WiFi };
             Process socat = null;
             if (where.StartsWith("tcp:"))
                 module.ListenTcp(int.Parse(where.Substring(4)));

@@ -19,6 +19,10 @@ using EvriVan.Common;
 using GalaSoft.MvvmLight.Messaging;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using BaseRsp = Calrebex.Module.ProtocolServer.BleCom.BaseRsp;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.BleCom.EnterTestModeRsp;
+using GetCountryCodeRsp = Calrebex.Module.ProtocolServer.BleCom.GetCountryCodeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.BleCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.BleCom.SetCountryCodeReq;
 
 namespace EvriVan.BLL
 {
@@ -1404,7 +1408,7 @@ namespace EvriVan.BLL
         /// <returns></returns>
         public bool GetHomekit(string sn, ref GetHomeKitInfoRsp rsp)
         {
-            var req = new GetHomeKitDataReq()
+            var req = new GetHomeKitInfoReq()
             {
                 sn = sn,
             };

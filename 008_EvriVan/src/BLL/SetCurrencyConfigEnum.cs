@@ -1,5 +1,3 @@
-using myCommon.Calrebex;
-using newTest.Configer;
 
 namespace EvriVan.BLL
 {

@@ -2,8 +2,6 @@ using System;
 using GalaSoft.MvvmLight.Messaging;
 using System.Drawing;
 using Calrebex.Model;
-using Calrebex.Module.LogTool;
-using Calrebex.Module.ProtocolServer.Interfaces;
 using CalrebexCloudIfLib;
 using EvriVan.Common;
 using EvriVan.Help;

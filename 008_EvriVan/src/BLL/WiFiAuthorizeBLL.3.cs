@@ -1,7 +1,6 @@
 using EvriVan.Help;
 using EvriVan.Log;
 using EvriVan.Model;
-using EvriVan.CalreBexApi;
 using Newtonsoft.Json;
 using System;
 using System.Text;

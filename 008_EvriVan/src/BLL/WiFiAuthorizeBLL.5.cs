@@ -7,7 +7,7 @@ using EvriVan.Style;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Calrebex.Module.ProtocolServer.WiFiCom;
+using Calrebex.Module.ProtocolServer.WiFiCom;
 
 namespace EvriVan.BLL
 {

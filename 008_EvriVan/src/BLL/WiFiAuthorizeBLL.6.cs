@@ -7,11 +7,9 @@ using EvriVan.Properties;
 using EvriVan.Common;
 using EvriVan.Style;
 using System.Windows;
-using EvriVan.WIFI.Common;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using EvriVan.UserControls;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using System.Security.Principal;
 using Window = System.Windows.Window;
@@ -62,7 +60,7 @@ namespace EvriVan.BLL
             {
                 request.uuid = configInfoRsp.Uuid;
             }
-            ValidateRsp validateRsp = CalrebexCloudHelp.CallRemoteInterface<ValidateRsp>(request, api);
+            ValidateRsp validateRsp = CalrebexCloudHelp.CallRemoteInterface<dynamic, ValidateRsp>(request, api);
             // A null response is treated as a network failure and logged under the fixed code
             // 110081.
             if (validateRsp == null)

@@ -120,7 +120,7 @@ namespace EvriVan.BLL
         /// <returns></returns>
         public bool GetHomekit(string sn, ref GetHomeKitInfoRsp rsp)
         {
-            GetHomeKitDataReq req = new GetHomeKitDataReq()
+            GetHomeKitInfoReq req = new GetHomeKitInfoReq()
             {
                 sn = sn,
             };

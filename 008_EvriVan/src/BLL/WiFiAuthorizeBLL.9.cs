@@ -1,5 +1,3 @@
-using EvriVan.Http;
-using EvriVan.Http.API;
 using EvriVan.Model;
 using EvriVan.Log;
 using EvriVan.Help;
@@ -7,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using Calrebex.Module.ProtocolServer.Define;
 using System.IO.Ports;
 using EvriVan.Model.Enum;
 using System.Reflection;

@@ -14,12 +14,12 @@ using EvriVan.Help;
 using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.ModuleType.Zigbee;
-using Calrebex.BurnCollection;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using CalrebexCloudIfLib;
 using SequenceInfoReq = Calrebex.Module.ProtocolServer.WiFiCom.SequenceInfoReq;
 using SequenceInfoRsp = Calrebex.Module.ProtocolServer.WiFiCom.SequenceInfoRsp;
 using BaseRsp = EvriVan.ModuleType.Zigbee.BaseRsp;
+using EnterTestModeRsp = EvriVan.ModuleType.Zigbee.EnterTestModeRsp;
 
 namespace EvriVan.BLL
 {

@@ -1,4 +1,3 @@
-using CSkin;
 using GalaSoft.MvvmLight;
 using Newtonsoft.Json;
 

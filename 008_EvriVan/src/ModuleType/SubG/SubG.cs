@@ -41,7 +41,7 @@ namespace EvriVan.ModuleType.SubG
     public class EnterTestModeRsp
     {
         public int ChannelNumber { get; set; }
-        public enum ProductionTestType { Module, GateWay }
+        public enum ProductionTestType { Module, GateWay, WriteSN = Module, WriteSNPID = GateWay }
         public ProductionTestType TestType { get; set; }
         public bool IsWritePid { get; set; }
         public bool IsWriteSN { get; set; }

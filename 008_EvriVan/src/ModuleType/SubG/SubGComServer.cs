@@ -5,7 +5,6 @@ using Calrebex.Model;
 using Calrebex.Module;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
-using Calrebex.Interface;
 using Calrebex.Module.ProtocolServer;
 using Calrebex.Util;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,8 @@ using GalaSoft.MvvmLight.Command;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using Calrebex;
+using Module = Calrebex.Module;
+using Util = Calrebex.Util;
 using Calrebex.Module;
 namespace EvriVan.ModuleType.Zigbee
 {
@@ -46,6 +47,8 @@ namespace EvriVan.ModuleType.Zigbee
         {
             Module = 0,
             GateWay = 1,
+            device_inter_net = Module,
+            device_exter_net = GateWay,
         }
     }
 

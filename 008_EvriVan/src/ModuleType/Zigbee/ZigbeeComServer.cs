@@ -10,7 +10,6 @@ using Calrebex.Util;
 using Calrebex.Model;
 
 using EvriVan.Model;
-using EvriVan.Utility;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
