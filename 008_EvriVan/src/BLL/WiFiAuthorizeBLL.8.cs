@@ -88,9 +88,7 @@ namespace EvriVan.BLL
                 this.logInfo.Result = false;
                 Log.Log.SetInfo(this.logInfo);
                 errorMsgInfo.Msg = this.logInfo.Message;
-                // Unlike the sibling methods, ErrorCode here is set to the resource key
-                // "Lang_120031" and not to a bare number.
-                ErrorCode = "Lang_120031";
+                ErrorCode = "120031";
                 return false;
             }
             else

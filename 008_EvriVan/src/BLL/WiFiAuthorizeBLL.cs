@@ -616,8 +616,7 @@ namespace EvriVan.BLL
             logInfo.Result = false;
             EvriVan.Log.Log.SetInfo(logInfo);
             errorMsgInfo.Msg = logInfo.Message;
-            // This path sets ErrorCode 110081, while its message uses Lang_110082.
-            ErrorCode = "110081";
+            ErrorCode = "110082";
             return false;
         }
 
