@@ -48,6 +48,7 @@ namespace CloudStub
             new[] { "AUTH_NOT_VALIDATED", "模块授权未确认", "The module's authorization was not validated" },
             new[] { "SECRET_KEY_MISMATCH", "密钥与签发的不一致", "The key differs from the issued one" },
             new[] { "SOFTWARE_NOT_EXIST", "软件不存在", "Unknown software" },
+            new[] { "FIRMWARE_NOT_EXIST", "固件不存在", "Unknown firmware" },
             new[] { "ERROR_CODE_NOT_EXIST", "错误码不存在", "Unknown error code" },
         };
 
@@ -59,6 +60,7 @@ namespace CloudStub
         readonly Dictionary<string, string[]> m_errors = new Dictionary<string, string[]>();
         readonly Dictionary<string, byte[]> m_files = new Dictionary<string, byte[]>();
         readonly Dictionary<string, JObject> m_softwares = new Dictionary<string, JObject>();
+        readonly Dictionary<string, string> m_flashSizes = new Dictionary<string, string>();
         readonly Dictionary<string, JObject> m_stations = new Dictionary<string, JObject>();
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
@@ -100,7 +102,7 @@ namespace CloudStub
         /// Adds to the store: {users:[{username,password,factoryCode,factoryName}],
         /// tokens:[{id,type,productId,productionId,productionWay,wifiHotspotName,wifiPassword,amount}],
         /// orders:[{orderCode,tokenId,nodeList:[{code,programs}]}], errors:[{code,zh,en}],
-        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}]}.
+        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}]}.
         /// </summary>
         public void Seed(JObject seed)
         {
@@ -113,6 +115,7 @@ namespace CloudStub
                 foreach (JObject f in Items(seed, "files"))
                     m_files[(string)f["name"]] = f["base64"] != null ? Convert.FromBase64String((string)f["base64"]) : Encoding.UTF8.GetBytes((string)f["text"]);
                 foreach (JObject s in Items(seed, "softwares")) m_softwares[(string)s["name"]] = s;
+                foreach (JObject f in Items(seed, "firmwares")) m_flashSizes[(string)f["fingerprint"]] = (string)f["flashSize"];
             }
         }
 
@@ -274,6 +277,10 @@ namespace CloudStub
                 case "s.pt.dev.mac.get":
                     Token((string)d["tokenId"]);
                     return new JObject { ["mac"] = FreeMac((string)d["mac"], (string)d["sn"]) };
+                case "s.pt.production.flash.size.get":
+                    if (!m_flashSizes.ContainsKey((string)d["fingerprint"] ?? ""))
+                        throw new Refused("FIRMWARE_NOT_EXIST");
+                    return m_flashSizes[(string)d["fingerprint"]];
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;
