@@ -5,7 +5,7 @@ using System.Threading;
 using Calrebex.BurnCollection.Conf;
 using Calrebex.BurnCollection.Model;
 
-namespace Calrebex.BurnCollection.Burn
+namespace Calrebex.BurnCollection.Burn.JLink
 {
     /// <summary>
     /// Base for the chip-specific burners. Its defaults report failure, and it provides the shared

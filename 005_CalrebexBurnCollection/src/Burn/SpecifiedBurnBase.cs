@@ -9,7 +9,7 @@ using Calrebex.BurnCollection.Event;
 using Calrebex.BurnCollection.Help;
 using Calrebex.BurnCollection.Model;
 
-namespace Calrebex.BurnCollection.Burn
+namespace Calrebex.BurnCollection.Burn.UsbPort
 {
     /// <summary>
     /// 通用硬烧录基类

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace Calrebex.BurnCollection.Help
@@ -10,7 +10,7 @@ namespace Calrebex.BurnCollection.Help
     /// </summary>
     public class ZipLibraryHelper
     {
-        public bool UnZipFile(string zipFilePath, string unZipDir, string password)
+        public bool UnZipFile(string zipFilePath, string unZipDir, string password = "")
         {
             // Only an empty string is rejected here; File.Exists below returns false for null.
             if (zipFilePath == string.Empty)
@@ -28,9 +28,9 @@ namespace Calrebex.BurnCollection.Help
                 unZipDir = zipFilePath.Replace(Path.GetFileName(zipFilePath), Path.GetFileNameWithoutExtension(zipFilePath));
             }
             // Paths below are built by concatenation, so the directory must end with a separator.
-            if (!unZipDir.EndsWith("\\"))
+            if (!unZipDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                unZipDir += "\\";
+                unZipDir += Path.DirectorySeparatorChar;
             }
             if (!Directory.Exists(unZipDir))
             {

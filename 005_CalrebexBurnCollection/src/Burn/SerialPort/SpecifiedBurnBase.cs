@@ -12,6 +12,11 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
     /// </summary>
     public class SpecifiedBurnBase : BurnBase, IBurnBase, IBurn
     {
+        /// <summary>
+        /// 总进度
+        /// </summary>
+        protected int totalProgress = 100;
+
         public virtual bool BurnFirmware(string portName, int baudRate, IList<FirmwareInfoModel> firmwareList, string toolRootPath, out BurnResultModel retMsg)
         {
             retMsg = null;

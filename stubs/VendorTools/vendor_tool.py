@@ -1,0 +1,323 @@
+#!/usr/bin/env python3
+# Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
+# CODA.exe, MtkDownload.exe, EswinFlashToolForCalreBex.exe, FlashToolCLI.exe, DownloadShell.exe, PhyPlusKit.exe,
+# offline_bin_add_nocrc_head.exe, encrypt.exe, commander.exe, myrun.bat, Android_Console_Tool.exe, CmdDloader.exe,
+# tlsr82xx\*.bat, tcdb.exe, EvkMonitor.exe). One script; the tool is chosen by the name it is started under
+# (the last "\"-part of argv[0]). It does the tool's work on files standing for the hardware, in the working
+# directory or its parent:
+#   serial port P  -> the path P (a pty link), its chip flash -> P.flash
+#   USB device D   -> D.usb (holds "rk3308" or "lz201"), its flash -> D.flash
+#   JLink probe SN -> JLink<SN>.probe, the target's flash -> JLink<SN>.flash
+#   EVK id N       -> EVK<N>.evk (the firmware the EVK holds), the target's flash -> EVK<N>.flash
+# and prints the lines the C# burners parse.
+import glob, os, re, sys, zlib
+
+NAME = os.path.basename(sys.argv[0]).split('\\')[-1].lower()
+ARGS = sys.argv[1:]
+
+
+def find(name):
+    for d in ('.', '..'):
+        p = os.path.join(d, name)
+        if os.path.exists(p):
+            return p
+    return None
+
+
+def port_path(port):
+    return find('COM' + port if port.isdigit() else port)
+
+
+def write_flash(dev, addr, data, erase=False):
+    path = dev + '.flash'
+    mode = 'r+b' if os.path.exists(path) and not erase else 'w+b'
+    with open(path, mode) as f:
+        f.seek(addr)
+        f.write(data)
+
+
+def read(path):
+    with open(path, 'rb') as f:
+        return f.read()
+
+
+def opt(name, default=None):
+    return ARGS[ARGS.index(name) + 1] if name in ARGS else default
+
+
+def progress(fmt, steps=(25, 50, 75, 100)):
+    for p in steps:
+        print(fmt % p, flush=True)
+
+
+def bk_writer():
+    port, baud = [a[2:] for a in ARGS if a.startswith('-p')][0].split('@')
+    fw, addr = [a[2:] for a in ARGS if a.startswith('-f')][0].strip('"').rsplit('@', 1)
+    dev = port_path(port)
+    if dev is None:
+        print('Open %s Failed, code -13' % port)
+        return 1
+    if not os.path.isfile(fw):
+        print('Load %s Failed, code -14' % fw)
+        return 1
+    progress('Writing Flash ...%d%%')
+    write_flash(dev, int(addr, 16), read(fw), '-e2' in ARGS)
+    print('Verified Flash OK')
+    return 0
+
+
+def mtk_like(default_addr):
+    # MtkDownload.exe: port fw tooldir address [-f];  CODA.exe: port fw tooldir [-f]
+    port, fw = ARGS[0], ARGS[1]
+    addr = int(ARGS[3]) if default_addr is None else default_addr
+    print('Connect the serial port ' + port)
+    dev = port_path(port)
+    if dev is None:
+        print('{"ErrorCode":2,"ErrorMsg":"open %s failed"}' % port)
+        return 1
+    if '-f' in ARGS:
+        print('Start erasing')
+    print('Start burning firmware')
+    progress('{"progress":%d}')
+    write_flash(dev, addr, read(fw), '-f' in ARGS)
+    print('[All Success]')
+    return 0
+
+
+def amt():
+    dev = port_path(opt('-port'))
+    if dev is None:
+        print('{"ErrorCode":2,"ErrorMsg":"open port %s failed"}' % opt('-port'))
+        return 1
+    progress('{"progress":%d}')
+    write_flash(dev, 0, read(opt('-bin')))
+    print('[All Success]')
+    return 0
+
+
+def eswin():
+    dev = port_path(opt('-p'))
+    if dev is None:
+        print('{"Status": "Fail", "Code": 10002, "Msg": "open port %s failed"}' % opt('-p'))
+        return 1
+    print('Ready')
+    progress('Programming {"Progress": "%d"}')
+    write_flash(dev, 0, read(opt('-file')), True)
+    print('Finished, Success')
+    return 0
+
+
+def flash_tool_cli():
+    port = [a for a in ARGS if a.startswith('--port=')][0][7:].strip('"')
+    step = ARGS[-1]
+    dev = port_path(port)
+    err = sys.stderr
+    failed = {'0x400000': 'flasherase failed,', 'burn': 'burn failed,', 'flexfile0': 'burn failed,',
+              'flexfile1': 'burn failed,', 'sysreset': 'sysreset failed,'}[step]
+    if dev is None:
+        print(failed + ' com open fail', file=err)
+        return 1
+    ini, section = {}, None
+    for line in open('config.ini', encoding='latin-1').read().splitlines():
+        line = line.strip()
+        if line.startswith('['):
+            section = line.strip('[]')
+        elif '=' in line:
+            ini[(section, line.split('=', 1)[0].strip())] = line.split('=', 1)[1].strip()
+    if step == '0x400000':
+        write_flash(dev, 0, b'', True)
+        print('Erase OK,', file=err)
+    elif step == 'burn':
+        for path, addr in ((ini[('bootloader', 'blpath')], 0), (ini[('system', 'syspath')], 0x10000)):
+            print('TryDownload:headpath=' + path, file=err)
+            for p in (50, 100):
+                print('%s-percent files transferred %d%%' % (os.path.basename(path), p), file=err)
+            write_flash(dev, addr, read(path))
+        print('Burn OK!', file=err)
+    elif step.startswith('flexfile'):
+        print('Burn OK!', file=err)
+    else:
+        print('sysreset finish,', file=err)
+    return 0
+
+
+def download_shell():
+    dev = port_path(ARGS[1])
+    if dev is None:
+        print('Check No Board')
+        return 1
+    progress('download %d%%')
+    write_flash(dev, 0, read(ARGS[2]))
+    print('OK')
+    return 0
+
+
+def phy_plus_kit():
+    dev = port_path(opt('-P'))
+    if dev is None:
+        print('{"Status":"Fail","Code":1}')
+        return 1
+    progress('{"Progress":%d}')
+    write_flash(dev, 0, read(opt('-w')), opt('-e') == '0')
+    print('[All Success]')
+    return 0
+
+
+def add_head():
+    src = ARGS[0]
+    data = read(src)
+    with open(os.path.splitext(src)[0] + '.tmp', 'wb') as f:
+        f.write(len(data).to_bytes(4, 'little') + data)
+    print('add head ok')
+    return 0
+
+
+def encrypt():
+    src = ARGS[0]
+    data = read(src)
+    with open(src + '_crc.bin', 'wb') as f:
+        f.write(data + zlib.crc32(data).to_bytes(4, 'little'))
+    print('crc ok')
+    return 0
+
+
+def probes():
+    return sorted(re.sub(r'^JLink(\d+)\.probe$', r'\1', os.path.basename(p)) for p in glob.glob('JLink*.probe'))
+
+
+def commander():
+    if '--version' in ARGS:
+        print('Simplicity Commander stand-in')
+        for sn in probes():
+            print('Emulator found with SN=%s USBAddr=0' % sn)
+        print('DONE')
+        return 0
+    sn = opt('--serialno')
+    if sn not in probes():
+        print('ERROR: No J-Link with serial number %s found' % sn)
+        return 1
+    if ARGS[0] == 'device':
+        print('Erasing range 0x000fe000 - 0x00100000 (1 sector, 8 KB)')
+    else:
+        fw = ARGS[1]
+        print('Parsing file %s...' % fw)
+        print('Writing %d bytes starting at address 0x00000000' % len(read(fw)))
+        write_flash('JLink' + sn, 0, read(fw), '--masserase' in ARGS)
+    print('DONE')
+    return 0
+
+
+def myrun_bat():
+    fw = ARGS[1]
+    if not probes():
+        print('ERROR: There is no debugger connected to the PC.', file=sys.stderr)
+        return 1
+    if not os.path.isfile(fw):
+        print('ERROR: The file specified could not be found.', file=sys.stderr)
+        return 1
+    print('Erasing code and UICR flash areas.')
+    write_flash('JLink' + probes()[0], 0, read(fw), True)
+    print('Erasing page at address 0x29000.')
+    print('Run.')
+    return 0
+
+
+def usb_devices(family):
+    return sorted(os.path.basename(p)[:-4] for p in glob.glob('*.usb') if read(p).decode().strip() == family)
+
+
+def android_console_tool():
+    if ARGS[0] in ('-BT', '-PORT'):
+        print('Android_Console_Tool stand-in')
+        print(';'.join(usb_devices('rk3308')))
+        return 0
+    port, fw = ARGS[1], ARGS[2]
+    if port not in usb_devices('rk3308'):
+        print('No found any rockusb device,please plug device in')
+        return 1
+    print('Loading firmware...')
+    size = max(len(read(fw)) // 1024, 1)
+    for p in (1, 2, 4):
+        print('Download Image Total(%dK),Current(%dK)' % (size, size * p // 4))
+    write_flash(port, 0, read(fw), True)
+    print('Upgrade firmware ok.')
+    if '-write_avb_key' in ARGS:
+        print('[Write avb key]')
+        print('[All Finished]')
+    return 0
+
+
+def cmd_dloader():
+    if ARGS[0] == '-ports':
+        print('CmdDloader stand-in')
+        print(';'.join(usb_devices('lz201')))
+        return 0
+    port, fw = opt('-port'), opt('-pac')
+    if port not in usb_devices('lz201'):
+        print('[ERROR] port %s not found' % port)
+        return 1
+    for part in ('HOST_FDL', 'FDL2', 'BOOTLOADER', 'AP'):
+        print('%s Downloading...' % part)
+        for p in (50, 100):
+            print('%d%%' % p)
+    write_flash(port, 0, read(fw), 'upgrade' not in sys.argv[0])
+    print('DownLoad Passed, Elapsed Times = 1s')
+    return 0
+
+
+def evks():
+    return sorted(int(re.sub(r'\D', '', os.path.basename(p))) for p in glob.glob('EVK*.evk'))
+
+
+def tlsr_bat():
+    fw = ARGS[1]
+    if not os.path.isfile(fw):
+        print('Can not open file ' + fw, file=sys.stderr)
+        return 1
+    if not evks():
+        print('TC32 EVK: Not Found')
+        return 1
+    print('TC32 EVK: Swire OK')
+    print('Flash Sector (4K) Erase at address 7f000')
+    for addr in range(0, max(len(read(fw)), 1), 0x1000):
+        print('Flash Sector (4K) Erase & Program at address %x' % addr)
+    write_flash('EVK%d' % evks()[0], 0, read(fw), True)
+    print('file dowload to 00000000')
+    print('Slave MCU Reset')
+    return 0
+
+
+def tcdb():
+    print('Total Time: 0 ms')
+    return 0
+
+
+def evk_monitor():
+    boot = [p for p in glob.glob('ExternalTools\\EvkMonitor\\platform/default/boot1.bin')]
+    if not evks():
+        print('NO Usb Device')
+        return 1
+    if not boot:
+        print('boot1.bin Not Found')
+        return 1
+    for n in evks():
+        print('Download EVK %d' % n)
+        with open('EVK%d.evk' % n, 'wb') as f:
+            f.write(read(boot[0]))
+        print('Reboot EVK %d' % n)
+    return 0
+
+
+TOOLS = {'bk_writer.exe': bk_writer, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
+         'amt_basic_downloadnwriteid_la.exe': amt, 'eswinflashtoolforcalrebex.exe': eswin,
+         'flashtoolcli.exe': flash_tool_cli, 'downloadshell.exe': download_shell, 'phypluskit.exe': phy_plus_kit,
+         'offline_bin_add_nocrc_head.exe': add_head, 'encrypt.exe': encrypt, 'commander.exe': commander,
+         'myrun.bat': myrun_bat, 'android_console_tool.exe': android_console_tool, 'cmddloader.exe': cmd_dloader,
+         'tcdb.exe': tcdb, 'evkmonitor.exe': evk_monitor}
+
+if __name__ == '__main__':
+    tool = TOOLS.get(NAME, tlsr_bat if NAME.startswith('tlsr') and NAME.endswith('.bat') else None)
+    if tool is None:
+        print('unknown tool ' + NAME, file=sys.stderr)
+        sys.exit(2)
+    sys.exit(tool())
