@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Calrebex.BurnCollection.Conf;
+using Calrebex.BurnCollection.Model;
 
 namespace EvriVan.Tests.BurnCollection
 {
@@ -42,6 +44,8 @@ namespace EvriVan.Tests.BurnCollection
             File.WriteAllText(Path.Combine(Root, @"ExternalTools\MtkDownload\cfg\mt2625_flash_download.cfg"),
                 "general:\n  config_version: v2.0\n  platform: mt2625\nmain_region:\n  address_type: physical\n  rom_list:\n" +
                 "  - rom:\n      file: main.bin\n      name: main\n      begin_address: 36864\n      length: 4096\n");
+            Directory.CreateDirectory(Path.Combine(Root, @"ExternalTools\EvkMonitor\platform", "chip_tlsr8258-zg"));
+            Directory.CreateDirectory(Path.Combine(Root, @"ExternalTools\MT7682M"));
             laidOut = true;
         }
 
@@ -63,6 +67,17 @@ namespace EvriVan.Tests.BurnCollection
             string path = Path.Combine(dir, name);
             File.WriteAllBytes(path, data);
             return path;
+        }
+
+        public static List<FirmwareInfoModel> List(string path, bool format = true) =>
+            new List<FirmwareInfoModel> { new FirmwareInfoModel { FilePath = path, IsNeedFormat = format } };
+
+        /// <summary>Waits up to the given seconds for a condition.</summary>
+        public static bool Until(Func<bool> condition, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+                System.Threading.Thread.Sleep(50);
+            return condition();
         }
 
         /// <summary>Bytes of a device's flash file at the given offset.</summary>

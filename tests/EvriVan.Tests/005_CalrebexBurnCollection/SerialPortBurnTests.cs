@@ -8,15 +8,13 @@ using Calrebex.BurnCollection.Help;
 using Calrebex.BurnCollection.Model;
 using EvriVan.Tests.Support;
 using Xunit;
+using static EvriVan.Tests.BurnCollection.BurnStandIns;
 
 namespace EvriVan.Tests.BurnCollection
 {
     /// <summary>Job 1: burning over a serial port through each burner class 008 calls, against the tool stand-ins.</summary>
     public class SerialPortBurnTests
     {
-        static List<FirmwareInfoModel> List(string path, bool format = true) =>
-            new List<FirmwareInfoModel> { new FirmwareInfoModel { FilePath = path, IsNeedFormat = format } };
-
         /// <summary>XR809 image: two sections chained by their headers, as the firmware parser walks them, then ETF data.</summary>
         static string Xr809Image()
         {
@@ -92,6 +90,74 @@ break;
             Assert.Equal(100, lastProgress);
             int length = chip == "XR809" ? 0x540 : (int)new FileInfo(fw).Length;
             Assert.Equal(File.ReadAllBytes(fw)[..length], BurnStandIns.Flash("COM40", offset, length));
+        }
+
+        /// <summary>No port behind the name: each tool prints its own failure line, which the burner maps to its code.</summary>
+        [Theory]
+        [InlineData("BK7231N")]
+        [InlineData("MTK2625")]
+        [InlineData("PHY6222")]
+        [InlineData("EC616")]
+        [InlineData("XinYi")]
+        [InlineData("ECR6600")]
+        public void ToolFailureGivesBurnerCodeAndText(string chip)
+        {
+            BurnStandIns.LayOut();
+            var burn = new Calrebex.BurnCollection.BurnCollection();
+            string root = BurnStandIns.Root, fw = BurnStandIns.Firmware(chip == "XinYi" ? "fw.mimg" : "fw.bin", 2000);
+            BurnResultModel result;
+            bool ok = chip switch
+            {
+                "BK7231N" => burn.BK7231NBurn("COM41", 921600, List(fw), root, out result),
+                "MTK2625" => burn.Mtk2625Burn(MtkChipType.MTK2625, "COM41", List(fw), root, out result),
+                "PHY6222" => burn.PHY6222Burn("COM41", 921600, List(fw), root, out result),
+                "EC616" => burn.EigenCOMMBurn("COM41", 921600, new List<FirmwareInfoModel> {
+                    new FirmwareInfoModel { FilePath = fw, FirmType = FirmwareType.BootLoaderFirmware }, new FirmwareInfoModel { FilePath = fw } }, root, out result),
+                "ECR6600" => burn.ECR6600Burn("COM41", 921600, List(fw), root, out result),
+                _ => burn.XinYiBurn("COM41", 921600, List(fw), root, out result),
+            };
+            Assert.False(ok);
+            Assert.Equal(chip == "XinYi" ? CommonCode.BurnStatusError : SerialPortCode.OpenPortFailed, result.Code);
+            Assert.Equal(InfoCodeDescription.GetCurrentInfoCodeDesc(result.Code), result.Message);
+            if (chip != "PHY6222" && chip != "EC616" && chip != "ECR6600")
+                Assert.False(string.IsNullOrEmpty(result.MessageDetail));
+        }
+
+        /// <summary>The input checks run in order: port, list, every file, tool.</summary>
+        [Theory]
+        [InlineData("", "fw", "tools", 100000)]
+        [InlineData("COM40", "", "tools", 2002)]
+        [InlineData("COM40", "missing", "tools", 2012)]
+        [InlineData("COM40", "fw", "empty", 2004)]
+        public void InputChecksRejectBeforeTheToolRuns(string port, string firmware, string root, int code)
+        {
+            BurnStandIns.LayOut();
+            var list = firmware == "" ? new List<FirmwareInfoModel>() : List(firmware == "fw" ? BurnStandIns.Firmware("fw.bin", 100) : "/nonexistent/fw.bin");
+            string toolRoot = root == "tools" ? BurnStandIns.Root : Path.GetDirectoryName(BurnStandIns.Firmware("x", 1));
+            Assert.False(new Calrebex.BurnCollection.BurnCollection().TR6260Burn(port, 921600, list, toolRoot, out BurnResultModel result));
+            Assert.Equal(code, result.Code);
+        }
+
+        /// <summary>Progress lines move the bar, but 100 comes only with the tool's success line.</summary>
+        [Fact]
+        public void ProgressReachesHundredOnlyWithSuccessLine()
+        {
+            BurnStandIns.LayOut();
+            var burn = new Calrebex.BurnCollection.BurnCollection();
+            var progress = new List<int>();
+            burn.BurnProgressEvent += (s, e) => progress.Add(e.Progress);
+            using (new SocatPty("COM40"))
+                Assert.True(burn.TR6260Burn("COM40", 921600, List(BurnStandIns.Firmware("fw.bin", 100)), BurnStandIns.Root, out _));
+            Assert.Equal(new[] { 25, 50, 75, 100 }, progress);
+            progress.Clear();
+            Assert.False(burn.PHY6222Burn("COM40", 921600, List(BurnStandIns.Firmware("fw.bin", 100)), BurnStandIns.Root, out _));
+            Assert.DoesNotContain(100, progress);
+            var phy = new Calrebex.BurnCollection.Burn.SerialPort.PHY6222Burn();
+            Assert.True(phy.GetPercentValue("{\"Progress\":45}", out int percent));
+            Assert.Equal(45, percent);
+            Assert.False(phy.GetPercentValue("{\"Progress\":4x}", out _));
+            Assert.True(new Calrebex.BurnCollection.Burn.SerialPort.ECR6600Burn().GetPercentValue("Programming {\"Progress\": \"62\"}", out percent));
+            Assert.Equal(62, percent);
         }
     }
 }
