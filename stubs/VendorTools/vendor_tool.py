@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
+# Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, bflb_eflash_loader.exe, esptool.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
 # CODA.exe, MtkDownload.exe, EswinFlashToolForCalreBex.exe, FlashToolCLI.exe, DownloadShell.exe, PhyPlusKit.exe,
 # offline_bin_add_nocrc_head.exe, encrypt.exe, commander.exe, myrun.bat, Android_Console_Tool.exe, CmdDloader.exe,
 # tlsr82xx\*.bat, tcdb.exe, EvkMonitor.exe). One script; the tool is chosen by the name it is started under
@@ -81,6 +81,31 @@ def mtk_like(default_addr):
     progress('{"progress":%d}')
     write_flash(dev, addr, read(fw), '-f' in ARGS)
     print('[All Success]')
+    return 0
+
+
+def bflb_eflash_loader():
+    opts = dict(a[2:].split('=', 1) for a in ARGS if a.startswith('--') and '=' in a)
+    dev = port_path(opts['port'])
+    if dev is None:
+        print('[Error] open %s failed' % opts['port'])
+        return 1
+    progress('Load %s ... %%d%%%%' % opts['chipname'])
+    write_flash(dev, 0, read(opts['firmware'].strip('"')), '--erase' in ARGS)
+    print('All Success')
+    return 0
+
+
+def esptool():
+    dev = port_path(opt('--port'))
+    if dev is None:
+        print('A fatal error occurred: could not open port %s' % opt('--port'), file=sys.stderr)
+        return 2
+    fw = ARGS[-1]
+    for p in (33, 66, 100):
+        print('Writing at 0x%08x... (%d %%)' % (len(read(fw)) * p // 100, p))
+    write_flash(dev, int(ARGS[-2], 16), read(fw), '--erase-all' in ARGS)
+    print('Hash of data verified.')
     return 0
 
 
@@ -308,7 +333,7 @@ def evk_monitor():
     return 0
 
 
-TOOLS = {'bk_writer.exe': bk_writer, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
+TOOLS = {'bk_writer.exe': bk_writer, 'bflb_eflash_loader.exe': bflb_eflash_loader, 'esptool.exe': esptool, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
          'amt_basic_downloadnwriteid_la.exe': amt, 'eswinflashtoolforcalrebex.exe': eswin,
          'flashtoolcli.exe': flash_tool_cli, 'downloadshell.exe': download_shell, 'phypluskit.exe': phy_plus_kit,
          'offline_bin_add_nocrc_head.exe': add_head, 'encrypt.exe': encrypt, 'commander.exe': commander,

@@ -12,7 +12,7 @@ using static EvriVan.Tests.BurnCollection.BurnStandIns;
 
 namespace EvriVan.Tests.BurnCollection
 {
-    /// <summary>Job 1: burning over a serial port through each burner class 008 calls, against the tool stand-ins.</summary>
+    /// <summary>Job 1: burning over a serial port through each burner class 008 calls (and the other burners written here), against the tool stand-ins.</summary>
     public class SerialPortBurnTests
     {
         /// <summary>XR809 image: two sections chained by their headers, as the firmware parser walks them, then ETF data.</summary>
@@ -37,7 +37,7 @@ namespace EvriVan.Tests.BurnCollection
         {
             new object[] { "BK7231N" }, new object[] { "TR6260" }, new object[] { "XR809" }, new object[] { "MT7682M" },
             new object[] { "ECR6600" }, new object[] { "MTK2625" }, new object[] { "EC616" }, new object[] { "XinYi" },
-            new object[] { "PHY6222" }, new object[] { "BK3432" }
+            new object[] { "PHY6222" }, new object[] { "BK3432" }, new object[] { "BL602" }, new object[] { "ESP" }
         };
 
         [Theory]
@@ -63,6 +63,8 @@ namespace EvriVan.Tests.BurnCollection
                 case "MTK2625": offset = 36864; ok = burn.Mtk2625Burn(MtkChipType.MTK2625, "COM40", List(fw), root, out result); break;
                 case "XinYi": fw = BurnStandIns.Firmware("fw.mimg", 3000); ok = burn.XinYiBurn("COM40", 921600, List(fw), root, out result); break;
                 case "PHY6222": ok = burn.PHY6222Burn("COM40", 921600, List(fw), root, out result); break;
+                case "BL602": ok = burn.BL602Burn("COM40", 2000000, List(fw), root, out result); break;
+                case "ESP": ok = burn.EspBurn("COM40", 921600, List(fw), root, out result); break;
                 case "EC616":
                     {
                         string zip = Path.Combine(Path.GetDirectoryName(fw), "ec616.zip");
