@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, bflb_eflash_loader.exe, esptool.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
+# Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, bflb_eflash_loader.exe, esptool.exe, ComDownload.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
 # CODA.exe, MtkDownload.exe, EswinFlashToolForCalreBex.exe, FlashToolCLI.exe, DownloadShell.exe, PhyPlusKit.exe,
 # offline_bin_add_nocrc_head.exe, encrypt.exe, commander.exe, myrun.bat, Android_Console_Tool.exe, CmdDloader.exe,
 # tlsr82xx\*.bat, tcdb.exe, EvkMonitor.exe). One script; the tool is chosen by the name it is started under
@@ -106,6 +106,20 @@ def esptool():
         print('Writing at 0x%08x... (%d %%)' % (len(read(fw)) * p // 100, p))
     write_flash(dev, int(ARGS[-2], 16), read(fw), '--erase-all' in ARGS)
     print('Hash of data verified.')
+    return 0
+
+
+def com_download():
+    # ComDownload.exe PORT baud "fw"
+    dev = port_path(ARGS[0])
+    if dev is None:
+        print('{"ErrorCode":-6,"ErrorMsg":"serial port %s does not exist"}' % ARGS[0])
+        return 1
+    print('Start firmware transfer...')
+    progress('{"progress":%d}')
+    write_flash(dev, 0, read(ARGS[2]))
+    print('Wait for Receiver to restart')
+    print('[All Success]')
     return 0
 
 
@@ -333,7 +347,7 @@ def evk_monitor():
     return 0
 
 
-TOOLS = {'bk_writer.exe': bk_writer, 'bflb_eflash_loader.exe': bflb_eflash_loader, 'esptool.exe': esptool, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
+TOOLS = {'bk_writer.exe': bk_writer, 'bflb_eflash_loader.exe': bflb_eflash_loader, 'esptool.exe': esptool, 'comdownload.exe': com_download, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
          'amt_basic_downloadnwriteid_la.exe': amt, 'eswinflashtoolforcalrebex.exe': eswin,
          'flashtoolcli.exe': flash_tool_cli, 'downloadshell.exe': download_shell, 'phypluskit.exe': phy_plus_kit,
          'offline_bin_add_nocrc_head.exe': add_head, 'encrypt.exe': encrypt, 'commander.exe': commander,

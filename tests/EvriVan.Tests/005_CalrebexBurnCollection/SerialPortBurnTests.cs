@@ -102,6 +102,7 @@ break;
         [InlineData("EC616")]
         [InlineData("XinYi")]
         [InlineData("ECR6600")]
+        [InlineData("Unicore")]
         public void ToolFailureGivesBurnerCodeAndText(string chip)
         {
             BurnStandIns.LayOut();
@@ -116,10 +117,11 @@ break;
                 "EC616" => burn.EigenCOMMBurn("COM41", 921600, new List<FirmwareInfoModel> {
                     new FirmwareInfoModel { FilePath = fw, FirmType = FirmwareType.BootLoaderFirmware }, new FirmwareInfoModel { FilePath = fw } }, root, out result),
                 "ECR6600" => burn.ECR6600Burn("COM41", 921600, List(fw), root, out result),
+                "Unicore" => burn.UnicoreBurn("COM41", 921600, List(fw), root, out result),
                 _ => burn.XinYiBurn("COM41", 921600, List(fw), root, out result),
             };
             Assert.False(ok);
-            Assert.Equal(chip == "XinYi" ? CommonCode.BurnStatusError : SerialPortCode.OpenPortFailed, result.Code);
+            Assert.Equal(chip == "XinYi" ? CommonCode.BurnStatusError : chip == "Unicore" ? SerialPortCode.SerialPortNoExist : SerialPortCode.OpenPortFailed, result.Code);
             Assert.Equal(InfoCodeDescription.GetCurrentInfoCodeDesc(result.Code), result.Message);
             if (chip != "PHY6222" && chip != "EC616" && chip != "ECR6600")
                 Assert.False(string.IsNullOrEmpty(result.MessageDetail));

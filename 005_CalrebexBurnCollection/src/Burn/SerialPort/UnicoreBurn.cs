@@ -144,8 +144,8 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 else if (e.Data.Contains("{\"ErrorCode\":") && e.Data.Contains("\"ErrorMsg\":"))
                 {
                     // The tool's negative code is taken from the first comma field; only the
-                    // digits are kept, so the sign is restored in GetMsgCode.
-                    resultMsg.Code = GetMsgCode(int.Parse(Regex.Replace(e.Data.Split(',')[0], @"[^0-9]+", "")));
+                    // digits are kept, so the sign is restored here.
+                    resultMsg.Code = GetMsgCode(-int.Parse(Regex.Replace(e.Data.Split(',')[0], @"[^0-9]+", "")));
                     errMsg = e.Data;
                 }
 
