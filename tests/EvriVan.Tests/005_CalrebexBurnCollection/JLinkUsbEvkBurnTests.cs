@@ -64,8 +64,14 @@ namespace EvriVan.Tests.BurnCollection
             {
                 Assert.True(Until(() => seen.Contains(true)));
                 string fw = Firmware("update.img", 4096);
-                var result = collection.Burn(List(fw));
-                Assert.True(result.Success, result.Code + " " + result.MessageDetail);
+                if (family == "rk3308")
+                {
+                    var result = collection.Burn(List(fw));
+                    Assert.True(result.Success, result.Code + " " + result.MessageDetail);
+                }
+                else
+                    Assert.True(new Calrebex.BurnCollection.BurnCollection().UnisocUis8910DmBurn(port, 921600, List(fw, false), Root, out BurnResultModel result),
+                        result.Code + " " + result.MessageDetail);
                 Assert.Equal(File.ReadAllBytes(fw), Flash(port, 0, 4096));
                 File.Delete(device);
                 Assert.True(Until(() => seen.Contains(false)));
