@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Messaging;
 using EvriVan.Help;
 using EvriVan.Model;
 using EvriVan.Style;
-using EvriVan.Tools;
 using System;
 using System.Dynamic;
 using System.Net.Sockets;

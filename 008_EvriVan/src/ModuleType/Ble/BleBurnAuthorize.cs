@@ -7,7 +7,6 @@ using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.Model.Attribute;
 using EvriVan.ModuleType.Ble.Model;
-using EvriVan.Protocol;
 using EvriVan.Style;
 using EvriVan.UC;
 using System;
@@ -21,16 +20,16 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Calrebex.BurnCollection;
-using Calrebex.BurnCollection.Model;
 using Calrebex.IndependentAuthorize;
 using Calrebex.Model;
 using Calrebex.Module;
-using Calrebex.Module.LogTool.Helpers;
 using Calrebex.Module.LogTool.Models;
 using Calrebex.Module.ProtocolServer;
 using Calrebex.Module.ProtocolServer.BleCom;
-using Calrebex.Module.ProtocolServer.Model;
 using Calrebex.Module.ProtocolServer.WiFiCom;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.BleCom.EnterTestModeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.BleCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.BleCom.SetCountryCodeReq;
 
 namespace EvriVan.ModuleType.Ble
 {
@@ -123,7 +122,7 @@ namespace EvriVan.ModuleType.Ble
                 dynamic ta = new System.Dynamic.ExpandoObject();
                 ta.sn = Sn;
                 ta.nodeCode = CurStationInfo.Code;
-                CheckkStationRsp checkkStationRsp = Help.CalrebexCloudHelp.CallRemoteInterface<dynamic, CheckkStationRsp>(ta, "s.pt.s.pt.dev.check.node.isPassed", "2.0");
+                CheckkStationRsp checkkStationRsp = Help.CalrebexCloudHelp.CallRemoteInterface<dynamic, CheckkStationRsp>(ta, "s.pt.dev.check.node.isPassed", "2.0");
                 if (checkkStationRsp==null)
                 {
                     _logInfo.Message = "SN的过站状态:云端返回null";
@@ -355,7 +354,7 @@ namespace EvriVan.ModuleType.Ble
             {
                 // The Jlink path and the default path pick the same task by chip. Only the
                 // EvkMonitor path uses a different tool, which reports its own error text.
-                if(_tokenInfo.BleBurnWay == SettingModel.bleBurn.Jlink)
+                if(_tokenInfo.BleBurnWay == SettingModel.bleBurn.tcdb)
                 {
                     switch (_tokenInfo.result.ModuleModelChip.ToLower())
                     {
@@ -377,10 +376,12 @@ namespace EvriVan.ModuleType.Ble
                 {
                     string Err = string.Empty;
                     _setContent(Function.GetThemeDictionarytostring("Lang_Burning"), 0.2, BackgroundColor.DarkOrangeColor);
-                    var tlUsb2 = new TlUsb2_11();
-                    // The EvkMonitor tool gets the BleID channel index and 30. Any error text it
-                    // returns is appended to the failure message.
-                    result = tlUsb2.Test(ref Err, BleID,30);
+                    var tlUsb2 = new Calrebex.BurnCollection.Core.TlUsb2_11();
+                    int errCode = 0;
+                    // The EvkMonitor tool gets the BleID channel index and 30. The text of its error
+                    // code is appended to the failure message.
+                    result = tlUsb2.Test(p => { }, ref errCode, BleID, 30);
+                    Err = Calrebex.BurnCollection.Conf.InfoCodeDescription.GetCurrentInfoCodeDesc(errCode);
                     if (!result)
                     {
                         _setContent(Function.GetThemeDictionarytostring("Lang_BrunFailed")+ ":"+ Err, -1, BackgroundColor.RedColor);
@@ -1424,7 +1425,7 @@ namespace EvriVan.ModuleType.Ble
                 {
                     if (!(authModelRsp.result.certificateContent is null))
                     {
-                        if (WritePrivateKeyOrCertificateToModule(Calrebex.IndependentAuthorize.ComServer.Model.Bluetooth.KV_KEY.certificate, authModelRsp.result.certificateContent, authModelRsp.result.crc32CertificateContent))
+                        if (WritePrivateKeyOrCertificateToModule(Calrebex.IndependentAuthorize.ComServer.Model.Bluetooth.KV_KEY.deviceCertificate, authModelRsp.result.certificateContent, authModelRsp.result.crc32CertificateContent))
                         {
                             TestItemRecord successTestItem = new TestItemRecord();
                             successTestItem.Item = "写入证书";

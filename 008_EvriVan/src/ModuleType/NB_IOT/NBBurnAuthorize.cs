@@ -18,12 +18,12 @@ using EvriVan.UC;
 using Newtonsoft.Json;
 using Calrebex.Module.LogTool.Models;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using Calrebex.Module.SoftwareUpdate.Updater;
 using System.Diagnostics;
 using Calrebex.BurnCollection;
 using Calrebex.BurnCollection.Enums;
 using Calrebex.BurnCollection.Event;
 using Calrebex.BurnCollection.Model;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
 using System.Data.SqlTypes;
 using System.Threading;
 using EvriVan.ModuleType.NB_IOT.Model;
@@ -1882,8 +1882,8 @@ namespace EvriVan.ModuleType.NB_IOT
         {
             BurnResultModel burnResult;
             // The chip type given to the burner comes from the attribute and not from the method
-            // name. This method is selected by "MTK2625SC" and burns with MT2625SC.
-            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MT2625SC, PortName, firmwareList, path, out burnResult);
+            // name. This method is selected by "MTK2625SC" and burns with MTK2625SC.
+            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MTK2625SC, PortName, firmwareList, path, out burnResult);
 
             if (!burnSuc)
             {
@@ -1908,8 +1908,8 @@ namespace EvriVan.ModuleType.NB_IOT
         public bool Burn_MTK_MT2625DPA(Calrebex.BurnCollection.BurnCollection burn, IList<FirmwareInfoModel> firmwareList, string path)
         {
             BurnResultModel burnResult;
-            // Selected by "MT2625DPA", but it burns with MtkChipType.MT2625.
-            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MT2625, PortName, firmwareList, path, out burnResult);
+            // Selected by "MT2625DPA", burns with MtkChipType.MTK2625DPA.
+            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MTK2625DPA, PortName, firmwareList, path, out burnResult);
 
             if (!burnSuc)
             {
@@ -1933,8 +1933,8 @@ namespace EvriVan.ModuleType.NB_IOT
         public bool Burn_MTK_MT2625(Calrebex.BurnCollection.BurnCollection burn, IList<FirmwareInfoModel> firmwareList, string path)
         {
             BurnResultModel burnResult;
-            // Selected by "MTK2625", but it burns with MtkChipType.MT2625ES2.
-            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MT2625ES2, PortName, firmwareList, path, out burnResult);
+            // Selected by "MTK2625", burns with MtkChipType.MTK2625.
+            bool burnSuc = burn.Mtk2625Burn(MtkChipType.MTK2625, PortName, firmwareList, path, out burnResult);
 
             if (!burnSuc)
             {
@@ -2283,6 +2283,177 @@ namespace EvriVan.ModuleType.NB_IOT
 
 
             return flag;
+        }
+            /// <summary>
+        /// 联合工站检测：模组配置里的授权key以本通道Id开头（同WiFi）
+        /// </summary>
+        public override bool JointStationCheck()
+        {
+            wiFiComServer = BurnAuthorizeUc.ComServer as WiFiComServer;
+            wiFiAuthorizeBll.wiFiComServer = wiFiComServer;
+            wiFiComServer?.ConnectEntity.ClearBuffer();
+            Help.Function.ResetModel(wiFiComServer);
+            EnterTestModeRsp enterRsp = new EnterTestModeRsp();
+            wiFiAuthorizeBll.SwitchTestMode(ref enterRsp, 120);
+            var configInfoReqAndRsp = new ConfigInfoReqAndRsp();
+            if (!wiFiAuthorizeBll.GetConfig(ref configInfoReqAndRsp))
+            {
+                setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_GetConfigurationInformationFailed"), -1, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_GetConfigurationInformationSuccess"), 0.85, Style.BackgroundColor.DarkOrangeColor);
+            return configInfoReqAndRsp.Auzkey != null && configInfoReqAndRsp.Auzkey.StartsWith(this.Id);
+        }
+
+        /// <summary>
+        /// 替换检测：查SN替换表，读模组MAC与配置，加替换记录并云端检测（同WiFi）
+        /// </summary>
+        public override bool ReplacementInfoCheck()
+        {
+            wiFiComServer = BurnAuthorizeUc.ComServer as WiFiComServer;
+            wiFiAuthorizeBll.wiFiComServer = wiFiComServer;
+            ReplacementSnGetRsp replacementSnGetInfo = new ReplacementSnGetRsp();
+            if (_setModel.CheckSN)
+            {
+                if (string.IsNullOrEmpty(this.Sn))
+                {
+                    setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_SnIsEmpty"), 0, Style.BackgroundColor.RedColor);
+                    return false;
+                }
+                if (!wiFiAuthorizeBll.ReplacementSnGet(this.Sn, tokenInfo.result.Id, ref replacementSnGetInfo))
+                {
+                    return false;
+                }
+                if (replacementSnGetInfo.data != null && replacementSnGetInfo.data.status == 1)
+                {
+                    return true;
+                }
+            }
+            Help.Function.ResetModel(wiFiComServer);
+            if (wiFiComServer == null || !wiFiComServer.Start())
+            {
+                logInfo.Message = "串口启动失败";
+                logInfo.Result = false;
+                Log.Log.SetInfo(logInfo);
+                setContent.Invoke("串口启动失败", -1, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
+            EnterTestModeRsp enterRsp = new EnterTestModeRsp();
+            if (!wiFiAuthorizeBll.SwitchTestMode(ref enterRsp, 250))
+            {
+                testtimestop(sw, 2 * 1000, 15 * 1000, Help.Function.GetThemeDictionarytostring("Lang_EnteringProductionMeasurement"));
+                setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_FailedToEnterProductionTest"), -1, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            testtimestop(sw, 2 * 1000, 15 * 1000, Help.Function.GetThemeDictionarytostring("Lang_EnteringProductionMeasurement"));
+            var mac = new GetMacAndMuidRsp();
+            sw.Start();
+            if (!wiFiAuthorizeBll.GetMacAndMuid(ref mac))
+            {
+                testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_GetMac"));
+                setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_GetMacFailed"), -1, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_GetMac"));
+            var configInfoReqAndRsp = new ConfigInfoReqAndRsp();
+            sw.Start();
+            if (!wiFiAuthorizeBll.GetConfigReplacementInfoCheck(ref configInfoReqAndRsp))
+            {
+                testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_GetConfigurationInformation"));
+                setContent.Invoke(Help.Function.GetThemeDictionarytostring("Lang_GetConfigurationInformationFailed"), -1, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_GetConfigurationInformation"));
+            if (!_setModel.CheckSN)
+            {
+                // 不按SN检测时，用模组身份（协议版本3以下为产品序号+MAC，否则uuid）查已绑定的SN
+                var querySnByUuidRsp = new QuerySnByUuidRsp();
+                if (!wiFiAuthorizeBll.ReplacementSnGetNew(enterRsp.ProtocolVersion < 3 ? configInfoReqAndRsp.Prod_idx + mac.Mac : configInfoReqAndRsp.Uuid, ref querySnByUuidRsp))
+                {
+                    return false;
+                }
+                this.Sn = querySnByUuidRsp.Result?.Sn;
+            }
+            if (!_setModel.CheckSN || replacementSnGetInfo.data == null)
+            {
+                sw.Start();
+                bool added = wiFiAuthorizeBll.ReplacementSnAdd(this.Sn, tokenInfo.result.Id);
+                testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_TokenReplacementAdd"));
+                if (!added)
+                {
+                    return false;
+                }
+            }
+            sw.Start();
+            bool check = wiFiAuthorizeBll.ReplacementCheck(enterRsp, mac.Mac, this.Sn, configInfoReqAndRsp, tokenInfo.result.Id);
+            testtimestop(sw, 1000, 3000, Help.Function.GetThemeDictionarytostring("Lang_TokenReplacementCheck"));
+            return check;
+        }
+
+        /// <summary>
+        /// 独立授权（004）：关闭本工位串口，授权库初始化，复位模组后授权（同WiFi）
+        /// </summary>
+        public override bool IndependentAuthorize()
+        {
+            return RunIndependentAuth(false);
+        }
+
+        /// <summary>
+        /// 独立授权二次检测（004）
+        /// </summary>
+        public override bool IndependentDoubleCheck()
+        {
+            return RunIndependentAuth(true);
+        }
+
+        private bool RunIndependentAuth(bool check)
+        {
+            wiFiComServer = BurnAuthorizeUc.ComServer as WiFiComServer;
+            if (wiFiComServer != null && wiFiComServer.ConnectEntity.IsOpen)
+            {
+                wiFiComServer.Stop();
+            }
+            Calrebex.IndependentAuthorize.IndependentAuth independentAuth = new Calrebex.IndependentAuthorize.IndependentAuth();
+            independentAuth.progressEvent += (s, e) => setContent(e.Message, 0.2, Style.BackgroundColor.DarkOrangeColor);
+            string error = string.Empty, errCode = string.Empty;
+            if (!independentAuth.AuthInit_SerialPort(WorkOrderInfo.result.OrderCode, PortName, int.Parse(_setModel.AuthorizeBaudRate), CurStationInfo.Code))
+            {
+                independentAuth.GetErrorCode(ref errCode, ref error);
+                wiFiAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = error };
+                setContent("初始化失败", 0.2, Style.BackgroundColor.RedColor);
+                return false;
+            }
+            setContent("初始化成功", 0.2, Style.BackgroundColor.DarkOrangeColor);
+            if (wiFiComServer != null)
+            {
+                wiFiComServer.Start();
+                Help.Function.ResetModel(wiFiComServer);
+                wiFiComServer.Stop();
+            }
+            if (!(check ? independentAuth.AuthCheck(Sn) : independentAuth.Auth(Sn)))
+            {
+                independentAuth.GetErrorCode(ref errCode, ref error);
+                wiFiAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = error };
+                setContent(check ? "独立授权二次检测失败" : "独立授权失败", -1, Style.BackgroundColor.DarkOrangeColor);
+                return false;
+            }
+            setContent(check ? "独立授权二次检测成功" : "独立授权成功", 0.8, Style.BackgroundColor.DarkOrangeColor);
+            if (independentAuth.UsedAmount >= 0)
+            {
+                WorkOrderInfo.result.PassAmount = independentAuth.UsedAmount.ToString();
+                Messenger.Default.Send(WorkOrderInfo, "WorkOrderInfo");
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 拼板烧录：NB模组按芯片经烧录库烧录（同Do_download）
+        /// </summary>
+        public override bool PanelBurn()
+        {
+            return Do_download();
         }
     }
 

@@ -122,7 +122,7 @@ namespace EvriVan.ModuleType.SubG
                 parmeter.sn = Sn;
                 parmeter.nodeCode = CurStationInfo.Code;
                 CheckkStationRsp rsp = CalrebexCloudHelp.CallRemoteInterface<object, CheckkStationRsp>(parmeter,
-                "s.pt.s.pt.dev.check.node.isPassed", "2.0");
+                "s.pt.dev.check.node.isPassed", "2.0");
                 // A null response is treated as a network failure.
                 if (rsp == null)
                 {
@@ -1145,6 +1145,110 @@ namespace EvriVan.ModuleType.SubG
                 return false;
             }
             return true;
+        }
+            /// <summary>
+        /// 联合工站检测：模组里的PID等于本通道Id（同Zigbee）
+        /// </summary>
+        public override bool JointStationCheck()
+        {
+            subGComServer = BurnAuthorizeUc.ComServer as SubGComServer;
+            subGAuthorizeBll.subGComServer = subGComServer;
+            setContent(Function.GetThemeDictionarytostring("Lang_TheTwoTestReady"), 0, BackgroundColor.DarkOrangeColor);
+            Function.ResetModel<SubGComServer>(subGComServer);
+            if (subGComServer == null || !subGComServer.Start())
+            {
+                return false;
+            }
+            subGComServer.ConnectEntity.ClearBuffer();
+            var enterTestModeRsp = new EnterTestModeRsp();
+            subGAuthorizeBll.SwitchTestMode(new EnterTestModeReq { ChannelNumber = chanel }, ref enterTestModeRsp);
+            var getPIDRsp = new PIDRsp();
+            if (!subGAuthorizeBll.GetPid(ref getPIDRsp))
+            {
+                setContent(Function.GetThemeDictionarytostring("Lang_11027"), -1, BackgroundColor.RedColor);
+                return false;
+            }
+            setContent(Function.GetThemeDictionarytostring("Lang_01027"), 0.8, BackgroundColor.DarkOrangeColor);
+            return getPIDRsp.PID == Id;
+        }
+
+        /// <summary>
+        /// 独立授权（004）：关闭本工位串口，授权库初始化，复位模组后授权（同Zigbee）
+        /// </summary>
+        public override bool IndependentAuthorize()
+        {
+            return RunIndependentAuth(false);
+        }
+
+        /// <summary>
+        /// 独立授权二次检测（004）
+        /// </summary>
+        public override bool IndependentDoubleCheck()
+        {
+            return RunIndependentAuth(true);
+        }
+
+        private bool RunIndependentAuth(bool check)
+        {
+            subGComServer = BurnAuthorizeUc.ComServer as SubGComServer;
+            subGAuthorizeBll.subGComServer = subGComServer;
+            if (subGComServer != null && subGComServer.ConnectEntity.IsOpen)
+            {
+                subGComServer.Stop();
+            }
+            var independentAuth = new Calrebex.IndependentAuthorize.IndependentAuth();
+            independentAuth.progressEvent += (s, e) => setContent(e.Message, 0.2, BackgroundColor.DarkOrangeColor);
+            string getErrorCode = string.Empty, message = string.Empty;
+            if (!independentAuth.AuthInit_SerialPort(WorkOrderInfo.result.OrderCode, PortName, int.Parse(_setModel.AuthorizeBaudRate), CurStationInfo.Code))
+            {
+                independentAuth.GetErrorCode(ref getErrorCode, ref message);
+                subGAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = message };
+                setContent("初始化失败", 0.2, BackgroundColor.RedColor);
+                return false;
+            }
+            setContent("初始化成功", 0.2, BackgroundColor.DarkOrangeColor);
+            if (subGComServer != null)
+            {
+                subGComServer.Start();
+                Function.ResetModel<SubGComServer>(subGComServer);
+                subGComServer.Stop();
+            }
+            if (!(check ? independentAuth.AuthCheck(Sn) : independentAuth.Auth(Sn)))
+            {
+                independentAuth.GetErrorCode(ref getErrorCode, ref message);
+                subGAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = message };
+                setContent(check ? "独立授权二次检测失败" : "独立授权失败", -1, BackgroundColor.DarkOrangeColor);
+                return false;
+            }
+            setContent(check ? "独立授权二次检测成功" : "独立授权成功", 0.8, BackgroundColor.DarkOrangeColor);
+            if (independentAuth.UsedAmount >= 0)
+            {
+                WorkOrderInfo.result.PassAmount = independentAuth.UsedAmount.ToString();
+                Messenger.Default.Send(WorkOrderInfo, "WorkOrderInfo");
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 叠板检测：本通道保存的叠板记录与当前SN比对（Sub-G不保存模组MAC）
+        /// </summary>
+        public override int GetStackedBoard(ref string msg)
+        {
+            if (Function.CheckStackedBoardInfo(Id, Sn, string.Empty, ref msg))
+            {
+                setContent(Function.GetThemeDictionarytostring("Lang_CheckStackedBoardSuccess"), 0.85, BackgroundColor.DarkOrangeColor);
+                return 0;
+            }
+            setContent("叠板风险,请停线处理", -1, BackgroundColor.RedColor);
+            return 1;
+        }
+
+        /// <summary>
+        /// 拼板烧录：Sub-G模组经J-Link烧录（同Do_download）
+        /// </summary>
+        public override bool PanelBurn()
+        {
+            return Do_download();
         }
     }
 }

@@ -18,7 +18,7 @@ using EvriVan.Style;
 using Calrebex.BurnCollection;
 using Calrebex.BurnCollection.Event;
 using Calrebex.BurnCollection.Model;
-using Calrebex.Module.LogTool;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
 using EvriVan.Common;
 
 namespace EvriVan.ModuleType.WiFi

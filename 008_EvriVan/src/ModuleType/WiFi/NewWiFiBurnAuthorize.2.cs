@@ -1,13 +1,7 @@
 using EvriVan.BLL;
-using EvriVan.BurnCollection.BLL;
-using EvriVan.BurnCollection.Models;
-using EvriVan.Config;
 using EvriVan.Help;
 using EvriVan.Log;
 using EvriVan.Model;
-using EvriVan.OffLineBurn.Util;
-using EvriVan.OffLineBurn.Websocket;
-using EvriVan.OffLineBurn.Models;
 using EvriVan.Style;
 using EvriVan.UC;
 using Newtonsoft.Json;
@@ -19,16 +13,14 @@ using System.Threading;
 using Calrebex.BurnCollection;
 using Calrebex.BurnCollection.Event;
 using Calrebex.BurnCollection.Model;
-using Calrebex.Module.LogTool.Emums;
 using Calrebex.Module.LogTool.Models;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using Calrebex.Module.WorkTime;
-using EvriVan.OffLineBurn.BurnCollection;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
+using UpgradeConfigParameterReq = Calrebex.Module.ProtocolServer.WiFiCom.UpgradeConfigParameterReq;
+using BaseRsp = Calrebex.Module.ProtocolServer.WiFiCom.BaseRsp;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Calrebex.Model;
-using EvriVan.OffLineBurn.BurnCollection.Model;
-using Calrebex.Module.CommunicationServer.Base;
 
 namespace EvriVan.ModuleType.WiFi
 {

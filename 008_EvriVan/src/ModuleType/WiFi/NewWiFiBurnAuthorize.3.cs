@@ -1,9 +1,6 @@
 using EvriVan.BLL;
-using EvriVan.BLL.TokenProvider;
 using EvriVan.Help;
-using EvriVan.httpProvider;
 using EvriVan.Model;
-using EvriVan.Model.DataProviderRsp;
 using EvriVan.Model.Enum;
 using EvriVan.Style;
 using System;
@@ -11,32 +8,18 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using VelraLin.Model;
-using static EvriVan.BLL.BurnAuthorize;
 using static EvriVan.Log.LogBurnAuthorizeInfo;
-using TmallGenie.Model.Spvice;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using Calrebex.Module.ProtocolServer.BleCom;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.WiFiCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.WiFiCom.SetCountryCodeReq;
 using Calrebex.Module.LogTool.Models;
-using EvriVan.Style.MessageBoxEx;
 using Newtonsoft.Json;
-using EvriVan.UserService;
 using EvriVan.Log;
-using VelraLin.DataStructure;
 using System.Windows;
-using EvriVan.Class.ArdujoDevice;
-using EvriVan.Function.Bind;
-using NewTmallGenie.Spvice;
-using EvriVan.Help.PrintModule;
-using EvriVan.Model.PrintModel;
-using PortBind;
 using VelraLin;
 using System.Linq.Expressions;
-using EvriVan.Model.Enum.WiFi;
-using EvriVan.Model.DataProviderReq.Request.Mgt;
-using EvriVan.Model.DataProviderRsp.TVP.APP_Unified;
-using EvriVan.BLL.Stream;
-using System.Data.SQLite;
 
 namespace EvriVan.ModuleType.WiFi
 {
@@ -49,7 +32,7 @@ namespace EvriVan.ModuleType.WiFi
     /// shows how far the pass got. Some token-mode and optional branches only time the step and
     /// update the display, without adding a record.
     /// </summary>
-    public class NewWiFiBurnAuthorize : BurnAuthorize
+    public partial class NewWiFiBurnAuthorize : BurnAuthorize
     {
         /// <summary>
         /// ErrorMsg is set on many failure paths but not on all of them. Some paths return false

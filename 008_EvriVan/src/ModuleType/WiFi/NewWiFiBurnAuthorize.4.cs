@@ -1,72 +1,29 @@
-using Automatic_Transfer_Board;
+using Automatic_transfer_board;
 using System;
-using Calrebex.BurnCollection.Protocol;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using EvriVan.Exceptions;
 using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.BLL;
 using System.Collections.Generic;
 using System.Linq;
 using Calrebex.Module.ProtocolServer.BleCom;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.WiFiCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.WiFiCom.SetCountryCodeReq;
 using EvriVan.Help;
 using System.Windows;
-using Calrebex.Module.LogTool;
 using EvriVan.ModuleType.WiFi.Model;
 using EvriVan.Help.ToolingBoard;
 using System.Threading;
 using System.Drawing;
-using EvriVan.Help.Authorize;
 
 namespace EvriVan.ModuleType.WiFi
 {
     /// <summary>
     /// WiFi模块的授权流程，此类用于WiFi模块的授权
     /// </summary>
-    public class NewWiFiBurnAuthorize : BurnAuthorize
+    public partial class NewWiFiBurnAuthorize : BurnAuthorize
     {
-        public override SettingModel _setModel { get ; set ; }
-        /// <summary>
-        /// 用于存储Sn
-        /// </summary>
-        public override string Sn { get; set; }
-
-        /// <summary>
-        /// 工单信息
-        /// </summary>
-        EvriVan.Model.WorkOrderInfoModel WorkOrderInfo;
-
-        /// <summary>
-        /// 授权日志
-        /// </summary>
-        private readonly LogBurnAuthorizeInfo logInfo;
-        /// <summary>
-        /// Token信息
-        /// </summary>
-        TokenInfoModel tokenInfo;
-
-        /// <summary>
-        /// WiFi模块通信对象
-        /// </summary>
-        WiFiComServer wiFiComServer;
-
-        /// <summary>
-        /// 用于获取stationinfo
-        /// </summary>
-        public override StationInfo CurStationInfo { get; set; }
-
-        /// <summary>
-        /// 设置文本信息，在UI上打印Log
-        /// </summary>
-        private Action<string, double, Color> setContent;
-
-        /// <summary>
-        /// WIfi授权
-        /// </summary>
-        public WiFiAuthorizeBLL wiFiAuthorizeBll;
-        private NodeResetModelRsp nodeResetModelRsp;
-        public testResultData testResult;
-        public TestRecordChild record { get; set; }
         /// <summary>
         /// 执行第二次授权
         /// </summary>

@@ -10,35 +10,8 @@ using EvriVan.BLL;
 
 namespace EvriVan.ModuleType.WiFi
 {
-    public class NewWiFiBurnAuthorize : BurnAuthorize
+    public partial class NewWiFiBurnAuthorize : BurnAuthorize
     {
-        /// <summary>
-        /// 工单信息
-        /// </summary>
-        WorkOrderInfoModel WorkOrderInfo;
-        /// <summary>
-        /// 授权日志
-        /// </summary>
-        private readonly LogBurnAuthorizeInfo logInfo;
-        /// <summary>
-        /// 回调委托
-        /// </summary>
-        Action<string, double, Color> setContent;
-        /// <summary>
-        /// 授权逻辑类
-        /// </summary>
-        public WiFiAuthorizeBLL wiFiAuthorizeBll;
-        /// <summary>
-        /// 复位节点数据返回模型
-        /// </summary>
-        NodeResetModelRsp nodeResetModelRsp;
-        public testResultData testResult;
-        public override string Sn { get; set; }
-        public override string Id { get; set; }
-        public override IProductionTestLogAtopServiceModle testLog { get; set; }
-        public TestRecordChild record { get; set; }
-
-        public override StationInfo CurStationInfo { get; set; }
 
         /// <summary>
         /// Commits the station status for this unit; returns true only when the cloud accepts it.
@@ -56,7 +29,7 @@ namespace EvriVan.ModuleType.WiFi
 
             // A null response means no reply reached the station; a non-null one with success
             // false is a rejection by the cloud. The two are reported with different messages.
-            StationStatusCommitRsp RquestData = JalveVio.CallRemoteInterface<object, StationStatusCommitRsp>(jsonStr, "s.pt.dev.production.station.status.commit");
+            StationStatusCommitRsp RquestData = CalrebexCloudHelp.CallRemoteInterface<object, StationStatusCommitRsp>(jsonStr, "s.pt.dev.production.station.status.commit");
             if (RquestData == null)
             {
                 logInfo.Message = "工位更新失败:云端返回null";
@@ -110,7 +83,7 @@ namespace EvriVan.ModuleType.WiFi
             {
                 testLog.testResultData = Newtonsoft.Json.JsonConvert.SerializeObject(record);
             }
-            testlogRsp RquestData = JalveVio.CallRemoteInterface<IProductionTestLogAtopServiceModle, testlogRsp>(testLog, "s.pt.production.log.test.add", "3.0"); ;
+            testlogRsp RquestData = CalrebexCloudHelp.CallRemoteInterface<IProductionTestLogAtopServiceModle, testlogRsp>(testLog, "s.pt.production.log.test.add", "3.0"); ;
             // bizType is cleared after every upload, so a later call serializes the record again
             // unless the caller sets "itest" anew.
             testLog.bizType = "";

@@ -1,18 +1,18 @@
 using System;
 using System.Linq;
 using EvriVan.BLL;
-using EvriVan.Core;
 using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.Style;
 using EvriVan.UC;
 using Calrebex.BurnCollection.Event;
-using Calrebex.Core.Log;
 using Calrebex.Module.LogTool.Models;
 using Calrebex.Module.ProtocolServer.BleCom;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.WiFiCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.WiFiCom.SetCountryCodeReq;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using EvriVan.Help;
-using Calrebex.BurnModuleType.WiFi;
 using Calrebex.Module.ProtocolServer;
 using System.Diagnostics;
 using System.Threading;
@@ -20,7 +20,7 @@ using System.Windows;
 using System.Windows.Threading;
 namespace EvriVan.ModuleType.WiFi
 {
-    public partial class NewWiFiBurnAuthorize : Calrebex.BurnModuleType.BurnAuthorize
+    public partial class NewWiFiBurnAuthorize : BurnAuthorize
     {
         /// <summary>
         /// Second-pass check of an already programmed module. Each step writes a status message

@@ -15,10 +15,11 @@ using Calrebex.IndependentAuthorize;
 using Calrebex.Module.LogTool.Models;
 using System.Windows.Forms;
 using Calrebex.Module.ProtocolServer.BleCom;
+using EnterTestModeRsp = Calrebex.Module.ProtocolServer.WiFiCom.EnterTestModeRsp;
+using GetMasterFirmwareFingerRsp = Calrebex.Module.ProtocolServer.WiFiCom.GetMasterFirmwareFingerRsp;
+using SetCountryCodeReq = Calrebex.Module.ProtocolServer.WiFiCom.SetCountryCodeReq;
 using EvriVan.Help;
-using mada.ReadBarCode;
 using Calrebex;
-using Calrebex.Module.LogTool;
 
 namespace EvriVan.ModuleType.WiFi
 {

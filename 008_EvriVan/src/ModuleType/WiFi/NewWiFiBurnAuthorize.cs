@@ -4,9 +4,7 @@ using EvriVan.BLL;
 using EvriVan.Common;
 using EvriVan.Help;
 using EvriVan.Log;
-using EvriVan.Log.RF_Random;
 using EvriVan.Model;
-using EvriVan.Resource.Language;
 using EvriVan.Style;
 using EvriVan.UC;
 using System;
@@ -20,7 +18,7 @@ using Calrebex.Module.ProtocolServer.WiFiCom;
 
 namespace EvriVan.ModuleType.WiFi
 {
-    public class NewWiFiBurnAuthorize : BurnAuthorize
+    public partial class NewWiFiBurnAuthorize : BurnAuthorize
     {
         WorkOrderInfoModel WorkOrderInfo;
         readonly LogBurnAuthorizeInfo logInfo;
@@ -152,7 +150,7 @@ namespace EvriVan.ModuleType.WiFi
                 dynamic sendData = new ExpandoObject();
                 sendData.sn = Sn;
                 sendData.nodeCode = CurStationInfo.Code;
-                CheckkStationRsp CheckkStationRsp = JalveVio.CallRemoteInterface<object, CheckkStationRsp>(sendData, "s.pt.dev.check.node.isPassed", "2.0");
+                CheckkStationRsp CheckkStationRsp = CalrebexCloudHelp.CallRemoteInterface<object, CheckkStationRsp>(sendData, "s.pt.dev.check.node.isPassed", "2.0");
                 if (CheckkStationRsp == null)
                 {
                     logInfo.Message = Function.GetThemeDictionarytostring("Lang_PleaseCheckTheNetwork");
@@ -201,7 +199,7 @@ namespace EvriVan.ModuleType.WiFi
 
             };
             //检查模组是否过站
-            logTestCloudRsp = JalveVio.GetLogTest(GetLogTestCloudReq);
+            logTestCloudRsp = CalrebexCloudHelp.GetLogTest(GetLogTestCloudReq);
             #endregion
 
             //重置工位
@@ -211,7 +209,7 @@ namespace EvriVan.ModuleType.WiFi
             reqData.orderCode = WorkOrderInfo.result.OrderCode;
             // Only a successful station reset makes CheckSn return true; a null reply is treated
             // as a network failure.
-            nodeResetModelRsp = JalveVio.CallRemoteInterface<object, NodeResetModelRsp>(reqData, "s.pt.dev.production.station.reset");
+            nodeResetModelRsp = CalrebexCloudHelp.CallRemoteInterface<object, NodeResetModelRsp>(reqData, "s.pt.dev.production.station.reset");
             if (nodeResetModelRsp == null)
             {
                 logInfo.Message = "工位重置" + Function.GetThemeDictionarytostring("Lang_PleaseCheckTheNetwork");

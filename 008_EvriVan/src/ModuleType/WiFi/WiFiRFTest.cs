@@ -1,10 +1,8 @@
-using EvriVan.General.Service;
 using EvriVan.Help;
 using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.Model.BKRFTest;
 using EvriVan.Style;
-using EvriVan.WindowMain;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

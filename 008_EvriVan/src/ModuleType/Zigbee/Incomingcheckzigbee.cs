@@ -234,7 +234,7 @@ namespace EvriVan.ModuleType.Zigbee
         #endregion getsignal
 
         #region zigbee IMEI 检测
-        [Model.Attribute.IncomingChcek("IMEI检测", "IMEICheck")]
+        [EvriVan.Model.Attribute.IncomingChcek("IMEI检测", "IMEICheck")]
         public override bool GetIMEI(Action<string, bool> a)
         {
             a("不需要检测IMEI", true);

@@ -4,10 +4,7 @@ using System.Drawing;
 using System.Dynamic;
 using System.Linq;
 using System.Threading;
-using Calrebex.BurnCollection.Enum;
-using Calrebex.Module.LogTool.Enums;
 using Calrebex.Module.LogTool.Models;
-using MahApps;
 using EvriVan.BLL;
 using EvriVan.Help;
 using EvriVan.Help.ToolingBoard;
@@ -17,21 +14,14 @@ using EvriVan.UC;
 using Calrebex.BurnCollection;
 using EvriVan.Common;
 using EvriVan.Style;
-using Panuon.UI.Silver;
 using System.Windows;
 using System.Windows.Threading;
 using Automatic_transfer_board;
-using static EvriVan.Law.Resources;
-using EvriVan.Model.Bussiness;
 using Newtonsoft.Json;
 using Calrebex.IndependentAuthorize;
 using Calrebex.IndependentAuthorize.Event;
-using Calrebex.IndependentAuthorize.Model;
-using MaterialDesignThemes.Wpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Ioc;
-using EvriVan.Log.Database;
-using MaterialDesignThemes.Wpf.Transitions;
 
 namespace EvriVan.ModuleType.Zigbee
 {
@@ -144,7 +134,7 @@ namespace EvriVan.ModuleType.Zigbee
                 dynamic param = new ExpandoObject();
                 param.sn = Sn;
                 param.nodeCode = CurStationInfo.Code;
-                CheckkStationRsp result = CalrebexCloudHelp.CallRemoteInterface<dynamic, CheckkStationRsp>(param, "s.pt.s.pt.dev.check.node.isPassed", "2.0");
+                CheckkStationRsp result = CalrebexCloudHelp.CallRemoteInterface<dynamic, CheckkStationRsp>(param, "s.pt.dev.check.node.isPassed", "2.0");
                 if (result == null)
                 {
                     logInfo.Message = Function.GetThemeDictionarytostring("Lang_PleaseCheckTheNetwork");
@@ -280,7 +270,7 @@ namespace EvriVan.ModuleType.Zigbee
                 bool flag;
                 // EvkSwire and any unrecognized BleBurnWay both go through the bat script. Only
                 // EvkMonitor uses the TlUsb2_11 tool, with BleID and 30.
-                if (tokenInfo.BleBurnWay == SettingModel.bleBurn.EvkSwire)
+                if (tokenInfo.BleBurnWay == SettingModel.bleBurn.tcdb)
                 {
                     flag = TLSR_download(); //这是Evksiwer烧录配置
                 }
@@ -291,9 +281,11 @@ namespace EvriVan.ModuleType.Zigbee
                     Function.ResetModel<ZigbeeComServer>(zigbeeComServer);
                     string ErrorMsg = string.Empty;
                     setContent(Function.GetThemeDictionarytostring("Lang_Burning"), 0.2, BackgroundColor.DarkOrangeColor);
-                    var downloadord = new TlUsb2_11();
-                    // ErrorMsg is filled in by the tool and shown only when flashing fails.
-                    flag = downloadord.Test(ref ErrorMsg, BleID, 30);
+                    var downloadord = new Calrebex.BurnCollection.Core.TlUsb2_11();
+                    int errCode = 0;
+                    // ErrorMsg is the text of the tool's error code and shown only when flashing fails.
+                    flag = downloadord.Test(p => { }, ref errCode, BleID, 30);
+                    ErrorMsg = Calrebex.BurnCollection.Conf.InfoCodeDescription.GetCurrentInfoCodeDesc(errCode);
                     if (!flag)
                     {
 
@@ -2940,6 +2932,13 @@ namespace EvriVan.ModuleType.Zigbee
             }
             #endregion
             return result;
+        }
+            /// <summary>
+        /// 拼板烧录：Zigbee模组按芯片烧录（同Do_download）
+        /// </summary>
+        public override bool PanelBurn()
+        {
+            return Do_download();
         }
     }
 }

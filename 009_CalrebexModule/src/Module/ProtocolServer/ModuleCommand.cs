@@ -41,6 +41,16 @@ namespace Calrebex.Module.ProtocolServer
         public const byte StartSubcontract = 0x44;          //BLE分包启动
         public const byte EndSubcontract = 0x45;            //BLE分包结束
         public const byte GetDeviceId = 0x46;               //BLE读设备ID
+        public const byte UpgradeConfigParameter = 0x0E;    //升级参数（波特率、CRC32、大小；005 同码）
+        public const byte StartupUpgrade = 0x0F;            //开始升级（005 同码）
+        public const byte Upgrade = 0x10;                   //升级数据包（005 同码）
+        public const byte EndUpgrade = 0x11;                //结束升级（005 同码）
+        public const byte SelectEncryptChipApp = 0x15;      //选择加密芯片应用（004 同码）
+        public const byte EncryptChipInit = 0x16;           //加密芯片初始化（004 同码）
+        public const byte EncryptChipDownLinkAuth = 0x17;   //加密芯片下行认证（004 同码）
+        public const byte SwitchFirmware = 0x47;            //切换到射频产测固件
+        public const byte GetFFSAuthState = 0x48;           //读FFS授权标识
+        public const byte GetHomeKitAuthState = 0x49;       //读HomeKit授权标识
         public const byte Extended = 0xF0;                  //扩展帧：协议类型 + 2字节子指令（004）
         public static readonly byte[] FFSStart = { 0x0C, 0x04 };  //FFS写入开始（长度）
         public static readonly byte[] FFSData = { 0x0C, 0x05 };   //FFS数据包（008 WiFiAuthorizeBLL.3）

@@ -12,7 +12,7 @@ namespace Calrebex.Module.ProtocolServer.BleCom
     /// BLE 模组产测协议（指令码见 ModuleCommand；帧头由调用方设置，如 Header[0] = 0x66）。
     /// 每个方法发送指令帧并解析应答：在重试次数内没有应答返回 false，否则返回 true，模组的判定在应答的 Ret 中。
     /// </summary>
-    public class BleComServer : ComServerBase
+    public partial class BleComServer : ComServerBase
     {
         public virtual bool SwitchTestMode(out EnterTestModeRsp rsp, int receiveRetryTimes = 2, int retryInterval = 40)
         {

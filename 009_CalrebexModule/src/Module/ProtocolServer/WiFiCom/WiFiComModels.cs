@@ -136,6 +136,18 @@ namespace Calrebex.Module.ProtocolServer.WiFiCom
 
         [JsonProperty(PropertyName = "mac")]
         public string Mac { get; set; }
+
+        [JsonProperty(PropertyName = "imei")]
+        public string Imei { get; set; }
+
+        [JsonProperty(PropertyName = "prod_test")]
+        public bool ProdTest { get; set; }
+
+        [JsonProperty(PropertyName = "firm_name")]
+        public string FirmName { get; set; }
+
+        [JsonProperty(PropertyName = "firm_ver")]
+        public string FirmVer { get; set; }
     }
 
     public class SetCountryCodeReq

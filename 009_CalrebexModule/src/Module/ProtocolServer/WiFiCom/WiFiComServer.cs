@@ -9,7 +9,7 @@ namespace Calrebex.Module.ProtocolServer.WiFiCom
     /// WiFi/NB 模组产测协议（指令码见 ModuleCommand）。
     /// 每个方法发送指令帧并解析应答：在重试次数内没有应答返回 false，否则返回 true，模组的判定在应答的 Ret 中。
     /// </summary>
-    public class WiFiComServer : ComServerBase
+    public partial class WiFiComServer : ComServerBase
     {
         #region 进入产测/固件信息
 

@@ -1,0 +1,17 @@
+using EvriVan.Log;
+using EvriVan.Model;
+
+namespace EvriVan.Help
+{
+    /// <summary>
+    /// 模组流程用到的云端接口（产测日志查询、按工单装箱）
+    /// </summary>
+    public static partial class CalrebexCloudHelp
+    {
+        public static GetLogTestCloudRsp GetLogTest(GetLogTestCloudReq req)
+            => CallRemoteInterface<GetLogTestCloudReq, GetLogTestCloudRsp>(req, "s.pt.production.log.test.get");
+
+        public static PackNumInfoRsp Packing(NewPackModel req)
+            => CallRemoteInterface<NewPackModel, PackNumInfoRsp>(req, "s.pt.production.package.pack");
+    }
+}
