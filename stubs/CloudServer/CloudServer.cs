@@ -50,6 +50,7 @@ namespace CloudStub
             new[] { "SOFTWARE_NOT_EXIST", "软件不存在", "Unknown software" },
             new[] { "FIRMWARE_NOT_EXIST", "固件不存在", "Unknown firmware" },
             new[] { "ERROR_CODE_NOT_EXIST", "错误码不存在", "Unknown error code" },
+            new[] { "SN_ALREADY_PACKED", "SN已装箱", "The SN is already packed" },
         };
 
         readonly object m_lock = new object();
@@ -64,6 +65,8 @@ namespace CloudStub
         readonly Dictionary<string, JObject> m_stations = new Dictionary<string, JObject>();
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
+        readonly List<JObject> m_testLogs = new List<JObject>();
+        readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
         readonly byte[] m_secret = RandomNumberGenerator.GetBytes(32);
         long m_nextMac = 0x02CB00000000 + RandomNumberGenerator.GetInt32(0x10000) * 0x10000L;
         WebApplication m_app;
@@ -281,6 +284,27 @@ namespace CloudStub
                     if (!m_flashSizes.ContainsKey((string)d["fingerprint"] ?? ""))
                         throw new Refused("FIRMWARE_NOT_EXIST");
                     return m_flashSizes[(string)d["fingerprint"]];
+                // 008's module flows: passed-station query, production test log (add, query), packing by work order
+                case "s.pt.dev.check.node.isPassed":
+                    return m_stations.Any(st => st.Key.StartsWith(d["sn"] + "|") && st.Key.EndsWith("|" + d["nodeCode"]) && (int)st.Value["status"] == 1);
+                case "s.pt.production.log.test.add":
+                    m_testLogs.Add(d);
+                    return null;
+                case "s.pt.production.log.test.get":
+                    return new JArray(m_testLogs.Where(l => (string)l["sn"] == (string)d["sn"] && (string)l["orderCode"] == (string)d["orderCode"]
+                        && (string)l["nodeCode"] == (string)d["nodeCode"] && (string)l["bizType"] == (string)d["bizType"]));
+                case "s.pt.production.package.pack":
+                    {
+                        StationKey(d);
+                        string order = (string)d["orderCode"], sn = (string)d["sn"];
+                        if (m_packages.Any(p => p.Key.StartsWith(order + "|") && p.Value.Contains(sn)))
+                            throw new Refused("SN_ALREADY_PACKED");
+                        string key = order + "|" + d["packageCode"];
+                        if (!m_packages.ContainsKey(key))
+                            m_packages[key] = new List<string>();
+                        m_packages[key].Add(sn);
+                        return new JObject { ["thisPackNum"] = m_packages[key].Count, ["allPackNum"] = m_packages.Where(p => p.Key.StartsWith(order + "|")).Sum(p => p.Value.Count) };
+                    }
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;

@@ -3,7 +3,8 @@
 // beyond those WiFiModule and BleModule answer. The module keeps what is written (country codes, Ckey,
 // key/value config, config file, FFS data, HomeKit data) and reads it back; GPIO groups, RSSI and the
 // firmware fingerprint come from its settings. Files arrive in chunks and are kept only when the CRC32
-// and length announced by the tool match what came in.
+// and length announced by the tool match what came in. A WiFi module also takes a serial upgrade of its
+// image, switches to its RF production-test firmware and reports whether FFS and HomeKit data are kept.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -211,6 +212,14 @@ namespace Stubs.Modules
         /// <summary>Test-mode flags bit4 and bit5.</summary>
         public bool NewGpio { get; set; }
         public bool CountryCodeV2 { get; set; }
+        /// <summary>Packet size (KB) the module asks for when the upgrade starts; null leaves the tool's default.</summary>
+        public int? UpgradePackSize { get; set; }
+        /// <summary>Application image as last upgraded over serial (kept only when size and CRC32 match).</summary>
+        public byte[] Image { get; private set; }
+        /// <summary>True once switched to the RF production-test firmware.</summary>
+        public bool RfFirmware { get; private set; }
+        readonly List<byte> upgrade = new List<byte>();
+        int upgradeSize = -1, upgradeCrc;
 
         protected override byte[] Answer(byte cmd, byte[] data)
         {
@@ -234,6 +243,35 @@ namespace Stubs.Modules
                     return Test.CountryV2;
                 case 0xF0:
                     return Test.Extended(data) ?? base.Answer(cmd, data);
+                // serial upgrade: parameters (size, CRC32), start, packets, end (checks what came in)
+                case 0x0E:
+                    {
+                        JObject req = Json(data);
+                        upgradeSize = (int)req["size"];
+                        upgradeCrc = (int)req["crc32"];
+                        upgrade.Clear();
+                        return Encoding.UTF8.GetBytes(new JObject { ["ret"] = true }.ToString());
+                    }
+                case 0x0F:
+                    return Encoding.UTF8.GetBytes(new JObject { ["ret"] = upgradeSize >= 0, ["packSize"] = UpgradePackSize }.ToString());
+                case 0x10:
+                    upgrade.AddRange(data);
+                    return Encoding.UTF8.GetBytes(new JObject { ["ret"] = upgradeSize >= 0 && upgrade.Count <= upgradeSize }.ToString());
+                case 0x11:
+                    {
+                        byte[] image = upgrade.ToArray();
+                        bool ok = upgradeSize == image.Length && (int)Crc32(image) == upgradeCrc;
+                        if (ok && !FlashFaulty) Image = image;
+                        upgradeSize = -1;
+                        return Encoding.UTF8.GetBytes(new JObject { ["ret"] = ok }.ToString());
+                    }
+                case 0x47:
+                    RfFirmware = true;
+                    return Encoding.UTF8.GetBytes(new JObject { ["ret"] = true }.ToString());
+                case 0x48:
+                    return Encoding.UTF8.GetBytes(new JObject { ["ret"] = Test.Ffs != null }.ToString());
+                case 0x49:
+                    return Encoding.UTF8.GetBytes(new JObject { ["ret"] = Test.Homekit != null }.ToString());
             }
             return Test.Answer(cmd, data) ?? base.Answer(cmd, data);
         }

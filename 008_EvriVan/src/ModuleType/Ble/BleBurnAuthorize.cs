@@ -1908,6 +1908,8 @@ namespace EvriVan.ModuleType.Ble
             // Id is expected to be "SN" followed by digits. For example, "SN3" becomes channel 3.
             // Any other characters make int.Parse throw.
             record.WaysID = int.Parse(Id.Replace("SN", ""));
+            // 本地记录库（数据分析读取）
+            TestRecordContainer.Add(record);
             testLog.failureCode = babll?.ErrorCode;
             testLog.testResult = (int)enumStation;
             testResult.ErrorCode = testLog.failureCode;
@@ -2358,14 +2360,11 @@ namespace EvriVan.ModuleType.Ble
             }
             #endregion
             // The access key written in standard plate making is Id followed by a run of 'A'. For
-            // example, Id "SN2" yields "SN2AAAA…", and the first three characters are compared
-            // with Id. This prefix test can only match an Id that is exactly three characters
-            // long. A key of four characters or fewer must equal Id as a whole.
+            // example, Id "SN2" yields "SN2AAAA…", and the key must begin with Id. A key of four
+            // characters or fewer must equal Id as a whole.
             if (configInfo.Auzkey.Length >4)
             {
-                // Substring(0,3) needs at least three characters, which the length check above
-                // guarantees.
-                return configInfo.Auzkey.Substring(0,3) == Id;
+                return configInfo.Auzkey.StartsWith(Id);
             }
             else
             {

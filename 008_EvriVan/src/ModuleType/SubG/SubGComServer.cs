@@ -336,7 +336,7 @@ namespace EvriVan.ModuleType.SubG
         /// <returns></returns>
         public virtual bool TestColorLight(ColorLightTestReq req, out BaseRsp rsp, int receiveRetryTimes = 3, int retryInterval = 1000)
         {
-            return SendData<byte, BaseRsp>(0x0d, Convert.ToByte(req), out rsp, receiveRetryTimes, retryInterval);
+            return SendData<byte, BaseRsp>(0x0d, Convert.ToByte(req.ColorLightType), out rsp, receiveRetryTimes, retryInterval);
         }
         /// <summary>电机测试
         /// 0x0e

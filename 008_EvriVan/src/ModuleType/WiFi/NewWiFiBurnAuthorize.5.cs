@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight.Messaging;
 using System.Runtime.CompilerServices;
 using EvriVan.Model;
 using EvriVan.BLL;
+using Calrebex.Module.LogTool.Models;
 
 namespace EvriVan.ModuleType.WiFi
 {
@@ -74,6 +75,8 @@ namespace EvriVan.ModuleType.WiFi
             // Id is expected to be "SN" followed by digits; int.Parse throws on anything else,
             // including null or an empty remainder.
             record.WaysID = int.Parse(Id.Replace("SN", ""));
+            // 本地记录库（数据分析读取）
+            TestRecordContainer.Add(record);
             testLog.failureCode = wiFiAuthorizeBll.ErrorCode;
             testLog.testResult = (int)enumStation;
             testResult.ErrorCode = testLog.failureCode;

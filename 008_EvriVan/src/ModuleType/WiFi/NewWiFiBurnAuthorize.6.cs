@@ -530,7 +530,7 @@ namespace EvriVan.ModuleType.WiFi
             //比较是否一样
             if (configInfoReqAndRsp.Auzkey.Length > 4)
             {
-                return configInfoReqAndRsp.Auzkey.Substring(0, 3) == this.Id;
+                return configInfoReqAndRsp.Auzkey.StartsWith(this.Id);
             }
             else
             {

@@ -1956,6 +1956,8 @@ namespace EvriVan.ModuleType.Zigbee
             record.WorkOrder = WorkOrderInfo.result.OrderCode;
             record.Sn = Sn;
             record.WaysID = int.Parse(Id.Replace("SN", ""));
+            // 本地记录库（数据分析读取）
+            TestRecordContainer.Add(record);
             testLog.failureCode = zigBeeAuthorizeBll?.ErrorCode;
             testLog.testResult = (int)enumStation;
             testLog.testResultData = JsonConvert.SerializeObject(record);

@@ -411,8 +411,7 @@ namespace EvriVan.ModuleType.Zigbee
         /// <returns></returns>
         public virtual bool TestColorLight(ColorLightTestReq req, out BaseRsp rsp, int receiveRetryTimes = 3, int retryInterval = 1000)
         {
-            // Converts the whole request object, so ColorLightTestReq must be convertible to byte.
-            return SendData(0x0D, Convert.ToByte(req), out rsp, receiveRetryTimes, retryInterval);
+            return SendData(0x0D, Convert.ToByte(req.ColorLightType), out rsp, receiveRetryTimes, retryInterval);
         }
         /// <summary>
         /// 电机测试
