@@ -51,6 +51,7 @@ namespace CloudStub
             new[] { "FIRMWARE_NOT_EXIST", "固件不存在", "Unknown firmware" },
             new[] { "ERROR_CODE_NOT_EXIST", "错误码不存在", "Unknown error code" },
             new[] { "SN_ALREADY_PACKED", "SN已装箱", "The SN is already packed" },
+            new[] { "REPLACEMENT_NOT_EXIST", "没有该SN的替换记录", "No replacement record for the SN" },
         };
 
         readonly object m_lock = new object();
@@ -66,6 +67,7 @@ namespace CloudStub
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
         readonly List<JObject> m_testLogs = new List<JObject>();
+        readonly Dictionary<string, JObject> m_replacements = new Dictionary<string, JObject>();
         readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
         readonly byte[] m_secret = RandomNumberGenerator.GetBytes(32);
         long m_nextMac = 0x02CB00000000 + RandomNumberGenerator.GetInt32(0x10000) * 0x10000L;
@@ -260,6 +262,20 @@ namespace CloudStub
                             throw new Refused("AUTH_NOT_VALIDATED");
                         return new JObject { ["amount"] = token["amount"], ["successAmount"] = token["usedAmount"] };
                     }
+                case "s.pt.dev.validate":
+                    {
+                        // the older validation of a key from s.pt.dev.auth: the module's key and id; result is the used amount
+                        JObject token = Token((string)d["tokenId"]);
+                        AuthRecord a = m_auths.FirstOrDefault(x => x.TokenId == (string)token["id"] && x.AccessKey == (string)d["accessKey"] && string.Equals(x.Uuid, (string)d["id"], StringComparison.OrdinalIgnoreCase));
+                        if (a == null)
+                            throw new Refused("AUTH_NOT_ISSUED");
+                        if (!a.Validated)
+                        {
+                            a.Validated = true;
+                            token["usedAmount"] = (int)token["usedAmount"] + 1;
+                        }
+                        return token["usedAmount"];
+                    }
                 case "s.pt.dev.secret.key.check":
                     {
                         AuthRecord a = m_auths.LastOrDefault(x => string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
@@ -304,6 +320,40 @@ namespace CloudStub
                             m_packages[key] = new List<string>();
                         m_packages[key].Add(sn);
                         return new JObject { ["thisPackNum"] = m_packages[key].Count, ["allPackNum"] = m_packages.Where(p => p.Key.StartsWith(order + "|")).Sum(p => p.Value.Count) };
+                    }
+                // replacement of a module under an SN: record (get, add), check of the new module's issued key, SN by uuid
+                case "s.pt.dev.replacement.sn.get":
+                    Token((string)d["tokenId"]);
+                    return m_replacements.TryGetValue(d["tokenId"] + "|" + d["sn"], out JObject found) ? found.DeepClone() : null;
+                case "s.pt.dev.replacement.sn.add":
+                    {
+                        Token((string)d["tokenId"]);
+                        AuthRecord original = m_auths.LastOrDefault(x => x.Sn == (string)d["sn"]);
+                        m_replacements[d["tokenId"] + "|" + d["sn"]] = new JObject
+                        {
+                            ["sn"] = d["sn"], ["tokenId"] = d["tokenId"], ["originalTokenId"] = original?.TokenId, ["originalUuid"] = original?.Uuid, ["uuid"] = null, ["status"] = 0,
+                        };
+                        return null;
+                    }
+                case "s.pt.dev.replacement.check":
+                    {
+                        JObject record;
+                        if (!m_replacements.TryGetValue(d["tokenId"] + "|" + d["sn"], out record))
+                            throw new Refused("REPLACEMENT_NOT_EXIST");
+                        AuthRecord a = m_auths.FirstOrDefault(x => x.Validated && x.AccessKey == (string)d["authKey"] && x.Mac == Mac((string)d["mac"])
+                            && string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
+                        if (a == null)
+                            throw new Refused("AUTH_NOT_ISSUED");
+                        record["uuid"] = a.Uuid;
+                        record["status"] = 1;
+                        return null;
+                    }
+                case "s.pt.dev.sn.uuid.get":
+                    {
+                        AuthRecord a = m_auths.LastOrDefault(x => string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
+                        if (a == null)
+                            throw new Refused("AUTH_NOT_ISSUED");
+                        return new JObject { ["sn"] = a.Sn, ["mac"] = a.Mac, ["uuid"] = a.Uuid, ["authStatus"] = a.Validated ? 1 : 0 };
                     }
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);

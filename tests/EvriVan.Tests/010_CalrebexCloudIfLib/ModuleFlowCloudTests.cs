@@ -43,6 +43,40 @@ namespace EvriVan.Tests.Cloud
         }
 
         [Fact]
+        public void Older_authorization_validates_the_issued_key_and_id_once()
+        {
+            // as WiFiBurnAuthorize: s.pt.dev.auth with the module's id, then s.pt.dev.validate with what the module holds
+            var (_, token) = CloudFixture.AddOrder(amount: 5);
+            var auth = CalrebexCloudIf.Authorize(new AuthReqParas { id = "pdX" + "A1B2C3D4E5F7", mac = "A1B2C3D4E5F7", sn = "SN-V1", tokenId = token, type = "wifi", sftVersion = "1.0" });
+            Assert.True(auth.success, auth.errorMsg);
+            object validate = new { tokenId = token, accessKey = auth.result.accessKey, id = auth.result.id, sn = "SN-V1" };
+            Assert.Equal(1, (int)Call(validate, "s.pt.dev.validate")["result"]);
+            Assert.Equal(1, (int)Call(validate, "s.pt.dev.validate", "2.0")["result"]);
+            Assert.Equal("AUTH_NOT_ISSUED", (string)Call(new { tokenId = token, accessKey = "0000", id = auth.result.id }, "s.pt.dev.validate")["errorCode"]);
+        }
+
+        [Fact]
+        public void Replacement_record_is_checked_against_the_new_modules_issued_key()
+        {
+            // the new module was authorized (and validated) under the token, as the BLL's Register and CloudCheck do
+            var (_, token) = CloudFixture.AddOrder(amount: 5);
+            JObject issued = (JObject)Call(new { tokenId = token, sn = "SN-R2", mac = "" }, "s.pt.dev.production.auth")["result"];
+            Assert.True((bool)Call(new { tokenId = token, accessKey = issued["accessKey"], mac = issued["mac"], uuid = issued["uuid"] }, "s.pt.dev.production.auth.validate")["success"]);
+
+            // as ReplacementInfoCheck: get (none), add, check with what the module holds, get (done); SN by the module's uuid
+            object key = new { tokenId = token, sn = "SN-R1" };
+            Assert.Equal(JTokenType.Null, Call(key, "s.pt.dev.replacement.sn.get")["result"].Type);
+            object check = new { tokenId = token, sn = "SN-R1", uuid = issued["uuid"], mac = issued["mac"], authKey = issued["accessKey"] };
+            Assert.Equal("REPLACEMENT_NOT_EXIST", (string)Call(check, "s.pt.dev.replacement.check")["errorCode"]);
+            Assert.True((bool)Call(key, "s.pt.dev.replacement.sn.add")["success"]);
+            Assert.Equal(0, (int)Call(key, "s.pt.dev.replacement.sn.get")["result"]["status"]);
+            Assert.Equal("AUTH_NOT_ISSUED", (string)Call(new { tokenId = token, sn = "SN-R1", uuid = issued["uuid"], mac = issued["mac"], authKey = "0" }, "s.pt.dev.replacement.check")["errorCode"]);
+            Assert.True((bool)Call(check, "s.pt.dev.replacement.check")["success"]);
+            Assert.Equal(1, (int)Call(key, "s.pt.dev.replacement.sn.get")["result"]["status"]);
+            Assert.Equal("SN-R2", (string)Call(new { uuid = issued["uuid"] }, "s.pt.dev.sn.uuid.get")["result"]["sn"]);
+        }
+
+        [Fact]
         public void Packing_counts_the_package_and_the_order_and_refuses_a_repacked_sn()
         {
             var (order, _) = CloudFixture.AddOrder();
