@@ -52,6 +52,7 @@ namespace CloudStub
             new[] { "ERROR_CODE_NOT_EXIST", "错误码不存在", "Unknown error code" },
             new[] { "SN_ALREADY_PACKED", "SN已装箱", "The SN is already packed" },
             new[] { "REPLACEMENT_NOT_EXIST", "没有该SN的替换记录", "No replacement record for the SN" },
+            new[] { "UNIT_DATA_NOT_EXIST", "没有该SN的生产数据", "No production data for the SN" },
         };
 
         readonly object m_lock = new object();
@@ -68,6 +69,7 @@ namespace CloudStub
         readonly List<JToken> m_authLogs = new List<JToken>();
         readonly List<JObject> m_testLogs = new List<JObject>();
         readonly Dictionary<string, JObject> m_replacements = new Dictionary<string, JObject>();
+        readonly List<JObject> m_units = new List<JObject>();
         readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
         readonly byte[] m_secret = RandomNumberGenerator.GetBytes(32);
         long m_nextMac = 0x02CB00000000 + RandomNumberGenerator.GetInt32(0x10000) * 0x10000L;
@@ -107,7 +109,9 @@ namespace CloudStub
         /// Adds to the store: {users:[{username,password,factoryCode,factoryName}],
         /// tokens:[{id,type,productId,productionId,productionWay,wifiHotspotName,wifiPassword,amount}],
         /// orders:[{orderCode,tokenId,nodeList:[{code,programs}]}], errors:[{code,zh,en}],
-        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}]}.
+        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}],
+        /// units:[{orderCode,tokenId,sn,mac,imei,psk,jdSecretKey, inductive:{channelCode,identificationName,identificationValue,customerProductModel},
+        /// ffs:{pin,certificateFile:name,publicKeyData,privateKeyData,yubiKeyPublicKeyData}, homekit:{accessoryName,...,auuid,atoken,...}}]}.
         /// </summary>
         public void Seed(JObject seed)
         {
@@ -121,6 +125,7 @@ namespace CloudStub
                     m_files[(string)f["name"]] = f["base64"] != null ? Convert.FromBase64String((string)f["base64"]) : Encoding.UTF8.GetBytes((string)f["text"]);
                 foreach (JObject s in Items(seed, "softwares")) m_softwares[(string)s["name"]] = s;
                 foreach (JObject f in Items(seed, "firmwares")) m_flashSizes[(string)f["fingerprint"]] = (string)f["flashSize"];
+                foreach (JObject u in Items(seed, "units")) m_units.Add(u);
             }
         }
 
@@ -355,6 +360,49 @@ namespace CloudStub
                             throw new Refused("AUTH_NOT_ISSUED");
                         return new JObject { ["sn"] = a.Sn, ["mac"] = a.Mac, ["uuid"] = a.Uuid, ["authStatus"] = a.Validated ? 1 : 0 };
                     }
+                // per-SN production data the cloud holds for an order (seeded units)
+                case "s.pt.production.sn.query":
+                    {
+                        var datas = new JArray(m_units.Where(u => (string)u["orderCode"] == (string)d["orderCode"] && (string)u["tokenId"] == (string)d["tokenId"]
+                            && (string)u[(string)d["keyType"] ?? "sn"] == (string)d["key"]).Skip((int?)d["offset"] ?? 0).Take((int?)d["limit"] ?? 50)
+                            .Select(u => new JObject { ["code"] = u["sn"], ["sn"] = u["sn"], ["mac"] = u["mac"], ["tokenId"] = u["tokenId"], ["printed"] = "Y",
+                                ["imei"] = u["imei"], ["psk"] = u["psk"], ["jdSecretKey"] = u["jdSecretKey"] }));
+                        return new JObject { ["totalCount"] = datas.Count, ["datas"] = datas };
+                    }
+                case "s.pt.production.info.detail.get":
+                    {
+                        JObject u = Unit(x => (string)x[((string)d["type"] ?? "SN").ToLowerInvariant()] == (string)d["value"]);
+                        return new JObject { ["sn"] = u["sn"], ["orderCode"] = u["orderCode"], ["tokenId"] = u["tokenId"], ["mac"] = u["mac"], ["attributes"] = new JObject { ["PSK"] = u["psk"], ["IMEI"] = u["imei"] } };
+                    }
+                case "s.pt.dev.inductive.info.get":
+                    {
+                        JObject u = Unit(x => (string)x["orderCode"] == (string)d["orderCode"] && (string)x["sn"] == (string)d["sn"] && x["inductive"] != null);
+                        JObject r = (JObject)u["inductive"].DeepClone();
+                        r["sn"] = u["sn"];
+                        return r;
+                    }
+                case "s.pt.dev.ffs.get":
+                    {
+                        JObject u = Unit(x => (string)x["orderCode"] == (string)d["orderCode"] && (string)x["sn"] == (string)d["sn"] && x["ffs"] != null);
+                        JObject r = (JObject)u["ffs"].DeepClone();
+                        string name = (string)r["certificateFile"];
+                        byte[] file = m_files[name];
+                        r["orderCode"] = u["orderCode"];
+                        r["sn"] = u["sn"];
+                        r["certificateFile"] = new JObject { ["fullUrl"] = Url + "files/" + Uri.EscapeDataString(name), ["md5"] = Convert.ToHexString(MD5.HashData(file)).ToLowerInvariant(), ["size"] = file.Length };
+                        return r;
+                    }
+                case "s.pt.dev.homekit.get":
+                    return Unit(x => (string)x["sn"] == (string)d["sn"] && x["homekit"] != null)["homekit"].DeepClone();
+                case "s.pt.dev.homekit.atoken":
+                    {
+                        // the module holds the HomeKit data issued for its SN: the cloud records the write
+                        JObject homekit = (JObject)Unit(x => (string)x["sn"] == (string)d["sn"] && x["homekit"] != null)["homekit"];
+                        if ((string)homekit["auuid"] != (string)d["auuid"])
+                            throw new Refused("UNIT_DATA_NOT_EXIST");
+                        homekit["written"] = true;
+                        return true;
+                    }
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;
@@ -378,6 +426,14 @@ namespace CloudStub
                 default:
                     throw new Refused("API_NOT_EXIST");
             }
+        }
+
+        JObject Unit(Func<JObject, bool> match)
+        {
+            JObject u = m_units.LastOrDefault(match);
+            if (u == null)
+                throw new Refused("UNIT_DATA_NOT_EXIST");
+            return u;
         }
 
         JObject Order(JObject d)

@@ -77,6 +77,40 @@ namespace EvriVan.Tests.Cloud
         }
 
         [Fact]
+        public void Unit_data_of_the_order_imei_psk_jd_key_inductive_ffs_and_homekit()
+        {
+            var (order, token) = CloudFixture.AddOrder("nbIot");
+            CloudFixture.Server.Seed(new JObject
+            {
+                ["files"] = new JArray(new JObject { ["name"] = "ffs-" + order + ".pem", ["text"] = "-----BEGIN CERTIFICATE-----" }),
+                ["units"] = new JArray(new JObject
+                {
+                    ["orderCode"] = order, ["tokenId"] = token, ["sn"] = "SN-U1", ["mac"] = "A1B2C3D4E5F8", ["imei"] = "860000000000001", ["psk"] = "psk-1", ["jdSecretKey"] = "jd-1",
+                    ["inductive"] = new JObject { ["channelCode"] = "CH1", ["identificationName"] = "CXEI", ["identificationValue"] = "V1", ["customerProductModel"] = "M1" },
+                    ["ffs"] = new JObject { ["pin"] = "1234", ["certificateFile"] = "ffs-" + order + ".pem", ["publicKeyData"] = "PUB", ["privateKeyData"] = "PRI" },
+                    ["homekit"] = new JObject { ["accessoryName"] = "Lamp", ["auuid"] = "AU-1", ["atoken"] = "AT-1", ["setupCode"] = "111-22-333" },
+                }),
+            });
+
+            // NB Authorize: IMEI and PSK by SN; an SN the order does not hold is refused
+            JObject detail = (JObject)Call(new { type = "SN", value = "SN-U1" }, "s.pt.production.info.detail.get")["result"];
+            Assert.Equal(("860000000000001", "psk-1"), ((string)detail["attributes"]["IMEI"], (string)detail["attributes"]["PSK"]));
+            Assert.Equal("UNIT_DATA_NOT_EXIST", (string)Call(new { type = "SN", value = "SN-U9" }, "s.pt.production.info.detail.get")["errorCode"]);
+            // WiFi JDRegister: the order's SN query
+            JObject query = (JObject)Call(new { orderCode = order, tokenId = token, keyType = "sn", key = "SN-U1", printed = "Y", offset = 0, limit = 50 }, "s.pt.production.sn.query")["result"];
+            Assert.Equal("jd-1", (string)Assert.Single((JArray)query["datas"])["jdSecretKey"]);
+            // inductive and FFS data by order and SN; the FFS certificate is downloaded from the address given
+            Assert.Equal("V1", (string)Call(new { orderCode = order, sn = "SN-U1" }, "s.pt.dev.inductive.info.get")["result"]["identificationValue"]);
+            JObject ffs = (JObject)Call(new { orderCode = order, sn = "SN-U1" }, "s.pt.dev.ffs.get")["result"];
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal("-----BEGIN CERTIFICATE-----", http.GetStringAsync((string)ffs["certificateFile"]["fullUrl"]).Result);
+            // HomeKit: the SN's data, then the module's write confirmed by its auuid
+            Assert.Equal("AT-1", (string)Call(new { sn = "SN-U1" }, "s.pt.dev.homekit.get")["result"]["atoken"]);
+            Assert.False((bool)Call(new { sn = "SN-U1", auuid = "AU-0" }, "s.pt.dev.homekit.atoken")["success"]);
+            Assert.True((bool)Call(new { sn = "SN-U1", auuid = "AU-1" }, "s.pt.dev.homekit.atoken")["result"]);
+        }
+
+        [Fact]
         public void Packing_counts_the_package_and_the_order_and_refuses_a_repacked_sn()
         {
             var (order, _) = CloudFixture.AddOrder();
