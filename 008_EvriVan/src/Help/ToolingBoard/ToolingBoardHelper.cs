@@ -9,7 +9,7 @@ namespace EvriVan.Help.ToolingBoard
     /// <summary>
     /// 工装板（点板）上模组通道的断电/上电：按模组串口找到点板通道，控制该通道的电源管脚（通道n为B(11+n)）
     /// </summary>
-    public static class ToolingBoardHelper
+    public static partial class ToolingBoardHelper
     {
         /// <summary>
         /// 已初始化的点板（启用自动点板时由界面创建）

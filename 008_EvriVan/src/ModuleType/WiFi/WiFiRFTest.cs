@@ -192,7 +192,7 @@ namespace EvriVan.ModuleType.WiFi
             
             var parameter = new BKRFTestNoInstrument()
             {
-                CONFIG_PATH = @"D:/Work/LocalGit/ProductionTest/SYLEVEX/新版示例工厂烧录授权检测软件/EvriVan/EvriVan/bin/Debug/tools/BK/config/siteConfig_bk7231s",
+                CONFIG_PATH = "tools/BK/config/siteConfig_bk7231s",
                 PORT = new PORT()
                 {
                     DUT = dutCom,
