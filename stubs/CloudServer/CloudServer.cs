@@ -67,11 +67,16 @@ namespace CloudStub
         readonly Dictionary<string, JObject> m_stations = new Dictionary<string, JObject>();
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
-        readonly List<JObject> m_testLogs = new List<JObject>();
-        readonly Dictionary<string, JObject> m_replacements = new Dictionary<string, JObject>();
-        readonly List<JObject> m_units = new List<JObject>();
-        readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
         readonly byte[] m_secret = RandomNumberGenerator.GetBytes(32);
+        readonly List<JObject> m_testLogs = new List<JObject>();
+        readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
+        readonly Dictionary<string, JObject> m_replacements = new Dictionary<string, JObject>();
+        /// <summary>
+        /// Per-SN production data of an order, seeded as units:[{orderCode,tokenId,sn,mac,imei,psk,jdSecretKey,
+        /// inductive:{channelCode,identificationName,identificationValue,customerProductModel},
+        /// ffs:{pin,certificateFile:name,publicKeyData,privateKeyData,yubiKeyPublicKeyData}, homekit:{accessoryName,...,auuid,atoken,...}}]
+        /// </summary>
+        readonly List<JObject> m_units = new List<JObject>();
         long m_nextMac = 0x02CB00000000 + RandomNumberGenerator.GetInt32(0x10000) * 0x10000L;
         WebApplication m_app;
 
@@ -109,14 +114,13 @@ namespace CloudStub
         /// Adds to the store: {users:[{username,password,factoryCode,factoryName}],
         /// tokens:[{id,type,productId,productionId,productionWay,wifiHotspotName,wifiPassword,amount}],
         /// orders:[{orderCode,tokenId,nodeList:[{code,programs}]}], errors:[{code,zh,en}],
-        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}],
-        /// units:[{orderCode,tokenId,sn,mac,imei,psk,jdSecretKey, inductive:{channelCode,identificationName,identificationValue,customerProductModel},
-        /// ffs:{pin,certificateFile:name,publicKeyData,privateKeyData,yubiKeyPublicKeyData}, homekit:{accessoryName,...,auuid,atoken,...}}]}.
+        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}]}.
         /// </summary>
         public void Seed(JObject seed)
         {
             lock (m_lock)
             {
+                foreach (JObject u in Items(seed, "units")) m_units.Add(u);
                 foreach (JObject u in Items(seed, "users")) m_users[(string)u["username"]] = u;
                 foreach (JObject t in Items(seed, "tokens")) { t["usedAmount"] = 0; m_tokens[(string)t["id"]] = t; }
                 foreach (JObject o in Items(seed, "orders")) m_orders[(string)o["orderCode"]] = o;
@@ -125,7 +129,6 @@ namespace CloudStub
                     m_files[(string)f["name"]] = f["base64"] != null ? Convert.FromBase64String((string)f["base64"]) : Encoding.UTF8.GetBytes((string)f["text"]);
                 foreach (JObject s in Items(seed, "softwares")) m_softwares[(string)s["name"]] = s;
                 foreach (JObject f in Items(seed, "firmwares")) m_flashSizes[(string)f["fingerprint"]] = (string)f["flashSize"];
-                foreach (JObject u in Items(seed, "units")) m_units.Add(u);
             }
         }
 
@@ -267,44 +270,6 @@ namespace CloudStub
                             throw new Refused("AUTH_NOT_VALIDATED");
                         return new JObject { ["amount"] = token["amount"], ["successAmount"] = token["usedAmount"] };
                     }
-                case "s.pt.dev.validate":
-                    {
-                        // the older validation of a key from s.pt.dev.auth: the module's key and id; result is the used amount
-                        JObject token = Token((string)d["tokenId"]);
-                        AuthRecord a = m_auths.FirstOrDefault(x => x.TokenId == (string)token["id"] && x.AccessKey == (string)d["accessKey"] && string.Equals(x.Uuid, (string)d["id"], StringComparison.OrdinalIgnoreCase));
-                        if (a == null)
-                            throw new Refused("AUTH_NOT_ISSUED");
-                        if (!a.Validated)
-                        {
-                            a.Validated = true;
-                            token["usedAmount"] = (int)token["usedAmount"] + 1;
-                        }
-                        return token["usedAmount"];
-                    }
-                case "s.pt.dev.secret.key.check":
-                    {
-                        AuthRecord a = m_auths.LastOrDefault(x => string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
-                        if (a == null)
-                            throw new Refused("AUTH_NOT_ISSUED");
-                        if ((d["keys"] as JArray ?? new JArray()).Any(k => (string)k["val"] != a.PskKey))
-                            throw new Refused("SECRET_KEY_MISMATCH");
-                        return null;
-                    }
-                case "s.pt.dev.secret.auth":
-                    {
-                        string randomB = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-                        return new JObject { ["randomB"] = randomB, ["secureCode2"] = Hmac((string)d["chipId"], (string)d["randomA"], (string)d["secureCode1"], randomB) };
-                    }
-                case "s.pt.dev.module.sign.get":
-                    Token((string)d["tokenId"]);
-                    return new JObject { ["sign"] = Hmac((string)d["firmwareName"], Mac((string)d["mac"]), (string)d["tokenId"]) };
-                case "s.pt.dev.mac.get":
-                    Token((string)d["tokenId"]);
-                    return new JObject { ["mac"] = FreeMac((string)d["mac"], (string)d["sn"]) };
-                case "s.pt.production.flash.size.get":
-                    if (!m_flashSizes.ContainsKey((string)d["fingerprint"] ?? ""))
-                        throw new Refused("FIRMWARE_NOT_EXIST");
-                    return m_flashSizes[(string)d["fingerprint"]];
                 // 008's module flows: passed-station query, production test log (add, query), packing by work order
                 case "s.pt.dev.check.node.isPassed":
                     return m_stations.Any(st => st.Key.StartsWith(d["sn"] + "|") && st.Key.EndsWith("|" + d["nodeCode"]) && (int)st.Value["status"] == 1);
@@ -403,6 +368,44 @@ namespace CloudStub
                         homekit["written"] = true;
                         return true;
                     }
+                case "s.pt.dev.validate":
+                    {
+                        // the older validation of a key from s.pt.dev.auth: the module's key and id; result is the used amount
+                        JObject token = Token((string)d["tokenId"]);
+                        AuthRecord a = m_auths.FirstOrDefault(x => x.TokenId == (string)token["id"] && x.AccessKey == (string)d["accessKey"] && string.Equals(x.Uuid, (string)d["id"], StringComparison.OrdinalIgnoreCase));
+                        if (a == null)
+                            throw new Refused("AUTH_NOT_ISSUED");
+                        if (!a.Validated)
+                        {
+                            a.Validated = true;
+                            token["usedAmount"] = (int)token["usedAmount"] + 1;
+                        }
+                        return token["usedAmount"];
+                    }
+                case "s.pt.dev.secret.key.check":
+                    {
+                        AuthRecord a = m_auths.LastOrDefault(x => string.Equals(x.Uuid, (string)d["uuid"], StringComparison.OrdinalIgnoreCase));
+                        if (a == null)
+                            throw new Refused("AUTH_NOT_ISSUED");
+                        if ((d["keys"] as JArray ?? new JArray()).Any(k => (string)k["val"] != a.PskKey))
+                            throw new Refused("SECRET_KEY_MISMATCH");
+                        return null;
+                    }
+                case "s.pt.dev.secret.auth":
+                    {
+                        string randomB = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                        return new JObject { ["randomB"] = randomB, ["secureCode2"] = Hmac((string)d["chipId"], (string)d["randomA"], (string)d["secureCode1"], randomB) };
+                    }
+                case "s.pt.dev.module.sign.get":
+                    Token((string)d["tokenId"]);
+                    return new JObject { ["sign"] = Hmac((string)d["firmwareName"], Mac((string)d["mac"]), (string)d["tokenId"]) };
+                case "s.pt.dev.mac.get":
+                    Token((string)d["tokenId"]);
+                    return new JObject { ["mac"] = FreeMac((string)d["mac"], (string)d["sn"]) };
+                case "s.pt.production.flash.size.get":
+                    if (!m_flashSizes.ContainsKey((string)d["fingerprint"] ?? ""))
+                        throw new Refused("FIRMWARE_NOT_EXIST");
+                    return m_flashSizes[(string)d["fingerprint"]];
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;
