@@ -735,7 +735,27 @@ namespace EldaVex
         WT208B,
         Telink,
         XR806,
-        HSRPWM01
+        HSRPWM01,
+        B_ForMCU2,
+        B_ForMCU3,
+        dongleBA_ForMCU,
+        dongleBLE_ForMCU,
+        CMW500,
+        CMW500_Two,
+        探针法,
+        线损法,
+        天线法,
+        探针法TCPServer,
+        测试夹具法,
+        探针法REST,
+        测试夹具法TCPServer,
+        探针法REST_V1,
+        // 008 界面用的别名：A_ForMCU 打开 IQ 仪器设置，B_ForMCU 打开 Itest 设置，Xstream 即 IQxstream，IQSilicon_ForMCU 即 Silicon，Beken 即 BEKEN
+        A_ForMCU = IQ,
+        B_ForMCU = Itest,
+        Xstream = IQxstream,
+        IQSilicon_ForMCU = Silicon,
+        Beken = BEKEN
     }
 
 
@@ -748,7 +768,17 @@ namespace EldaVex
     {
         GoldPlate,
         NotGoldPlate,
-        SecondaryPlatform
+        SecondaryPlatform,
+        null_test,
+        amt,
+        mt8820c,
+        FinishedProduct,
+        rkTester,
+        Donglet,
+        // 008 界面用的别名：金板测试、连接测试板测试、二级平台即前三个（其标签为 Lang_GoldPlate/Lang_NoGoldPlate/Lang_SecondaryPlatform）
+        金板测试 = GoldPlate,
+        连接测试板测试 = NotGoldPlate,
+        二级平台 = SecondaryPlatform
     }
 
     /// <summary>

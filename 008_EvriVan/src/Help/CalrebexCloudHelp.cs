@@ -6,7 +6,7 @@ namespace EvriVan.Help
     /// <summary>
     /// 云端接口：每个调用交给CalrebexCloudIf的通用调用（接口名+版本）。返回null表示网络失败
     /// </summary>
-    public static class CalrebexCloudHelp
+    public static partial class CalrebexCloudHelp
     {
         public static TRsp CallRemoteInterface<TReq, TRsp>(TReq req, string api, string version = "1.0") where TRsp : class
         {

@@ -11,5 +11,13 @@ namespace EvriVan.Help
         {
             return Encoding.Default.GetBytes(value ?? string.Empty);
         }
+
+        /// <summary>
+        /// 为null或空串（设置校验用）
+        /// </summary>
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
     }
 }

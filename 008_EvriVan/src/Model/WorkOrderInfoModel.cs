@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace EvriVan.Model
@@ -10,6 +11,10 @@ namespace EvriVan.Model
         public WorkOrderInfoResult result { get; set; }
 
         public WorkOrderPackInfo PackInfo { get; set; } = new WorkOrderPackInfo();
+        /// <summary>
+        /// 工单的工艺路线（工序），录入工单时填，合站二次检按工序名找
+        /// </summary>
+        public List<CmbCraftLineModel> CmbCraftLineModelList { get; set; } = new List<CmbCraftLineModel>();
 
         [JsonProperty(PropertyName = "supportHomekit")]
         public bool SupportHomekit { get; set; }

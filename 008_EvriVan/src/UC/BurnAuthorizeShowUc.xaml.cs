@@ -24,7 +24,6 @@ using EvriVan.Model;
 using EvriVan.Model.Enum;
 using EvriVan.ModuleType;
 using EvriVan.ModuleType.WiFi;
-using EvriVan.ModuleType.BK_7231S;
 using EvriVan.Style;
 using System.Drawing;
 using System.Windows.Media.Animation;
@@ -41,8 +40,6 @@ using Calrebex.Module;
 using System.ComponentModel;
 using Calrebex.Module.ProtocolServer.BleCom;
 using EvriVan.ModuleType.NB_IOT;
-using EvriVan.ModuleType.ESP32;
-using System.Data.SQLite;
 using PortBind;
 
 namespace EvriVan.UC
@@ -1160,7 +1157,7 @@ namespace EvriVan.UC
                     {
                         string msg = string.Empty;
                         string debugMsg = string.Empty;
-                        if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, out msg, out debugMsg) != 0)
+                        if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, ref msg, ref debugMsg) != 0)
                         {
                             datasItem_READY.Result = false;
                             CheckAutoMationStat(datasItem_READY);
@@ -1694,7 +1691,7 @@ namespace EvriVan.UC
             {
                 string msg = string.Empty;
                 string debugMsg = string.Empty;
-                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     ComSet<T>();
                     errorMsgInfo.Msg = debugMsg;
@@ -1722,7 +1719,7 @@ namespace EvriVan.UC
                 string msg = string.Empty;
                 string debugMsg = string.Empty;
 
-                if (SingletonInfo.GetInstance().Pinboard.UpgradeMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.UpgradeMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     ComSet<T>();
                     errorMsgInfo.Msg = debugMsg;
@@ -1750,7 +1747,7 @@ namespace EvriVan.UC
                 string msg = "";
                 string debugMsg = "";
 
-                if (SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     SetContent(Function.GetThemeDictionarytostring("Lang_SwitchPinboardStatusFailed"), 0, BackgroundColor.RedColor);
                     return false;
@@ -1914,7 +1911,7 @@ namespace EvriVan.UC
                                 string msg = "";
                                 string debugMsg = "";
 
-                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, out msg, out debugMsg);
+                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, ref msg, ref debugMsg);
                             }
                             this.ComSet<T>();
                             return false;
@@ -1971,7 +1968,7 @@ namespace EvriVan.UC
                 {
                     string msg = string.Empty;
                     string debugMsg = string.Empty;
-                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, out msg, out debugMsg) != 0)
+                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, ref msg, ref debugMsg) != 0)
                     {
                         this.ComSet<T>();
                         return false;
@@ -1998,7 +1995,7 @@ namespace EvriVan.UC
                 {
                     string msg = string.Empty;
                     string debugMsg = string.Empty;
-                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, out msg, out debugMsg) != 0)
+                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, ref msg, ref debugMsg) != 0)
                     {
                         this.ComSet<T>();
                         return false;
@@ -2022,7 +2019,7 @@ namespace EvriVan.UC
                 {
                     string msg = string.Empty;
                     string debugMsg = string.Empty;
-                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, out msg, out debugMsg) != 0)
+                    if (SingletonInfo.GetInstance().Pinboard.PreBurnMode(this.portName, ref msg, ref debugMsg) != 0)
                     {
                         this.ComSet<T>();
                         return false;
@@ -2054,7 +2051,7 @@ namespace EvriVan.UC
             {
                 string msg = string.Empty;
                 string debugMsg = string.Empty;
-                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     this.ComSet<T>();
                     errorMsgInfo.Msg = debugMsg;
@@ -2082,7 +2079,7 @@ namespace EvriVan.UC
             {
                 string msg = string.Empty;
                 string debugMsg = string.Empty;
-                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     this.ComSet<T>();
                     errorMsgInfo.Msg = debugMsg;
@@ -2132,7 +2129,7 @@ namespace EvriVan.UC
                 string debugMsg = "";
 
                 // A pinboard switch failure returns before the port is touched.
-                if (SingletonInfo.GetInstance().Pinboard.RFMode(portName,out msg,out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.RFMode(portName,ref msg,ref debugMsg) != 0)
                 {
                     SetContent(Function.GetThemeDictionarytostring("Lang_SwitchPinboardStatusFailed"), 0, BackgroundColor.RedColor);
                     return false;
@@ -2202,7 +2199,7 @@ namespace EvriVan.UC
                             {
                                 string msg = "";
                                 string debugMsg = "";
-                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, out msg, out debugMsg);
+                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, ref msg, ref debugMsg);
                             }
                             this.ComSet<T>();
                             return false;
@@ -2230,7 +2227,7 @@ namespace EvriVan.UC
                                 string msg = "";
                                 string debugMsg = "";
 
-                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, out msg, out debugMsg);
+                                SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, ref msg, ref debugMsg);
                             }
                             ErrorMsgPrint = "TestLog To Cloud Fail";
                             //上传日志
@@ -2302,7 +2299,7 @@ namespace EvriVan.UC
                         {
                             string msg = "";
                             string debugMsg = "";
-                            SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, out msg, out debugMsg);
+                            SingletonInfo.GetInstance().Pinboard.RFMode(this.portName, ref msg, ref debugMsg);
                         }
                         this.ComSet<T>();
                         return false;
@@ -2347,7 +2344,7 @@ namespace EvriVan.UC
             string ErrorMsg = "";
             // Runs the instrument test for this port and chip. GetRFProcessData then reads the
             // data collected for the same instrument port.
-            int ret_value = SingletonInfo.GetInstance().RFTest.Do_RF_test(this.portName, port, chip, out ErrorMsg, out ErrorMsgPrint);
+            int ret_value = SingletonInfo.GetInstance().RFTest.Do_RF_test(this.portName, port, chip, ref ErrorMsg, ref ErrorMsgPrint);
             ppdata = SingletonInfo.GetInstance().RFTest.GetRFProcessData(port);
             string RFResult = ret_value == 0 ? "success" : "fail";
             // The cloud log is filled only when an order is active; otherwise the caller's empty
@@ -2385,7 +2382,7 @@ namespace EvriVan.UC
             string ErrorMsgPrint = "";
             // Calibration passes only on a 0 return. LineLoss then holds the channel values shown
             // by the caller.
-            if (SingletonInfo.GetInstance().RFTest.LineLossCalibration(this.portName, port, chip, out LineLoss, out ErrorMsg, out ErrorMsgPrint) == 0)
+            if (SingletonInfo.GetInstance().RFTest.LineLossCalibration(this.portName, port, chip, ref LineLoss, ref ErrorMsg, ref ErrorMsgPrint) == 0)
             {
                 return true;
             }
@@ -2519,7 +2516,7 @@ namespace EvriVan.UC
             {
                 string msg = string.Empty;
                 string debugMsg = string.Empty;
-                if (SingletonInfo.GetInstance().Pinboard.UpgradeMode(this.portName, out msg, out debugMsg) != 0)
+                if (SingletonInfo.GetInstance().Pinboard.UpgradeMode(this.portName, ref msg, ref debugMsg) != 0)
                 {
                     this.ComSet<T>();
                     errorMsgInfo.Msg = debugMsg;
@@ -2615,7 +2612,7 @@ namespace EvriVan.UC
                     {
                         string msg = string.Empty;
                         string debugMsg = string.Empty;
-                        if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, out msg, out debugMsg) != 0)
+                        if (SingletonInfo.GetInstance().Pinboard.AuthorizationMode(this.portName, ref msg, ref debugMsg) != 0)
                         {
                             this.ComSet<T>();
                             errorMsgInfo.Msg = debugMsg;
@@ -2733,7 +2730,7 @@ namespace EvriVan.UC
                 }
                 else
                 {
-                    errorMsgInfo.Language = Model.Enum.Language.zh;
+                    errorMsgInfo.Language = Model.Language.zh;
                     var cloudError = CalrebexCloudHelp.GetErrorInfo(errorMsgInfo);
 
                     DialogManager.ShowMessageAsync(metroWindow, Function.GetThemeDictionarytostring("Lang_ErrorDetails"),

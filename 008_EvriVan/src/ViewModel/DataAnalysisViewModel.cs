@@ -12,7 +12,6 @@ using EvriVan.Help;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
 using Panuon.UI.Silver;
-using EvriVan.Studio;
 using EvriVan.Model;
 
 namespace EvriVan.ViewModel

@@ -430,7 +430,7 @@ namespace EvriVan.ViewModel
                 IsRun = true;
                 // A networked check needs an SN before any serial traffic. Returning here still
                 // clears IsRun in finally.
-                if (Incomingcheckmodel._EnumOperate == EnumOperate.联网
+                if (Incomingcheckmodel._EnumOperate == EnumOperate.Network
                     && string.IsNullOrEmpty(Incomingcheckitemmodel.Sn))
                 {
                     Messenger.Default.Send("SN为空,请输入SN号再进行开始", "IncomingMsgShow");
@@ -442,7 +442,7 @@ namespace EvriVan.ViewModel
                 //初始化进入测试模式
                 abstract_IncomingCheck.EnterTestMode();
                 var CloudIncomingInfo = new SnGetIncomingInfoModel();
-                if (Incomingcheckmodel._EnumOperate == EnumOperate.联网)
+                if (Incomingcheckmodel._EnumOperate == EnumOperate.Network)
                 {
                     //是联网操作则获取来料信息
                     var snInfo = new SnInfo
@@ -497,7 +497,7 @@ namespace EvriVan.ViewModel
                                             new object[] { (Action<string, bool>)((str, result) =>
                                                 {
                                                     item.TestContent = str;
-                                                    if (Incomingcheckmodel._EnumOperate == EnumOperate.联网)
+                                                    if (Incomingcheckmodel._EnumOperate == EnumOperate.Network)
                                                     {
                                                         // In networked mode the cloud value for this item is
                                                         // the property of the first cloud result whose

@@ -161,7 +161,7 @@ namespace EvriVan.ViewModel
                     return false;
                 }
 
-                if (ConfigLoginType == _LoginUrlType.RELEASE)
+                if (ConfigLoginType == _LoginUrlType.Release)
                 {
                     CalrebexCloudIf.SetUrlSftVer(SftVersion, SftName, CalrebexCloudIf._LoginUrlType.RELEASE);
                 }

@@ -3,12 +3,12 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using MaterialDesignColors.WpfExample.Domain;
-using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
 using EvriVan.Common;
 using EvriVan.Form;
 using EvriVan.Help;
 using EvriVan.Help.ToolingBoard;
+using LicenseVerification = EvriVan.Help.LicenseVerification;
 using EvriVan.Log;
 using EvriVan.Model;
 using EvriVan.Model.Enum;
@@ -2067,7 +2067,7 @@ namespace EvriVan.ViewModel
             resdic.Source = new Uri("Language/zh-cn.xaml", UriKind.RelativeOrAbsolute);
             Application.Current.Resources.MergedDictionaries.Add(resdic);
             SaveConfig("zh-cn");
-            Calrebex.BurnCollection.Conf.BurnBaseInfo.CurrentLanguage = Calrebex.BurnCollection.Enums.LanguageType.ZhCN;
+            Calrebex.BurnCollection.Conf.BurnBaseInfo.CurrentLanguage = Calrebex.BurnCollection.Enums.LanguageType.Chinese;
             CalrebexCloudIfLib.CalrebexCloudIf.SetLanguage(CalrebexCloudIfLib.CalrebexCloudIf._lang.Zh);
         }
         /// <summary>
@@ -2081,7 +2081,7 @@ namespace EvriVan.ViewModel
             resdic.Source = new Uri("Language/en-us.xaml", UriKind.RelativeOrAbsolute);
             Application.Current.Resources.MergedDictionaries.Add(resdic);
             SaveConfig("en-us");
-            Calrebex.BurnCollection.Conf.BurnBaseInfo.CurrentLanguage = Calrebex.BurnCollection.Enums.LanguageType.EnUS;
+            Calrebex.BurnCollection.Conf.BurnBaseInfo.CurrentLanguage = Calrebex.BurnCollection.Enums.LanguageType.English;
             CalrebexCloudIfLib.CalrebexCloudIf.SetLanguage(CalrebexCloudIfLib.CalrebexCloudIf._lang.En);
         }
         private void SaveConfig(string value)

@@ -25,6 +25,8 @@ namespace EvriVan.Model.Enum
         Token_newmode3,            //Token模式-以新换新
         Token_newmode4,            //Token模式-整机生产
         Token_newmode5,            //Token模式-跨工厂模式
+        Integrator,                //集成商模式
+        IntergratorMac,            //集成商模式-MAC
     }
 
     /// <summary>
