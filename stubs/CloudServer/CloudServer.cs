@@ -61,6 +61,10 @@ namespace CloudStub
         readonly Dictionary<string, byte[]> m_files = new Dictionary<string, byte[]>();
         readonly Dictionary<string, JObject> m_softwares = new Dictionary<string, JObject>();
         readonly Dictionary<string, string> m_flashSizes = new Dictionary<string, string>();
+        readonly List<JObject> m_notices = new List<JObject>();
+        readonly HashSet<string> m_noticesDealt = new HashSet<string>();
+        readonly List<JObject> m_incoming = new List<JObject>();
+        readonly Dictionary<string, int> m_packageCodes = new Dictionary<string, int>();
         readonly Dictionary<string, JObject> m_stations = new Dictionary<string, JObject>();
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
@@ -102,7 +106,8 @@ namespace CloudStub
         /// Adds to the store: {users:[{username,password,factoryCode,factoryName}],
         /// tokens:[{id,type,productId,productionId,productionWay,wifiHotspotName,wifiPassword,amount}],
         /// orders:[{orderCode,tokenId,nodeList:[{code,programs}]}], errors:[{code,zh,en}],
-        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}]}.
+        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}],
+        /// notices:[{radioCode,title,content}], incoming:[{sn,mac,pid,ssid,countryCode,firmwareKey,firmwareName,firmwareVersion,imei,authStatus,uuid}]}.
         /// </summary>
         public void Seed(JObject seed)
         {
@@ -116,6 +121,8 @@ namespace CloudStub
                     m_files[(string)f["name"]] = f["base64"] != null ? Convert.FromBase64String((string)f["base64"]) : Encoding.UTF8.GetBytes((string)f["text"]);
                 foreach (JObject s in Items(seed, "softwares")) m_softwares[(string)s["name"]] = s;
                 foreach (JObject f in Items(seed, "firmwares")) m_flashSizes[(string)f["fingerprint"]] = (string)f["flashSize"];
+                foreach (JObject n in Items(seed, "notices")) m_notices.Add(n);
+                foreach (JObject i in Items(seed, "incoming")) m_incoming.Add(i);
             }
         }
 
@@ -284,6 +291,24 @@ namespace CloudStub
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;
+                case "s.pt.radio.query.push":
+                    // 公告：未被该用户设为不再提示、也未在本次登录确认过的
+                    return new JArray(m_notices.Where(n => !m_noticesDealt.Contains(userName + "|" + n["radioCode"]) && !m_noticesDealt.Contains(session + "|" + n["radioCode"])).Select(n => n.DeepClone()));
+                case "s.pt.radio.deal":
+                    m_noticesDealt.Add(((string)d["action"] == "no_prompt" ? userName : session) + "|" + d["radioCode"]);
+                    return null;
+                case "s.pt.package.code.get":
+                    {
+                        // 包号：给了就登记该包的数量，没给就按工单顺序发下一个
+                        string order = (string)Order(d)["orderCode"];
+                        string code = (string)d["packageCode"];
+                        if (string.IsNullOrEmpty(code))
+                            code = order + "-" + (m_packageCodes.Keys.Count(k => k.StartsWith(order + "-")) + 1).ToString("D4");
+                        m_packageCodes[code] = (int?)d["packageNum"] ?? 0;
+                        return new JObject { ["packageCode"] = code };
+                    }
+                case "s.pt.dev.incoming.info.get":
+                    return new JArray(m_incoming.Where(i => (string)i["sn"] == (string)d["sn"]).Select(i => i.DeepClone()));
                 case "s.pt.software.version.upgrade":
                     {
                         JObject s;
