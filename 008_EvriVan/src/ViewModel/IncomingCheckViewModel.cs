@@ -157,7 +157,7 @@ namespace EvriVan.ViewModel
             });
             Incomingcheckmodel.ModularTypeCmbList.Add(new CmbModularTypeModel()
             {
-                Enum = ModularTypeEnum.NB,
+                Enum = ModularTypeEnum.GPRS,
                 Text = "GPRS",
                 Key = 4
             });
