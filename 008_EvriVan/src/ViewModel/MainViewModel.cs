@@ -1831,6 +1831,9 @@ namespace EvriVan.ViewModel
                         }
                         if (SingletonInfo.GetInstance().Pinboard.AllChannelReset(ref reason, ref errmsg) == 0)
                         {
+                            // 模组流程按通道断电/上电用的点板与通道表
+                            ToolingBoardHelper.Pinboard = SingletonInfo.GetInstance().Pinboard;
+                            ToolingBoardHelper.Channels = setModel.ListPinboard2COM;
                         }
                         else
                         {
