@@ -193,6 +193,9 @@ namespace CloudStub
                     throw new Refused("ERROR_CODE_NOT_EXIST");
                 return new JObject { ["code"] = d["code"], ["desc"] = desc };
             }
+            // the incoming check's online mode runs after an offline login, so it needs no session
+            if (api == "s.pt.dev.incoming.info.get")
+                return new JArray(m_incoming.Where(i => (string)i["sn"] == (string)d["sn"]).Select(i => i.DeepClone()));
             string userName;
             if (session == null || !m_sessions.TryGetValue(session, out userName))
                 throw new Refused("SESSION_INVALID");
@@ -316,14 +319,14 @@ namespace CloudStub
                     m_authLogs.Add(d["log"]);
                     return null;
                 case "s.pt.radio.query.push":
-                    // 公告：未被该用户设为不再提示、也未在本次登录确认过的
+                    // notices the user has not set to "no prompt" nor confirmed in this session
                     return new JArray(m_notices.Where(n => !m_noticesDealt.Contains(userName + "|" + n["radioCode"]) && !m_noticesDealt.Contains(session + "|" + n["radioCode"])).Select(n => n.DeepClone()));
                 case "s.pt.radio.deal":
                     m_noticesDealt.Add(((string)d["action"] == "no_prompt" ? userName : session) + "|" + d["radioCode"]);
                     return null;
                 case "s.pt.package.code.get":
                     {
-                        // 包号：给了就登记该包的数量，没给就按工单顺序发下一个
+                        // a given package code is recorded with its count; without one the order's next code is issued
                         string order = (string)Order(d)["orderCode"];
                         string code = (string)d["packageCode"];
                         if (string.IsNullOrEmpty(code))
@@ -331,8 +334,6 @@ namespace CloudStub
                         m_packageCodes[code] = (int?)d["packageNum"] ?? 0;
                         return new JObject { ["packageCode"] = code };
                     }
-                case "s.pt.dev.incoming.info.get":
-                    return new JArray(m_incoming.Where(i => (string)i["sn"] == (string)d["sn"]).Select(i => i.DeepClone()));
                 case "s.pt.software.version.upgrade":
                     {
                         JObject s;

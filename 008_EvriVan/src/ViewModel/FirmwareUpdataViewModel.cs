@@ -229,19 +229,23 @@ namespace EvriVan.ViewModel
                     return;
                 }
                 token.ShowOrderMsg = way == "0";
-                Messenger.Default.Send(token, "TokenInfo");
-                if (way == "0")
+                // 收消息的通道直接改界面，在界面线程上发
+                System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    Messenger.Default.Send(order, "WorkOrderInfo");
-                    Messenger.Default.Send(station.StationInfo, "CurStationInfo");
-                    Messenger.Default.Send(TestJson(station.StationInfo), "TestJsonInfo");
-                }
-                else
-                {
-                    Messenger.Default.Send(station.StationInfo, "TokenCurStationInfo");
-                }
-                FirmwareUpdata.ButState = true;
-                System.Windows.Application.Current?.Dispatcher.Invoke(() => Messenger.Default.Send("", "FirUpdataWindowClose"));
+                    Messenger.Default.Send(token, "TokenInfo");
+                    if (way == "0")
+                    {
+                        Messenger.Default.Send(order, "WorkOrderInfo");
+                        Messenger.Default.Send(station.StationInfo, "CurStationInfo");
+                        Messenger.Default.Send(TestJson(station.StationInfo), "TestJsonInfo");
+                    }
+                    else
+                    {
+                        Messenger.Default.Send(station.StationInfo, "TokenCurStationInfo");
+                    }
+                    FirmwareUpdata.ButState = true;
+                    Messenger.Default.Send("", "FirUpdataWindowClose");
+                });
             });
         }
 
