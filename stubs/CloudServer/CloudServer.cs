@@ -64,6 +64,10 @@ namespace CloudStub
         readonly Dictionary<string, byte[]> m_files = new Dictionary<string, byte[]>();
         readonly Dictionary<string, JObject> m_softwares = new Dictionary<string, JObject>();
         readonly Dictionary<string, string> m_flashSizes = new Dictionary<string, string>();
+        readonly List<JObject> m_notices = new List<JObject>();
+        readonly HashSet<string> m_noticesDealt = new HashSet<string>();
+        readonly List<JObject> m_incoming = new List<JObject>();
+        readonly Dictionary<string, int> m_packageCodes = new Dictionary<string, int>();
         readonly Dictionary<string, JObject> m_stations = new Dictionary<string, JObject>();
         readonly List<AuthRecord> m_auths = new List<AuthRecord>();
         readonly List<JToken> m_authLogs = new List<JToken>();
@@ -114,7 +118,8 @@ namespace CloudStub
         /// Adds to the store: {users:[{username,password,factoryCode,factoryName}],
         /// tokens:[{id,type,productId,productionId,productionWay,wifiHotspotName,wifiPassword,amount}],
         /// orders:[{orderCode,tokenId,nodeList:[{code,programs}]}], errors:[{code,zh,en}],
-        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}]}.
+        /// files:[{name, text | base64}], softwares:[{name,version,files:[name]}], firmwares:[{fingerprint,flashSize}],
+        /// notices:[{radioCode,title,content}], incoming:[{sn,mac,pid,ssid,countryCode,firmwareKey,firmwareName,firmwareVersion,imei,authStatus,uuid}]}.
         /// </summary>
         public void Seed(JObject seed)
         {
@@ -129,6 +134,8 @@ namespace CloudStub
                     m_files[(string)f["name"]] = f["base64"] != null ? Convert.FromBase64String((string)f["base64"]) : Encoding.UTF8.GetBytes((string)f["text"]);
                 foreach (JObject s in Items(seed, "softwares")) m_softwares[(string)s["name"]] = s;
                 foreach (JObject f in Items(seed, "firmwares")) m_flashSizes[(string)f["fingerprint"]] = (string)f["flashSize"];
+                foreach (JObject n in Items(seed, "notices")) m_notices.Add(n);
+                foreach (JObject i in Items(seed, "incoming")) m_incoming.Add(i);
             }
         }
 
@@ -196,6 +203,9 @@ namespace CloudStub
                     throw new Refused("ERROR_CODE_NOT_EXIST");
                 return new JObject { ["code"] = d["code"], ["desc"] = desc };
             }
+            // the incoming check's online mode runs after an offline login, so it needs no session
+            if (api == "s.pt.dev.incoming.info.get")
+                return new JArray(m_incoming.Where(i => (string)i["sn"] == (string)d["sn"]).Select(i => i.DeepClone()));
             string userName;
             if (session == null || !m_sessions.TryGetValue(session, out userName))
                 throw new Refused("SESSION_INVALID");
@@ -409,6 +419,22 @@ namespace CloudStub
                 case "s.pt.dev.auth.log.add":
                     m_authLogs.Add(d["log"]);
                     return null;
+                case "s.pt.radio.query.push":
+                    // notices the user has not set to "no prompt" nor confirmed in this session
+                    return new JArray(m_notices.Where(n => !m_noticesDealt.Contains(userName + "|" + n["radioCode"]) && !m_noticesDealt.Contains(session + "|" + n["radioCode"])).Select(n => n.DeepClone()));
+                case "s.pt.radio.deal":
+                    m_noticesDealt.Add(((string)d["action"] == "no_prompt" ? userName : session) + "|" + d["radioCode"]);
+                    return null;
+                case "s.pt.package.code.get":
+                    {
+                        // a given package code is recorded with its count; without one the order's next code is issued
+                        string order = (string)Order(d)["orderCode"];
+                        string code = (string)d["packageCode"];
+                        if (string.IsNullOrEmpty(code))
+                            code = order + "-" + (m_packageCodes.Keys.Count(k => k.StartsWith(order + "-")) + 1).ToString("D4");
+                        m_packageCodes[code] = (int?)d["packageNum"] ?? 0;
+                        return new JObject { ["packageCode"] = code };
+                    }
                 case "s.pt.software.version.upgrade":
                     {
                         JObject s;

@@ -109,9 +109,9 @@ namespace EvriVan.Help
         }
 
         /// <summary>
-        /// 深拷贝（经JSON）
+        /// 深拷贝（经JSON）；也作扩展方法 x.Clone() 用
         /// </summary>
-        public static T Clone<T>(T obj)
+        public static T Clone<T>(this T obj)
         {
             return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(obj));
         }
