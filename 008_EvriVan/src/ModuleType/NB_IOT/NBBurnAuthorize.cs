@@ -2284,7 +2284,8 @@ namespace EvriVan.ModuleType.NB_IOT
 
             return flag;
         }
-            /// <summary>
+
+        /// <summary>
         /// 联合工站检测：模组配置里的授权key以本通道Id开头（同WiFi）
         /// </summary>
         public override bool JointStationCheck()

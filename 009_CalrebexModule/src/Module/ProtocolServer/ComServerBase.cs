@@ -21,16 +21,7 @@ namespace Calrebex.Module.ProtocolServer
         public virtual bool SendData<TReq, TRsp>(byte cmd, TReq req, out TRsp rsp, int receiveRetryTimes = 3, int retryInterval = 1000)
         {
             rsp = default(TRsp);
-            byte[] data = ConvertRequest(req);
-            BasicFrame frameSend = new BasicFrame
-            {
-                Header = Header,
-                Version = Version,
-                CMD = new byte[] { cmd },
-                DataLength = data == null ? new byte[2] : CommunicationHelper.CalculateLength(data.Length, 2),
-                Data = data
-            };
-            BasicFrame frameSendBack = new BasicFrame { Header = Header, Version = Version, CMD = new byte[] { cmd } };
+            BasicFrame frameSend = NewFrame(cmd, ConvertRequest(req), out BasicFrame frameSendBack);
             BasicFrame frameReceive;
             bool result = FrameHandler.SendWaitFrame(frameSend, frameSendBack, out frameReceive, 1, receiveRetryTimes, retryInterval);
             Output(frameSend, frameReceive);
@@ -47,16 +38,7 @@ namespace Calrebex.Module.ProtocolServer
         /// </summary>
         public virtual bool SendData<TReq, TRsp>(byte cmd, TReq req, Func<TRsp, ReceiveControl> handler, int receiveRetryTimes = 3, int retryInterval = 1000)
         {
-            byte[] data = ConvertRequest(req);
-            BasicFrame frameSend = new BasicFrame
-            {
-                Header = Header,
-                Version = Version,
-                CMD = new byte[] { cmd },
-                DataLength = data == null ? new byte[2] : CommunicationHelper.CalculateLength(data.Length, 2),
-                Data = data
-            };
-            BasicFrame frameSendBack = new BasicFrame { Header = Header, Version = Version, CMD = new byte[] { cmd } };
+            BasicFrame frameSend = NewFrame(cmd, ConvertRequest(req), out BasicFrame frameSendBack);
             return FrameHandler.SendWaitMultiFrame(frameSend, frameSendBack, frameReceive =>
             {
                 Output(frameSend, frameReceive);
@@ -126,6 +108,22 @@ namespace Calrebex.Module.ProtocolServer
         #endregion
 
         #region Methods - Private
+
+        /// <summary>
+        /// 待发的基础帧，以及用来匹配回复的同帧头、版本、命令的帧
+        /// </summary>
+        private BasicFrame NewFrame(byte cmd, byte[] data, out BasicFrame frameSendBack)
+        {
+            frameSendBack = new BasicFrame { Header = Header, Version = Version, CMD = new byte[] { cmd } };
+            return new BasicFrame
+            {
+                Header = Header,
+                Version = Version,
+                CMD = new byte[] { cmd },
+                DataLength = data == null ? new byte[2] : CommunicationHelper.CalculateLength(data.Length, 2),
+                Data = data
+            };
+        }
 
         private static byte[] ConvertRequest<TReq>(TReq req)
         {
