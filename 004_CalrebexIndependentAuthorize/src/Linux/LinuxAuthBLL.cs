@@ -90,7 +90,7 @@ namespace Calrebex.IndependentAuthorize.Linux
 				//7 判断是否需要写入pskKey
 				if (enterTestModeRsp.isNeedWritePskkey)
 				{
-					if (!CheckSecretKey(authRsp.result.uuid, authRsp.result.pskKey))
+					if (!CheckSecretKey(authRsp.result.uuid, GetConfigInfoRsp.PskKey))
 					{
 						return false;
 					}

@@ -166,6 +166,17 @@ namespace EvriVan.Tests.IndependentAuthorize
                 var check = NewAuth();
                 Assert.True(check.AuthInit_Adb(order, CloudFixture.CheckStation));
                 Assert.True(check.AuthCheck("SN-L1"), ErrorOf(check).Msg);
+
+                // a module that does not keep the psk it was given is refused at the psk check
+                module.Dispose();
+                using var dropping = new PskDroppingModule { Family = WiFiFamily.Linux, NeedsPskKey = true, Mac = "" };
+                dropping.ListenTcp(22222);
+                progress.Clear();
+                var refused = NewAuth();
+                Assert.True(refused.AuthInit_Adb(order, CloudFixture.AuthStation), ErrorOf(refused).Msg);
+                Assert.False(refused.Auth("SN-L2"));
+                Assert.Equal("SECRET_KEY_MISMATCH", ErrorOf(refused).Code);
+                Assert.DoesNotContain(progress, p => p.Code == AuthMsgCode.VerigyPskKeyOK);
             }
             finally
             {
@@ -173,6 +184,17 @@ namespace EvriVan.Tests.IndependentAuthorize
                 System.Diagnostics.Process.Start(Path.Combine(adbDir, "adb.exe"), "kill-server").WaitForExit();
                 if (Directory.Exists(tempHome + "\\.android"))
                     Directory.Delete(tempHome + "\\.android", true);
+            }
+        }
+
+        /// <summary>A module whose flash keeps its config but not the psk.</summary>
+        class PskDroppingModule : WiFiModule
+        {
+            protected override byte[] Answer(byte cmd, byte[] data)
+            {
+                byte[] reply = base.Answer(cmd, data);
+                Config.Remove("pskKey");
+                return reply;
             }
         }
 
