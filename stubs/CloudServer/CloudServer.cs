@@ -76,7 +76,7 @@ namespace CloudStub
         readonly Dictionary<string, List<string>> m_packages = new Dictionary<string, List<string>>();
         readonly Dictionary<string, JObject> m_replacements = new Dictionary<string, JObject>();
         /// <summary>
-        /// Per-SN production data of an order, seeded as units:[{orderCode,tokenId,sn,mac,imei,psk,jdSecretKey,
+        /// Per-SN production data of an order, seeded as units:[{orderCode,tokenId,sn,mac,printed,imei,psk,jdSecretKey,
         /// inductive:{channelCode,identificationName,identificationValue,customerProductModel},
         /// ffs:{pin,certificateFile:name,publicKeyData,privateKeyData,yubiKeyPublicKeyData}, homekit:{accessoryName,...,auuid,atoken,...}}]
         /// </summary>
@@ -340,7 +340,7 @@ namespace CloudStub
                     {
                         var datas = new JArray(m_units.Where(u => (string)u["orderCode"] == (string)d["orderCode"] && (string)u["tokenId"] == (string)d["tokenId"]
                             && (string)u[(string)d["keyType"] ?? "sn"] == (string)d["key"]).Skip((int?)d["offset"] ?? 0).Take((int?)d["limit"] ?? 50)
-                            .Select(u => new JObject { ["code"] = u["sn"], ["sn"] = u["sn"], ["mac"] = u["mac"], ["tokenId"] = u["tokenId"], ["printed"] = "Y",
+                            .Select(u => new JObject { ["code"] = u["sn"], ["sn"] = u["sn"], ["mac"] = u["mac"], ["tokenId"] = u["tokenId"], ["printed"] = u["printed"],
                                 ["imei"] = u["imei"], ["psk"] = u["psk"], ["jdSecretKey"] = u["jdSecretKey"] }));
                         return new JObject { ["totalCount"] = datas.Count, ["datas"] = datas };
                     }

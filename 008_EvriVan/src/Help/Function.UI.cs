@@ -109,7 +109,7 @@ namespace EvriVan.Help
             foreach (string file in Directory.GetFiles(FilePathHelp.LicenseFilePath()))
             {
                 LicenseInfo info = new LicenseVerificationInfo().Verification(File.ReadAllText(file), "YOUR_LICENSE_PASSWORD");
-                if (info != null)
+                if (info != null && info.Expire >= DateTime.Now)
                 {
                     list.Add(info);
                 }

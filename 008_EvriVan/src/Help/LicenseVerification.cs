@@ -33,7 +33,7 @@ namespace EvriVan.Help.LicenseVerification
 
     /// <summary>
     /// License校验。License文件是Base64文本：16字节向量 + AES-256-CBC密文（密钥为口令的SHA-256），明文为LicenseInfo的JSON。
-    /// 解不开、解析不了或已过期都返回null。
+    /// 解不开或解析不了返回null；到期时间由调用方检查。
     /// </summary>
     public class LicenseVerificationInfo
     {
@@ -49,10 +49,6 @@ namespace EvriVan.Help.LicenseVerification
                     Array.Copy(data, iv, 16);
                     byte[] plain = aes.DecryptCbc(new ReadOnlySpan<byte>(data, 16, data.Length - 16), iv);
                     LicenseInfo info = JsonConvert.DeserializeObject<LicenseInfo>(Encoding.UTF8.GetString(plain));
-                    if (info == null || info.Expire < DateTime.Now)
-                    {
-                        return null;
-                    }
                     return info;
                 }
             }

@@ -932,7 +932,7 @@ namespace EvriVan.UC
                     {
                         JLink = ComboBoxJink.SelectionBoxItem.ToString();
                     });
-                    BurnAuthorize = new ModuleType.SubG.SubGZBurnAuthorize(this, SetContent, channel, JLink);
+                    BurnAuthorize = new ModuleType.SubG.SubGZBurnAuthorize(this, SetContent, channel, JLink, Id);
                 }
                 // Error details are reset per run, so the details button shows only this run's
                 // failure.

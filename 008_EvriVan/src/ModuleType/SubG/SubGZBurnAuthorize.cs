@@ -73,10 +73,11 @@ namespace EvriVan.ModuleType.SubG
         /// <summary>
         /// 单次授权
         /// </summary>
-        public SubGZBurnAuthorize(BurnAuthorizeShowUc burnAuthorizeShowUc, Action<string, double, System.Drawing.Color> a, int _chanel,string _JLink)
+        public SubGZBurnAuthorize(BurnAuthorizeShowUc burnAuthorizeShowUc, Action<string, double, System.Drawing.Color> a, int _chanel,string _JLink, string _id)
         {
             JLinkSN = _JLink;
             chanel = _chanel;
+            Id = _id;
             logInfo = new LogBurnAuthorizeInfo();
             testLog = new IProductionTestLogAtopServiceModle();
             // Messenger registrations keep this object's token, settings, work order and station
@@ -400,6 +401,10 @@ namespace EvriVan.ModuleType.SubG
                     // An empty ProductId is written as "00000000", and the read-back comparisons
                     // use that same fallback.
                     pIDReq.PID = tokenInfo.result.ProductId != string.Empty ? tokenInfo.result.ProductId : "00000000";
+                    // In standard plate-making mode the slot Id is written as the PID, which
+                    // JointStationCheck compares with the PID read back (as Zigbee does).
+                    if (_setModel.Standardplatemaking)
+                        pIDReq.PID = Id;
                     sw.Start();
                     if (!subGAuthorizeBll.SetPid(pIDReq))
                     {
@@ -1229,18 +1234,9 @@ namespace EvriVan.ModuleType.SubG
             return true;
         }
 
-        /// <summary>
-        /// 叠板检测：本通道保存的叠板记录与当前SN比对（Sub-G不保存模组MAC）
-        /// </summary>
         public override int GetStackedBoard(ref string msg)
         {
-            if (Function.CheckStackedBoardInfo(Id, Sn, string.Empty, ref msg))
-            {
-                setContent(Function.GetThemeDictionarytostring("Lang_CheckStackedBoardSuccess"), 0.85, BackgroundColor.DarkOrangeColor);
-                return 0;
-            }
-            setContent("叠板风险,请停线处理", -1, BackgroundColor.RedColor);
-            return 1;
+            throw new NotSupportedException();
         }
 
         /// <summary>
