@@ -95,58 +95,94 @@ namespace CalrebexCloudIfLib
         }
 
         public static GetUserInfoRsp GetUserInfo(GetUserInfoReq req, string version = "1.0")
-            => CallApi<GetUserInfoRsp>(req, "s.pt.user.info.get", version);
+        {
+            return CallApi<GetUserInfoRsp>(req, "s.pt.user.info.get", version);
+        }
 
         public static GetWorkOrderInfoRsp GetWorkOrderInfo(GetWorkOrderInfoReq req, string version = "1.0")
-            => CallApi<GetWorkOrderInfoRsp>(req, "s.pt.production.order.get", version);
+        {
+            return CallApi<GetWorkOrderInfoRsp>(req, "s.pt.production.order.get", version);
+        }
 
         public static GetTokenInfoRspParas GetTokenInfo(GetTokenInfoReqParas req, string version = "1.0")
-            => CallApi<GetTokenInfoRspParas>(req, "s.pt.production.token.get", version);
+        {
+            return CallApi<GetTokenInfoRspParas>(req, "s.pt.production.token.get", version);
+        }
 
         public static GetCraftLineRsp GetCraftLine(GetCraftLineReq req, string version = "1.0")
-            => CallApi<GetCraftLineRsp>(req, "s.pt.production.craft.line.get", version);
+        {
+            return CallApi<GetCraftLineRsp>(req, "s.pt.production.craft.line.get", version);
+        }
 
         public static StationResetRsp StationReset(StationResetReq req, string version = "1.0")
-            => CallApi<StationResetRsp>(req, "s.pt.dev.production.station.reset", version);
+        {
+            return CallApi<StationResetRsp>(req, "s.pt.dev.production.station.reset", version);
+        }
 
         public static StationStatusCommitRsp StationStatusCommit(StationStatusCommitReq req, string version = "1.0")
-            => CallApi<StationStatusCommitRsp>(req, "s.pt.dev.production.station.status.commit", version);
+        {
+            return CallApi<StationStatusCommitRsp>(req, "s.pt.dev.production.station.status.commit", version);
+        }
 
         public static GetErrorCodeInfoRsp GetErrorCodeInfo(GetErrorCodeInfoReq req, string version = "1.0")
-            => CallApi<GetErrorCodeInfoRsp>(req, "s.pt.error.code.get", version);
+        {
+            return CallApi<GetErrorCodeInfoRsp>(req, "s.pt.error.code.get", version);
+        }
 
         public static IndependentAuthRsp IndependentAuth(IndependentAuthReq req, string version = "1.0")
-            => CallApi<IndependentAuthRsp>(req, "s.pt.dev.production.auth", version);
+        {
+            return CallApi<IndependentAuthRsp>(req, "s.pt.dev.production.auth", version);
+        }
 
         public static IndependentValidateRsp IndependentValidate(IndependentValidateReq req, string version = "1.0")
-            => CallApi<IndependentValidateRsp>(req, "s.pt.dev.production.auth.validate", version);
+        {
+            return CallApi<IndependentValidateRsp>(req, "s.pt.dev.production.auth.validate", version);
+        }
 
         public static IndependentCheckRsp IndependentCheck(IndependentCheckReq req, string version = "1.0")
-            => CallApi<IndependentCheckRsp>(req, "s.pt.dev.production.auth.check", version);
+        {
+            return CallApi<IndependentCheckRsp>(req, "s.pt.dev.production.auth.check", version);
+        }
 
         public static CheckSecretKeyRsp CheckSecretKey(CheckSecretKeyReq req, string version = "1.0")
-            => CallApi<CheckSecretKeyRsp>(req, "s.pt.dev.secret.key.check", version);
+        {
+            return CallApi<CheckSecretKeyRsp>(req, "s.pt.dev.secret.key.check", version);
+        }
 
         public static SecretAuthRspParas SecretAuth(SecretAuthReqParas req, string version = "1.0")
-            => CallApi<SecretAuthRspParas>(req, "s.pt.dev.secret.auth", version);
+        {
+            return CallApi<SecretAuthRspParas>(req, "s.pt.dev.secret.auth", version);
+        }
 
         public static GetModuleSignRspParas GetModuleSign(GetModuleSignReqParas req, string version = "1.0")
-            => CallApi<GetModuleSignRspParas>(req, "s.pt.dev.module.sign.get", version);
+        {
+            return CallApi<GetModuleSignRspParas>(req, "s.pt.dev.module.sign.get", version);
+        }
 
         public static AuthRspParas Authorize(AuthReqParas req, string version = "1.0")
-            => CallApi<AuthRspParas>(req, "s.pt.dev.auth", version);
+        {
+            return CallApi<AuthRspParas>(req, "s.pt.dev.auth", version);
+        }
 
         public static AuthRspParas AuthorizeV2(AuthReqParasV2 req, string version = "2.0")
-            => CallApi<AuthRspParas>(req, "s.pt.dev.auth", version);
+        {
+            return CallApi<AuthRspParas>(req, "s.pt.dev.auth", version);
+        }
 
         public static GetMACRspParas GetMac(GetMACReqParas req, string version = "1.0")
-            => CallApi<GetMACRspParas>(req, "s.pt.dev.mac.get", version);
+        {
+            return CallApi<GetMACRspParas>(req, "s.pt.dev.mac.get", version);
+        }
 
         public static AddAuthLogRspParas AddAuthLog(AddAuthLogReqParas req, string version = "1.0")
-            => CallApi<AddAuthLogRspParas>(req, "s.pt.dev.auth.log.add", version);
+        {
+            return CallApi<AddAuthLogRspParas>(req, "s.pt.dev.auth.log.add", version);
+        }
 
         public static SoftwareVerUpgradeRspParas SoftwareVerUpgrade(SoftwareVerUpgradeReqParas req, string version = "1.0")
-            => CallApi<SoftwareVerUpgradeRspParas>(req, "s.pt.software.version.upgrade", version);
+        {
+            return CallApi<SoftwareVerUpgradeRspParas>(req, "s.pt.software.version.upgrade", version);
+        }
 
         /// <summary>
         /// 后台下载 url 到 DestinationFile，校验大小与 MD5；完成后调 workComplete，e.Result 为 bool。

@@ -9,9 +9,13 @@ namespace EvriVan.Help
     public static partial class CalrebexCloudHelp
     {
         public static GetLogTestCloudRsp GetLogTest(GetLogTestCloudReq req)
-            => CallRemoteInterface<GetLogTestCloudReq, GetLogTestCloudRsp>(req, "s.pt.production.log.test.get");
+        {
+            return CallRemoteInterface<GetLogTestCloudReq, GetLogTestCloudRsp>(req, "s.pt.production.log.test.get");
+        }
 
         public static PackNumInfoRsp Packing(NewPackModel req)
-            => CallRemoteInterface<NewPackModel, PackNumInfoRsp>(req, "s.pt.production.package.pack");
+        {
+            return CallRemoteInterface<NewPackModel, PackNumInfoRsp>(req, "s.pt.production.package.pack");
+        }
     }
 }

@@ -8,18 +8,28 @@ namespace EvriVan.Help
     public static partial class CalrebexCloudHelp
     {
         public static RadioQueryPushRsp RadioQueryPush(RadioQueryPushReq req)
-            => CallRemoteInterface<RadioQueryPushReq, RadioQueryPushRsp>(req, "s.pt.radio.query.push");
+        {
+            return CallRemoteInterface<RadioQueryPushReq, RadioQueryPushRsp>(req, "s.pt.radio.query.push");
+        }
 
         public static RadiodealRsp Radiodeal(RadiodealReq req)
-            => CallRemoteInterface<RadiodealReq, RadiodealRsp>(req, "s.pt.radio.deal");
+        {
+            return CallRemoteInterface<RadiodealReq, RadiodealRsp>(req, "s.pt.radio.deal");
+        }
 
         public static CloudErrorInfoModel GetErrorInfo(ErrorMsgInfoModel req)
-            => CallRemoteInterface<ErrorMsgInfoModel, CloudErrorInfoModel>(req, "s.pt.error.code.get");
+        {
+            return CallRemoteInterface<ErrorMsgInfoModel, CloudErrorInfoModel>(req, "s.pt.error.code.get");
+        }
 
         public static PackCodeInfoRsp GetPackCodeInfo(PackCodeInfoReq req)
-            => CallRemoteInterface<PackCodeInfoReq, PackCodeInfoRsp>(req, "s.pt.package.code.get");
+        {
+            return CallRemoteInterface<PackCodeInfoReq, PackCodeInfoRsp>(req, "s.pt.package.code.get");
+        }
 
         public static SnGetIncomingInfoModel GetCloudIncomingInfoModel(SnInfo req)
-            => CallRemoteInterface<SnInfo, SnGetIncomingInfoModel>(req, "s.pt.dev.incoming.info.get");
+        {
+            return CallRemoteInterface<SnInfo, SnGetIncomingInfoModel>(req, "s.pt.dev.incoming.info.get");
+        }
     }
 }

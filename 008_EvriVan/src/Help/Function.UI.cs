@@ -172,15 +172,7 @@ namespace EvriVan.Help
         /// </summary>
         public static void ResetModelhighBK7231N<T>(T server) where T : class, ICommunicationServer
         {
-            IComPortSignal signal = server?.GetConnectExtensions<IComPortSignal>();
-            if (signal == null)
-            {
-                return;
-            }
-            signal.SetSignal(SignalType.PinPD, true);
-            signal.SetSignal(SignalType.Reset, true);
-            Thread.Sleep(100);
-            signal.SetSignal(SignalType.Reset, false);
+            Pulse(server, true, 100);
         }
 
         /// <summary>

@@ -2394,59 +2394,19 @@ namespace EvriVan.ModuleType.NB_IOT
         }
 
         /// <summary>
-        /// 独立授权（004）：关闭本工位串口，授权库初始化，复位模组后授权（同WiFi）
+        /// 独立授权：004不受理nbIot令牌，NB不支持
         /// </summary>
         public override bool IndependentAuthorize()
         {
-            return RunIndependentAuth(false);
+            throw new NotSupportedException();
         }
 
         /// <summary>
-        /// 独立授权二次检测（004）
+        /// 独立授权二次检测：NB不支持
         /// </summary>
         public override bool IndependentDoubleCheck()
         {
-            return RunIndependentAuth(true);
-        }
-
-        private bool RunIndependentAuth(bool check)
-        {
-            wiFiComServer = BurnAuthorizeUc.ComServer as WiFiComServer;
-            if (wiFiComServer != null && wiFiComServer.ConnectEntity.IsOpen)
-            {
-                wiFiComServer.Stop();
-            }
-            Calrebex.IndependentAuthorize.IndependentAuth independentAuth = new Calrebex.IndependentAuthorize.IndependentAuth();
-            independentAuth.progressEvent += (s, e) => setContent(e.Message, 0.2, Style.BackgroundColor.DarkOrangeColor);
-            string error = string.Empty, errCode = string.Empty;
-            if (!independentAuth.AuthInit_SerialPort(WorkOrderInfo.result.OrderCode, PortName, int.Parse(_setModel.AuthorizeBaudRate), CurStationInfo.Code))
-            {
-                independentAuth.GetErrorCode(ref errCode, ref error);
-                wiFiAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = error };
-                setContent("初始化失败", 0.2, Style.BackgroundColor.RedColor);
-                return false;
-            }
-            setContent("初始化成功", 0.2, Style.BackgroundColor.DarkOrangeColor);
-            if (wiFiComServer != null)
-            {
-                wiFiComServer.Start();
-                Help.Function.ResetModel(wiFiComServer);
-                wiFiComServer.Stop();
-            }
-            if (!(check ? independentAuth.AuthCheck(Sn) : independentAuth.Auth(Sn)))
-            {
-                independentAuth.GetErrorCode(ref errCode, ref error);
-                wiFiAuthorizeBll.errorMsgInfo = new ErrorMsgInfoModel { Msg = error };
-                setContent(check ? "独立授权二次检测失败" : "独立授权失败", -1, Style.BackgroundColor.DarkOrangeColor);
-                return false;
-            }
-            setContent(check ? "独立授权二次检测成功" : "独立授权成功", 0.8, Style.BackgroundColor.DarkOrangeColor);
-            if (independentAuth.UsedAmount >= 0)
-            {
-                WorkOrderInfo.result.PassAmount = independentAuth.UsedAmount.ToString();
-                Messenger.Default.Send(WorkOrderInfo, "WorkOrderInfo");
-            }
-            return true;
+            throw new NotSupportedException();
         }
 
         /// <summary>

@@ -1146,7 +1146,8 @@ namespace EvriVan.ModuleType.SubG
             }
             return true;
         }
-            /// <summary>
+
+        /// <summary>
         /// 联合工站检测：模组里的PID等于本通道Id（同Zigbee）
         /// </summary>
         public override bool JointStationCheck()

@@ -2935,7 +2935,8 @@ namespace EvriVan.ModuleType.Zigbee
             #endregion
             return result;
         }
-            /// <summary>
+
+        /// <summary>
         /// 拼板烧录：Zigbee模组按芯片烧录（同Do_download）
         /// </summary>
         public override bool PanelBurn()

@@ -53,7 +53,6 @@ namespace Calrebex.Module.ProtocolServer
         public const byte GetHomeKitAuthState = 0x49;       //读HomeKit授权标识
         public const byte Extended = 0xF0;                  //扩展帧：协议类型 + 2字节子指令（004）
         public static readonly byte[] FFSStart = { 0x0C, 0x04 };  //FFS写入开始（长度）
-        public static readonly byte[] FFSData = { 0x0C, 0x05 };   //FFS数据包（008 WiFiAuthorizeBLL.3）
         public static readonly byte[] FFSEnd = { 0x0C, 0x06 };    //FFS写入结束（CRC32）
         public static readonly byte[] FFSCheckCRC = { 0x0C, 0x07 }; //读FFS各项CRC32
     }
