@@ -2,7 +2,8 @@
 # Stand-in for the vendor burning tools under ExternalTools\ (bk_writer.exe, bflb_eflash_loader.exe, esptool.exe, ComDownload.exe, AMT_Basic_DownLoadnWriteId_LA.exe,
 # CODA.exe, MtkDownload.exe, EswinFlashToolForCalreBex.exe, FlashToolCLI.exe, DownloadShell.exe, PhyPlusKit.exe,
 # offline_bin_add_nocrc_head.exe, encrypt.exe, commander.exe, myrun.bat, Android_Console_Tool.exe, CmdDloader.exe,
-# tlsr82xx\*.bat, tcdb.exe, EvkMonitor.exe). One script; the tool is chosen by the name it is started under
+# tlsr82xx\*.bat, tcdb.exe, EvkMonitor.exe, RTL8720.bat, mpcli.exe, phoenixMC_cli.exe, DownloadCmd.exe, DK6Programmer.exe,
+# 1-10_MP_Image_Tool.exe, OmBleIsp.exe, freqchip_flash_tool.exe). One script; the tool is chosen by the name it is started under
 # (the last "\"-part of argv[0]). It does the tool's work on files standing for the hardware, in the working
 # directory or its parent:
 #   serial port P  -> the path P (a pty link), its chip flash -> P.flash
@@ -10,7 +11,7 @@
 #   JLink probe SN -> JLink<SN>.probe, the target's flash -> JLink<SN>.flash
 #   EVK id N       -> EVK<N>.evk (the firmware the EVK holds), the target's flash -> EVK<N>.flash
 # and prints the lines the C# burners parse.
-import glob, os, re, sys, zlib
+import glob, os, re, sys, time, zlib
 
 NAME = os.path.basename(sys.argv[0]).split('\\')[-1].lower()
 ARGS = sys.argv[1:]
@@ -48,6 +49,14 @@ def opt(name, default=None):
 def progress(fmt, steps=(25, 50, 75, 100)):
     for p in steps:
         print(fmt % p, flush=True)
+
+
+def verdict(line, code=0, file=sys.stdout):
+    # The last line; the tool then closes the port and resets the chip before it exits with the code (callers that
+    # wait for the exit with a time limit read no output after it).
+    print(line, file=file, flush=True)
+    time.sleep(0.2)
+    return code
 
 
 def bk_writer():
@@ -265,11 +274,16 @@ def usb_devices(family):
     return sorted(os.path.basename(p)[:-4] for p in glob.glob('*.usb') if read(p).decode().strip() == family)
 
 
+def list_devices(family):
+    # The plugged devices on one line, ';' between them; nothing at all when none is plugged.
+    if usb_devices(family):
+        print(';'.join(usb_devices(family)))
+    return 0
+
+
 def android_console_tool():
     if ARGS[0] in ('-BT', '-PORT'):
-        print('Android_Console_Tool stand-in')
-        print(';'.join(usb_devices('rk3308')))
-        return 0
+        return list_devices('rk3308')
     port, fw = ARGS[1], ARGS[2]
     if port not in usb_devices('rk3308'):
         print('No found any rockusb device,please plug device in')
@@ -288,9 +302,7 @@ def android_console_tool():
 
 def cmd_dloader():
     if ARGS[0] == '-ports':
-        print('CmdDloader stand-in')
-        print(';'.join(usb_devices('lz201')))
-        return 0
+        return list_devices('lz201')
     port, fw = opt('-port'), opt('-pac')
     if port not in usb_devices('lz201'):
         print('[ERROR] port %s not found' % port)
@@ -347,12 +359,145 @@ def evk_monitor():
     return 0
 
 
+def chip(port, no_chip):
+    # The device behind the port; None, after the tool's line for it, when there is no chip.
+    dev = port_path(port)
+    if dev is None:
+        print(no_chip % port)
+    return dev
+
+
+def rtl8720_bat():
+    # RTL8720.bat tooldir "fw" port baud
+    print('设置升级参数')
+    dev = chip(ARGS[2], 'Err: open %s failed')
+    if dev is None:
+        return 1
+    print('烧录固件中')
+    progress('Downloading --- %%%d')
+    write_flash(dev, 0, read(ARGS[1]))
+    print('End   Download')
+    return 0
+
+
+def mpcli():
+    # mpcli.exe -c port -b baud -P "packed image" -r -M 1: numbered commands, each answered -OK- or -ERR:
+    port = opt('-c')
+    print('CMD[1] open ' + port)
+    dev = chip(port, 'Open %s failed')
+    if dev is None:
+        return verdict('-ERR: open port', 1)
+    print('-OK-')
+    data, blocks, written = read(opt('-P')), 8, 0
+    size = (len(data) + blocks - 1) // blocks
+    steps = ['handshake', 'set baudrate ' + opt('-b'), 'read chip id', 'read flash id', 'read efuse', 'check image header',
+             'unlock flash', 'erase flash'] + ['write block %d/%d' % (k + 1, blocks) for k in range(blocks)] + \
+            ['verify image', 'lock flash', 'reset' if '-r' in ARGS else 'close']
+    for n, step in enumerate(steps, 2):
+        print('CMD[%d] %s' % (n, step))
+        if step == 'erase flash':
+            write_flash(dev, 0, b'', True)
+        elif step.startswith('write block'):
+            write_flash(dev, written, data[written:written + size])
+            written += size
+        print('-OK-')
+    return verdict('mp done')
+
+
+def phoenix_mc_cli():
+    # phoenixMC_cli.exe -i "img" -u -b baud -c N -s 1 (image update) | -c N -b baud -a addr -w 64kb -l length -f "file" (raw write)
+    update = '-u' in ARGS
+    dev = chip(opt('-c'), 'Open com failed: COM%s')
+    if dev is None:
+        return 1
+    data = read(opt('-i')) if update else read(opt('-f'))[:int(opt('-l'))]
+    blocks = max((len(data) + 0xFFF) // 0x1000, 1)
+    for n in range(1, blocks + 1):
+        print(('handle image block %d, total %d' if update else 'write block %d , total %d') % (n, blocks))
+    write_flash(dev, 0 if update else int(opt('-a'), 0), data)
+    print('Update OK!' if update else 'Operation OK')
+    return 0
+
+
+def download_cmd():
+    # DownloadCmd.exe --p port --file "fw" --size 2M --b baud --addr 0x1000
+    port, data = opt('--p'), read(opt('--file'))
+    dev = port_path(port)
+    if dev is None:
+        return verdict('open %s failed' % port, 1, sys.stderr)
+    print('Waiting for plug in...')
+    packets = max((len(data) + 1023) // 1024, 1)
+    for n in range(1, packets + 1):
+        print('[Send Packet: %d/%d]' % (n, packets))
+    write_flash(dev, int(opt('--addr'), 16), data)
+    return verdict('Verify done.')
+
+
+def dk6_programmer():
+    # DK6Programmer.exe -Y -V 2 -P speed -s port -e FLASH: length@addr -f "fw" -v
+    dev = chip(opt('-s'), 'Error: could not open %s')
+    if dev is None:
+        return 1
+    length, addr = opt('FLASH:').split('@')
+    print('Erasing FLASH: %s bytes at %s' % (length, addr))
+    write_flash(dev, int(addr), b'\xff' * int(length), True)
+    print('Programming FLASH')
+    write_flash(dev, 0, read(opt('-f')))
+    if '-v' in ARGS:
+        print('Verifying FLASH')
+        print('Memory verified successfully')
+    return 0
+
+
+def mp_image_tool():
+    # 1-10_MP_Image_Tool.exe -download -p port -chip amebad|amebaz -file "fw" -size 0x200000 -b baud -addr 0x08000000;
+    # the flash is mapped at 0x08000000
+    dev = chip(opt('-p'), 'Open COM error: %s')
+    if dev is None:
+        return 1
+    print('Ready')
+    progress('Programming {"Progress": %d}')
+    write_flash(dev, int(opt('-addr'), 16) - 0x08000000, read(opt('-file'))[:int(opt('-size'), 16)])
+    print('Finished, Success')
+    return 0
+
+
+def om_ble_isp():
+    # OmBleIsp.exe --serial /dev/ttySN (COM<N+1>) --baudrate B ... --app addr --app-file "fw" --verify; on stderr one dot a
+    # KB written, a line every 32 KB
+    serial = opt('--serial')
+    dev = port_path(str(int(serial[len('/dev/ttyS'):]) + 1))
+    if dev is None:
+        return verdict('OmBleIsp-Error: cannot open ' + serial, 1, sys.stderr)
+    data = read(opt('--app-file'))
+    kb = (len(data) + 1023) // 1024
+    for done in range(0, kb, 32):
+        print('.' * min(32, kb - done), file=sys.stderr)
+    write_flash(dev, int(opt('--app'), 0), data)
+    return verdict('verify success' if '--verify' in ARGS else 'download success', 0, sys.stderr)
+
+
+def freqchip_flash_tool():
+    # freqchip_flash_tool.exe -download -p port -b baud -file "fw" [-mass]
+    port = opt('-p')
+    dev = chip(port, '{"Device":"%s","Status":"Fail","Code":2,"Message":"open port failed"}')
+    if dev is None:
+        return 1
+    progress('{"Device":"%s","Status":"Progress","Progress":%%d}' % port)
+    write_flash(dev, 0, read(opt('-file')), '-mass' in ARGS)
+    print('{"Device":"%s","Status":"Finished","Code":0}' % port)
+    return 0
+
+
 TOOLS = {'bk_writer.exe': bk_writer, 'bflb_eflash_loader.exe': bflb_eflash_loader, 'esptool.exe': esptool, 'comdownload.exe': com_download, 'mtkdownload.exe': lambda: mtk_like(None), 'coda.exe': lambda: mtk_like(0),
          'amt_basic_downloadnwriteid_la.exe': amt, 'eswinflashtoolforcalrebex.exe': eswin,
          'flashtoolcli.exe': flash_tool_cli, 'downloadshell.exe': download_shell, 'phypluskit.exe': phy_plus_kit,
          'offline_bin_add_nocrc_head.exe': add_head, 'encrypt.exe': encrypt, 'commander.exe': commander,
          'myrun.bat': myrun_bat, 'android_console_tool.exe': android_console_tool, 'cmddloader.exe': cmd_dloader,
-         'tcdb.exe': tcdb, 'evkmonitor.exe': evk_monitor}
+         'tcdb.exe': tcdb, 'evkmonitor.exe': evk_monitor, 'rtl8720.bat': rtl8720_bat, 'mpcli.exe': mpcli,
+         'phoenixmc_cli.exe': phoenix_mc_cli, 'downloadcmd.exe': download_cmd, 'dk6programmer.exe': dk6_programmer,
+         '1-10_mp_image_tool.exe': mp_image_tool, 'ombleisp.exe': om_ble_isp,
+         'freqchip_flash_tool.exe': freqchip_flash_tool}
 
 if __name__ == '__main__':
     tool = TOOLS.get(NAME, tlsr_bat if NAME.startswith('tlsr') and NAME.endswith('.bat') else None)

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using Calrebex.BurnCollection;
 using Calrebex.BurnCollection.Conf;
+using Calrebex.BurnCollection.Core;
 using Calrebex.BurnCollection.Enums;
 using Calrebex.BurnCollection.Help;
 using EvriVan.Tests.Support;
@@ -20,6 +22,16 @@ namespace EvriVan.Tests.BurnCollection
             File.WriteAllText(Path.Combine(Root, "JLink440012345.probe"), "");
             File.WriteAllText(Path.Combine(Root, "JLink440067890.probe"), "");
             Assert.Equal(new[] { "440012345", "440067890" }, JLinkHelper.GetJLinkSN(Root));
+        }
+
+        [Fact]
+        public void Rk3308PortsAreThePluggedDevices()
+        {
+            LayOut();
+            // nothing plugged: the tool prints nothing after the command, which the helper reads as no list
+            Assert.Null(UsbHelper.GetRK3308Port(Root));
+            File.WriteAllText(Path.Combine(Root, "rk3308-1.usb"), "rk3308");
+            Assert.Equal(new[] { "rk3308-1" }, UsbHelper.GetRK3308Port(Root));
         }
 
         [Fact]
@@ -57,6 +69,24 @@ namespace EvriVan.Tests.BurnCollection
             Assert.True(FirmwareHelper.UnZipMT7682MPackage(mt7682, out string error), error);
             Assert.True(File.Exists(Path.Combine(Root, @"ExternalTools\MT7682M", "flash_download.cfg")));
             Assert.False(FirmwareHelper.UnZipMT7682MPackage(ec616, out error));
+        }
+
+        [Fact]
+        public void MtkDownloadWritesTheImageAtTheAddress()
+        {
+            LayOut();
+            string fw = Firmware("mt2625.bin", 6000);
+            using (var noChip = new MtkDownload(fw, "COM41", Root))
+                Assert.False(noChip.Connect());
+            using var pty = new SocatPty("COM40");
+            var progress = new List<byte>();
+            MtkDownload.CALLBACK_UPDATE_PROGRESS report = percent => { progress.Add(percent); return 0; };
+            using var mtk = new MtkDownload(fw, "COM40", Root);
+            Assert.True(mtk.Connect());
+            Assert.True(mtk.Format(report));
+            Assert.True(mtk.Download(report, 0x9000));
+            Assert.Equal(100, progress[^1]);
+            Assert.Equal(File.ReadAllBytes(fw), Flash("COM40", 0x9000, 6000));
         }
 
         [Fact]

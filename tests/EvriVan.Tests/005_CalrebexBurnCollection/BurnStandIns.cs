@@ -39,6 +39,7 @@ namespace EvriVan.Tests.BurnCollection
             Link("cmd.exe", Path.Combine(Root, "VendorTools", "cmd.exe"));
             Link(@"ExternalTools\PhoenixMC\phoenixMC.dll", Path.Combine(Root, "VendorTools", "phoenixMC.so"));
             Link(@"ExternalTools\EvkMonitor\tl_usb2.11.dll", Path.Combine(Root, "VendorTools", "tl_usb2.11.so"));
+            Link(@"ExternalTools\MtkDownload\Calrebex.MtkDownload.dll", Path.Combine(Root, "VendorTools", "MtkDownload.so"));
             File.WriteAllText(Path.Combine(Root, "config.ini"), "[config]\nagbaud=115200\n[bootloader]\nblpath=\n[system]\nsyspath=\n");
             File.WriteAllBytes(Path.Combine(Root, "agentboot.bin"), new byte[64]);
             File.WriteAllText(Path.Combine(Root, @"ExternalTools\MtkDownload\cfg\mt2625_flash_download.cfg"),

@@ -37,7 +37,9 @@ namespace EvriVan.Tests.BurnCollection
         {
             new object[] { "BK7231N" }, new object[] { "TR6260" }, new object[] { "XR809" }, new object[] { "MT7682M" },
             new object[] { "ECR6600" }, new object[] { "MTK2625" }, new object[] { "EC616" }, new object[] { "XinYi" },
-            new object[] { "PHY6222" }, new object[] { "BK3432" }, new object[] { "BL602" }, new object[] { "ESP" }
+            new object[] { "PHY6222" }, new object[] { "BK3432" }, new object[] { "BL602" }, new object[] { "ESP" },
+            new object[] { "RTL8720" }, new object[] { "RTL8762C" }, new object[] { "XR806" }, new object[] { "RDA5981" },
+            new object[] { "NXP" }, new object[] { "RTL8720CS" }, new object[] { "HS6221C" }, new object[] { "FR8016H" }
         };
 
         [Theory]
@@ -65,6 +67,14 @@ namespace EvriVan.Tests.BurnCollection
                 case "PHY6222": ok = burn.PHY6222Burn("COM40", 921600, List(fw), root, out result); break;
                 case "BL602": ok = burn.BL602Burn("COM40", 2000000, List(fw), root, out result); break;
                 case "ESP": ok = burn.EspBurn("COM40", 921600, List(fw), root, out result); break;
+                case "RTL8720": ok = burn.RTL8720Burn("COM40", 1500000, List(fw), root, out result); break;
+                case "RTL8762C": ok = burn.RTL8762CBurn("COM40", 1000000, List(fw), root, out result); break;
+                case "XR806": ok = burn.Xradiotech806Burn("COM40", 1500000, List(fw), root, out result); break;
+                case "RDA5981": offset = 0x1000; ok = burn.RDA5981Burn("COM40", 921600, List(fw), root, out result); break;
+                case "NXP": ok = burn.NxpBurn("COM40", 1000000, List(fw), root, out result); break;
+                case "RTL8720CS": ok = burn.RTL8720CSBurn("COM40", 1500000, List(fw), root, out result); break;
+                case "HS6221C": ok = burn.HS6221CBurn("COM40", 921600, List(fw), root, out result); break;
+                case "FR8016H": ok = burn.FR8016HBurn("COM40", 921600, List(fw), root, out result); break;
                 case "EC616":
                     {
                         string zip = Path.Combine(Path.GetDirectoryName(fw), "ec616.zip");
