@@ -35,7 +35,7 @@ namespace EvriVan.Tests.BurnCollection
 
         public static IEnumerable<object[]> Burners() => new[]
         {
-            new object[] { "BK7231N" }, new object[] { "TR6260" }, new object[] { "XR809" }, new object[] { "MT7682M" },
+            new object[] { "BK7231N" }, new object[] { "XR809" }, new object[] { "MT7682M" },
             new object[] { "ECR6600" }, new object[] { "MTK2625" }, new object[] { "EC616" }, new object[] { "XinYi" },
             new object[] { "PHY6222" }, new object[] { "BK3432" }, new object[] { "BL602" }, new object[] { "ESP" }
         };

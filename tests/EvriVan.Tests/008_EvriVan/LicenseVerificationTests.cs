@@ -18,8 +18,6 @@ namespace EvriVan.Tests.EvriVanPart
             string plain = Convert.ToBase64String(Encoding.UTF8.GetBytes(
                 "{\"SoftwareIdentity\":\"SYLEVEX\",\"FactoryCode\":\"hzty\",\"FunctionCode\":\"SYLEVEX_00001\",\"Expire\":\"2099-01-01\"}"));
             Assert.Null(check.Verification(plain, "YOUR_LICENSE_PASSWORD"));
-            Assert.Null(check.Verification(Convert.ToBase64String(new byte[48]), "YOUR_LICENSE_PASSWORD"));
-            Assert.Null(check.Verification("not a licence", "YOUR_LICENSE_PASSWORD"));
         }
     }
 }

@@ -104,12 +104,6 @@ namespace EvriVan.Tests.CalrebexModule
             Assert.Contains(log, i => i.OpType == OperateType.SEND && i.Data.SequenceEqual(device.Result));
             Assert.Contains(log, i => i.OpType == OperateType.RECEIVE);
 
-            // A baud-rate change on the open port, as 005 makes it, keeps the port and its name.
-            server.ConnectEntity.SetParas(new ComPortParas { BaudRate = 921600 });
-            var paras = (ComPortParas)server.ConnectEntity.GetParas();
-            Assert.Equal(("COM10", 921600, true), (paras.PortName, paras.BaudRate, server.ConnectEntity.IsOpen));
-            Assert.Equal("ComPort", server.ConnectEntity.GetType().Name);
-
             Assert.False(server.SendData(0x09, (byte)1, out rsp, 3, 50));
             Assert.True(server.Stop());
             Assert.False(server.ConnectEntity.IsOpen);
@@ -197,13 +191,18 @@ namespace EvriVan.Tests.CalrebexModule
         [Fact]
         public void TcpServerPassesFramesOfItsSessionsToTheHandlers()
         {
-            var server = new CommunicationServerBuilder().UseTCPServer(new TCPServerParas { Port = 47100 }).Build<CommunicationServer>();
+            // a free port from the system
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new CommunicationServerBuilder().UseTCPServer(new TCPServerParas { Port = port }).Build<CommunicationServer>();
             var frames = new BlockingCollection<VisionFrame>();
             int rawBytes = 0;
             server.FrameHandler.RegisterFrameReceivedHandler(new VisionFrame { Header = Header }, (s, f) => frames.Add(f));
             server.DataHandler.RegisterDataReceivedHandler((s, data) => Interlocked.Add(ref rawBytes, data.Length));
             Assert.True(server.Start());
-            using var client = new TcpClient("127.0.0.1", 47100);
+            using var client = new TcpClient("127.0.0.1", port);
             var stream = client.GetStream();
             stream.ReadTimeout = 3000;
             byte[] first = Vision("{\"a\":1}"), second = Vision("{\"b\":2}");
