@@ -58,7 +58,6 @@ namespace EvriVan.Tests.BurnCollection
             switch (chip)
             {
                 case "BK7231N": ok = burn.BK7231NBurn("COM40", 921600, List(fw), root, out result); break;
-                case "TR6260": ok = burn.TR6260Burn("COM40", 921600, List(fw), root, out result); break;
                 case "XR809": fw = Xr809Image(); ok = burn.Xradiotech8xBurn("COM40", 1500000, List(fw), root, out result); break;
                 case "MT7682M": ok = burn.MT7682MBurn("COM40", List(fw), root, out result); break;
                 case "ECR6600": ok = burn.ECR6600Burn("COM40", 921600, List(fw), root, out result); break;
