@@ -415,6 +415,13 @@ namespace EvriVan.ModuleType.SubG
                     }
                     testtimestop(sw, 1500, 5000, "Set Pid");
                     this.setContent(Function.GetThemeDictionarytostring("Lang_01026"), 0.75, BackgroundColor.DarkOrangeColor);
+                    // Standard plate-making stops after the PID write, as Zigbee does.
+                    if (_setModel.Standardplatemaking)
+                    {
+                        this.setContent("合站标准版制作中请稍后", 0.8, BackgroundColor.DarkOrangeColor);
+                        Thread.Sleep(3000);
+                        return true;
+                    }
                 }
                 //授权云端请求类
                 EvriVan.Model.AuthModelRsp authModelRsp = new EvriVan.Model.AuthModelRsp();
