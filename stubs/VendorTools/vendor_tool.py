@@ -29,6 +29,14 @@ def port_path(port):
     return find('COM' + port if port.isdigit() else port)
 
 
+def chip(port, no_chip):
+    # The device behind the port; None, after the tool's line for it, when there is no chip.
+    dev = port_path(port)
+    if dev is None:
+        print(no_chip % port)
+    return dev
+
+
 def write_flash(dev, addr, data, erase=False):
     path = dev + '.flash'
     mode = 'r+b' if os.path.exists(path) and not erase else 'w+b'
@@ -62,9 +70,8 @@ def verdict(line, code=0, file=sys.stdout):
 def bk_writer():
     port, baud = [a[2:] for a in ARGS if a.startswith('-p')][0].split('@')
     fw, addr = [a[2:] for a in ARGS if a.startswith('-f')][0].strip('"').rsplit('@', 1)
-    dev = port_path(port)
+    dev = chip(port, 'Open %s Failed, code -13')
     if dev is None:
-        print('Open %s Failed, code -13' % port)
         return 1
     if not os.path.isfile(fw):
         print('Load %s Failed, code -14' % fw)
@@ -80,9 +87,8 @@ def mtk_like(default_addr):
     port, fw = ARGS[0], ARGS[1]
     addr = int(ARGS[3]) if default_addr is None else default_addr
     print('Connect the serial port ' + port)
-    dev = port_path(port)
+    dev = chip(port, '{"ErrorCode":2,"ErrorMsg":"open %s failed"}')
     if dev is None:
-        print('{"ErrorCode":2,"ErrorMsg":"open %s failed"}' % port)
         return 1
     if '-f' in ARGS:
         print('Start erasing')
@@ -95,9 +101,8 @@ def mtk_like(default_addr):
 
 def bflb_eflash_loader():
     opts = dict(a[2:].split('=', 1) for a in ARGS if a.startswith('--') and '=' in a)
-    dev = port_path(opts['port'])
+    dev = chip(opts['port'], '[Error] open %s failed')
     if dev is None:
-        print('[Error] open %s failed' % opts['port'])
         return 1
     progress('Load %s ... %%d%%%%' % opts['chipname'])
     write_flash(dev, 0, read(opts['firmware'].strip('"')), '--erase' in ARGS)
@@ -120,9 +125,8 @@ def esptool():
 
 def com_download():
     # ComDownload.exe PORT baud "fw"
-    dev = port_path(ARGS[0])
+    dev = chip(ARGS[0], '{"ErrorCode":-6,"ErrorMsg":"serial port %s does not exist"}')
     if dev is None:
-        print('{"ErrorCode":-6,"ErrorMsg":"serial port %s does not exist"}' % ARGS[0])
         return 1
     print('Start firmware transfer...')
     progress('{"progress":%d}')
@@ -133,9 +137,8 @@ def com_download():
 
 
 def amt():
-    dev = port_path(opt('-port'))
+    dev = chip(opt('-port'), '{"ErrorCode":2,"ErrorMsg":"open port %s failed"}')
     if dev is None:
-        print('{"ErrorCode":2,"ErrorMsg":"open port %s failed"}' % opt('-port'))
         return 1
     progress('{"progress":%d}')
     write_flash(dev, 0, read(opt('-bin')))
@@ -144,9 +147,8 @@ def amt():
 
 
 def eswin():
-    dev = port_path(opt('-p'))
+    dev = chip(opt('-p'), '{"Status": "Fail", "Code": 10002, "Msg": "open port %s failed"}')
     if dev is None:
-        print('{"Status": "Fail", "Code": 10002, "Msg": "open port %s failed"}' % opt('-p'))
         return 1
     print('Ready')
     progress('Programming {"Progress": "%d"}')
@@ -357,14 +359,6 @@ def evk_monitor():
             f.write(read(boot[0]))
         print('Reboot EVK %d' % n)
     return 0
-
-
-def chip(port, no_chip):
-    # The device behind the port; None, after the tool's line for it, when there is no chip.
-    dev = port_path(port)
-    if dev is None:
-        print(no_chip % port)
-    return dev
 
 
 def rtl8720_bat():
