@@ -123,6 +123,7 @@ namespace BartenderPrintSdk
             var pairs = new Dictionary<string, string>();
             pairs.Clear();
             IsDBConnect = false;
+            macSplitStr = "";
             result = false;
             if (btFormat_all != null)
             {
