@@ -43,7 +43,10 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                     p.StartInfo.CreateNoWindow = true;
                     p.OutputDataReceived += (sender, e) =>
                     {
-                        result.AppendLine(e.Data);
+                        lock (result)
+                        {
+                            result.AppendLine(e.Data);
+                        }
                     };
                     p.Start();
                     p.BeginOutputReadLine();
@@ -53,20 +56,28 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                     }
                     else
                     {
-                        p.WaitForExit(timeOut * 1000);
+                        if (p.WaitForExit(timeOut * 1000))
+                        {
+                            p.WaitForExit();
+                        }
 
                     }
                     // Gives the asynchronous output handler a moment to deliver the last lines
                     // before Close.
                     Thread.Sleep(10);
                     p.Close();
-                    if(string.IsNullOrEmpty(result.ToString()))
+                    string output;
+                    lock (result)
+                    {
+                        output = result.ToString();
+                    }
+                    if(string.IsNullOrEmpty(output))
                     {
                         // Callers receive this text instead of an empty string, so output checks
                         // must not treat non-empty as success.
                         return "Execute cmd without response!";
                     }
-                    return result.ToString();
+                    return output;
                 }
             }
             catch (Exception ex)
