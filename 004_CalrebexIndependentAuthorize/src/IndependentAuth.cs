@@ -664,6 +664,7 @@ namespace Calrebex.IndependentAuthorize
             {
                 return true;
             }
+            m_bHasGotWorkOrderInfo = false;
             CalrebexCloudIfLib.GetWorkOrderInfoRsp res = CalrebexCloudIfLib.CalrebexCloudIf.GetWorkOrderInfo(new CalrebexCloudIfLib.GetWorkOrderInfoReq { orderCode = workOrder }, "1.0");
             if (!res.success)
             {

@@ -275,6 +275,12 @@ namespace EvriVan.Tests.IndependentAuthorize
             // the port is opened once to see that it is free
             Assert.False(auth.AuthInit_SerialPort(order, "COM34", 115200, CloudFixture.AuthStation));
             Assert.Equal(E_IndependAuth.COMMON_COMPORT_OCCUPIED, ErrorOf(auth).Code);
+            // an order refused at the station check leaves no token behind for the order loaded before it
+            var (refused, _) = CloudFixture.AddOrder("zigbee", 20);
+            Assert.False(auth.AuthInit_SerialPort(refused, "COM34", 115200, "AUTH99"));
+            Assert.Equal(E_IndependAuth.COMMON_INVALIDA_STATION_CODE, ErrorOf(auth).Code);
+            Assert.False(auth.AuthInit_SerialPort(order, "COM34", 115200, CloudFixture.AuthStation));
+            Assert.Equal(10, auth.TotalAmount);
         }
 
         [Fact]
