@@ -413,7 +413,7 @@ namespace Calrebex.IndependentAuthorize.WiFi
             // written. Neither partition is started if either one is missing.
             if(string.IsNullOrEmpty(cert) || string.IsNullOrEmpty(privateKey))
                 return Error(ErrorCode.E_IndependAuth.COMMON_KV_WRITE_PRIVATE_KEY_OR_CERT_CONTENT_IS_EMPTY,
-                    string.Format("privateKey={0},certContent={1}", privateKey, cert));
+                    string.Format("privateKey length={0},certContent={1}", privateKey?.Length ?? 0, cert));
 
             // The certificate is written first. If the key write then fails, the certificate has
             // already been written.
