@@ -87,6 +87,11 @@ break;
                     }
                 default:
                     {
+                        // the image lies in a folder whose name holds a space
+                        string spaced = Path.Combine(Path.GetDirectoryName(fw), "my firmware", "fw.bin");
+                        Directory.CreateDirectory(Path.GetDirectoryName(spaced));
+                        File.Move(fw, spaced);
+                        fw = spaced;
                         var prepared = FirmwareHelper.GetBK3432Firmware(fw, out string dest);
                         Assert.True(prepared.Success, prepared.MessageDetail);
                         Assert.Equal(Path.ChangeExtension(fw, ".tmp_crc.bin"), dest);

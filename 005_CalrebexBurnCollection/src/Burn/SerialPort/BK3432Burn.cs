@@ -41,7 +41,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 return false;
 
             //3.构建升级参数
-            var cmd = $"-tBK7231 -p{portName}@{baudRate} -f{firmwareList[0].FilePath}@00022000 -e2 -R";//BK3432烧录
+            var cmd = $"-tBK7231 -p{portName}@{baudRate} -f\"{firmwareList[0].FilePath}\"@00022000 -e2 -R";//BK3432烧录
 
             //4.调用烧录工具
             SendBurnMessage(CommonCode.StartBurn);
@@ -186,11 +186,14 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
         private static string EscapeShellChars(string text)
         {
             var sb = new StringBuilder();
+            bool inQuotes = false;
             foreach (var c in text ?? "")
             {
-                // Every cmd metacharacter in this set is prefixed with ^; a null input gives an
-                // empty string.
-                if ("^&|<>()".IndexOf(c) >= 0)
+                // Every cmd metacharacter in this set outside double quotes is prefixed with ^;
+                // a null input gives an empty string.
+                if (c == '"')
+                    inQuotes = !inQuotes;
+                if (!inQuotes && "^&|<>()".IndexOf(c) >= 0)
                     sb.Append('^');
                 sb.Append(c);
             }
