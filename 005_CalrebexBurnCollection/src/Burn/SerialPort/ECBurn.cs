@@ -54,6 +54,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             else
             {
                 //指定固件bin
+                bootFile = prdFile = "";
                 foreach (var item in firmwareList)
                 {
                     if (item.FirmType == FirmwareType.BootLoaderFirmware)
