@@ -121,7 +121,14 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 process.BeginErrorReadLine();
                 // Waits at most 60 seconds. If the tool is still running at that point, result is
                 // usually still -1 and the burn is reported as failed.
-                process.WaitForExit(60000);
+                if (process.WaitForExit(60000))
+                {
+                    process.WaitForExit();
+                }
+                else
+                {
+                    process.Kill();
+                }
                 if (result == CommonCode.BurnedSuccessfully)
                 {
                     retMsg.Code = CommonCode.BurnedSuccessfully;
