@@ -136,6 +136,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             };
             p.Start();
             p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
             // WaitForExit with no argument also waits for the redirected output to finish, so code
             // and errMsg are final once it returns.
             p.WaitForExit();
