@@ -52,6 +52,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
+            process.BeginErrorReadLine();
             bool success = false;
             // Stdout is read synchronously line by line, and the loop stops at the first line
             // containing "Error", so any later output is not read.
