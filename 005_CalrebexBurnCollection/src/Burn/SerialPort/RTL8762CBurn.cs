@@ -74,9 +74,13 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                     SendBurnLog(e.Data);
                     if (e.Data.Contains("CMD["))
                     {
-                        // Throws FormatException if the text before "]" is not an integer after
-                        // removing "CMD[". The catch turns that into BurnExecAbnormal.
-                        var command = Convert.ToInt32(e.Data.Split(']')[0].Replace("CMD[", ""));
+                        // A line whose text before "]" is not an integer after removing "CMD["
+                        // is ignored.
+                        int command;
+                        if (!int.TryParse(e.Data.Split(']')[0].Replace("CMD[", ""), out command))
+                        {
+                            return;
+                        }
                         // Each command counts 5 percent, e.g. CMD[12] gives 60. Past 100 the bar
                         // holds at 99.
                         progress = 5 * command;
