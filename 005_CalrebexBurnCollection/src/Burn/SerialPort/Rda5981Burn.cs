@@ -78,7 +78,11 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
 
                 // Waits at most 50 seconds. If "Verify done." has not arrived by then, the run
                 // counts as failed even if the tool is still working.
-                process.WaitForExit(50000);
+                if (process.WaitForExit(50000))
+                {
+                    // Let the async readers drain the remaining output before reading the result.
+                    process.WaitForExit();
+                }
                 //停止进程
                 process.Close();
 
@@ -148,8 +152,13 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 string[] packInfo = e.Data.Replace("[Send Packet: ", "").Replace("]", "").Split('/');
                 // For example, "[Send Packet: 50/200]" gives 50*100/200-1 = 24. The minus one
                 // keeps progress below 100 until verification reports done. A malformed line or a
-                // zero total throws inside the handler.
-                SendBurnProgress(Convert.ToInt32(packInfo[0]) * 100 / Convert.ToInt32(packInfo[1]) - 1);
+                // zero total is skipped without a progress update.
+                int sent, total;
+                if (packInfo.Length >= 2 && int.TryParse(packInfo[0], out sent) &&
+                    int.TryParse(packInfo[1], out total) && total != 0)
+                {
+                    SendBurnProgress(sent * 100 / total - 1);
+                }
             }
             else if (e.Data.Equals("Verify done."))
             {
