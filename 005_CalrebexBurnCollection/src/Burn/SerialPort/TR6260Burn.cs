@@ -103,6 +103,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             };
             proc.Start();
             proc.BeginOutputReadLine();
+            proc.BeginErrorReadLine();
             proc.WaitForExit();
             proc.Close();
             proc.Dispose();
