@@ -116,6 +116,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 burnProcess.Start();
                 int burnProcessId = burnProcess.Id;
                 burnProcess.BeginOutputReadLine();
+                burnProcess.BeginErrorReadLine();
                 burnProcess.WaitForExit();
                 burnProcess.Close();
                 burnProcess.Dispose();
