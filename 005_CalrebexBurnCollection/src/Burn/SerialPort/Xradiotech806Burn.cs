@@ -94,6 +94,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
 
             p.Start();
             p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
             p.WaitForExit();
             p.Close();
             p.Dispose();
