@@ -233,6 +233,7 @@ namespace Calrebex.BurnCollection.Burn.UsbPort
 
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // WaitForExit with no timeout blocks until the tool exits, so a hung tool keeps
                 // the port claimed.
                 process.WaitForExit();
