@@ -234,6 +234,7 @@ namespace Calrebex.BurnCollection.Burn.UsbPort
 
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.WaitForExit();
             }
             catch (Exception ex)
