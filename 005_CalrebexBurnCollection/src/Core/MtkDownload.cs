@@ -62,8 +62,8 @@ namespace Calrebex.BurnCollection.Core
         /// </summary>
         public bool Format(CALLBACK_UPDATE_PROGRESS progress)
         {
-            // Marks the handle for release again, so Dispose after Format calls native dispose.
-            isNeedDispose = true;
+            // Returns false once Dispose has released the handle.
+            if (!isNeedDispose) return false;
             return format(this.process,progress) == 0;
         }
 
@@ -82,7 +82,7 @@ namespace Calrebex.BurnCollection.Core
         {
             try
             {
-                // The flag keeps native dispose to one call per Format, whatever the number of
+                // The flag keeps native dispose to one call, whatever the number of
                 // Dispose calls.
                 if (isNeedDispose)
                 {
