@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 namespace Calrebex.BurnCollection.Help
 {
     /// <summary>
-    /// Loads a native library by path and binds its exports to delegates. The library is freed only
-    /// when the finalizer runs.
+    /// Loads a native library by path and binds its exports to delegates. The handle is released
+    /// when the finalizer runs; a library from which a delegate was bound stays loaded for the process.
     /// </summary>
     public class DllInvokeHelper
     {
@@ -17,6 +17,12 @@ namespace Calrebex.BurnCollection.Help
 
         [DllImport("kernel32.dll")]
         private static extern bool FreeLibrary(IntPtr lib);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool GetModuleHandleEx(uint flags, IntPtr address, out IntPtr module);
+
+        private const uint GET_MODULE_HANDLE_EX_FLAG_PIN = 0x1;
+        private const uint GET_MODULE_HANDLE_EX_FLAG_FROM_ADDRESS = 0x4;
 
         private IntPtr hLib;
 
@@ -34,7 +40,13 @@ namespace Calrebex.BurnCollection.Help
         /// </summary>
         public Delegate Invoke(String apiName, Type t)
         {
-             return Marshal.GetDelegateForFunctionPointer(GetProcAddress(hLib, apiName), t);
+             IntPtr proc = GetProcAddress(hLib, apiName);
+             if (proc != IntPtr.Zero)
+             {
+                 IntPtr pinned;
+                 GetModuleHandleEx(GET_MODULE_HANDLE_EX_FLAG_PIN | GET_MODULE_HANDLE_EX_FLAG_FROM_ADDRESS, proc, out pinned);
+             }
+             return Marshal.GetDelegateForFunctionPointer(proc, t);
         }
     }
 }
