@@ -113,6 +113,7 @@ namespace Calrebex.BurnCollection.Help
                 #endregion
 
                 #region 写入
+                evkMonitorInfoList.ForEach(o => o.IsCanUse = false);
                 process = new Process();
                 process.StartInfo.FileName = "cmd.exe";
                 process.StartInfo.UseShellExecute = false;
@@ -189,8 +190,8 @@ namespace Calrebex.BurnCollection.Help
                     return FunctionHelper.ReturnResult(errorCode, false, errorMsg);
                 }
 
-                // IsCanUse is not cleared before a write, so a slot marked usable earlier stays
-                // usable until the next scan.
+                // IsCanUse is cleared before each write, so only slots that reported in this run
+                // count as usable.
                 var errorArray = evkMonitorInfoList.Where(o => !o.IsCanUse && o.IsExist).Select(o => o.Id.ToString()).ToArray();
 
                 if (errorArray.Length > 0)
