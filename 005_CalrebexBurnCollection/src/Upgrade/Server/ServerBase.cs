@@ -168,7 +168,7 @@ namespace Calrebex.BurnCollection.Upgrade.Server
                     dynamic rspConvert = null;
                     if (frame_receive.Data == null)
                     {
-                        rspConvert = null;
+                        rspConvert = default(TRsp);
                     }
                     else if (typeof(TRsp) == typeof(byte[]))
                     {
@@ -334,7 +334,7 @@ namespace Calrebex.BurnCollection.Upgrade.Server
                     dynamic rspConvert = null;
                     if (frameReceive.Data == null)
                     {
-                        rspConvert = null;
+                        rspConvert = default(TRsp);
                     }
                     else if (typeof(TRsp) == typeof(byte[]))
                     {
