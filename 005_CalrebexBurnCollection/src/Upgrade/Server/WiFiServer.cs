@@ -34,6 +34,10 @@ namespace Calrebex.BurnCollection.Upgrade.Server
                         errorCode = Conf.UpgradeCode.EnterTestModeTimeout;
                         return false;
                     }
+                    if (rsp != null && rsp.Length > 0)
+                    {
+                        break;
+                    }
                 }
             }
             // Still empty after the extra attempts, so the device answered without a usable
@@ -48,9 +52,22 @@ namespace Calrebex.BurnCollection.Upgrade.Server
         }
         public bool UpgradeConfigParameter(UpgradeConfigParameterReq req, out BaseRsp rsp,int sendRetryTimes = 1, int receiveRetryTimes = 3, int receiveRetryInterval = 300)
         {
-            // The SendData result and rsp.Ret are ignored here, so this method always returns true
-            // even when command 14 gets no reply.
-            SendData(14, req, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
+            // Command 14 fails when no reply arrives, the reply is empty or rsp.Ret is false.
+            if (!SendData(14, req, out rsp, sendRetryTimes, receiveRetryTimes, receiveRetryInterval))
+            {
+                errorCode = Conf.UpgradeCode.SetUpgradeParasTimeout;
+                return false;
+            }
+            if (rsp == null)
+            {
+                errorCode = Conf.UpgradeCode.SetUpgradeParasNoReturn;
+                return false;
+            }
+            if (!rsp.Ret)
+            {
+                errorCode = Conf.UpgradeCode.SetUpgradeParasFailed;
+                return false;
+            }
             return true;
         }
         public bool StartupUpgrade(out BaseRsp rsp, int sendRetryTimes = 1, int receiveRetryTimes = 3, int receiveRetryInterval = 300)
