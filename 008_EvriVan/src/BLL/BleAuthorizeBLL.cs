@@ -721,20 +721,28 @@ namespace EvriVan.BLL
 
             // Any HTTP or network error throws out of this method instead of returning false. The
             // false branch is reached only if the response is not an HttpWebResponse.
-            HttpWebResponse response = WebRequest.Create(DownLoadPath).GetResponse() as HttpWebResponse;
-            if (response != null)
+            using (HttpWebResponse response = WebRequest.Create(DownLoadPath).GetResponse() as HttpWebResponse)
             {
-                Stream stream = response.GetResponseStream();
-                byte[] buffer = new byte[128];
-                // A single Read of at most 128 bytes is taken, so the JSON must fit in 128 bytes
-                // and arrive in the first read. Unused bytes stay zero and are trimmed as '\0'
-                // before parsing.
-                stream.Read(buffer, 0, buffer.Length);
-                // Encoding.Default is the machine's ANSI code page, so non-ASCII content can
-                // decode differently on different PCs.
-                result = Encoding.Default.GetString(buffer).TrimEnd('\0');
-                CountryCodeV2 = JsonConvert.DeserializeObject<SetCountryCodeReqV2>(result);
-                return true;
+                if (response != null)
+                {
+                    using (Stream stream = response.GetResponseStream())
+                    using (MemoryStream memory = new MemoryStream())
+                    {
+                        byte[] buffer = new byte[128];
+                        // The body is read in chunks of up to 128 bytes until the stream ends, so
+                        // the whole JSON is collected. Trailing '\0' bytes are trimmed before parsing.
+                        int count;
+                        while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            memory.Write(buffer, 0, count);
+                        }
+                        // Encoding.Default is the machine's ANSI code page, so non-ASCII content can
+                        // decode differently on different PCs.
+                        result = Encoding.Default.GetString(memory.ToArray()).TrimEnd('\0');
+                        CountryCodeV2 = JsonConvert.DeserializeObject<SetCountryCodeReqV2>(result);
+                        return true;
+                    }
+                }
             }
             return false;
         }
