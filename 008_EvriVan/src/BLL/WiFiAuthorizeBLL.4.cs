@@ -215,7 +215,7 @@ namespace EvriVan.BLL
                 {
                     // The PIN/PID check applies only when the firmware reports one of these flags.
                     // It passes when both sides are empty or both are equal. A mismatch returns
-                    // false but logs Result as true and leaves ErrorCode unchanged.
+                    // false, logs Result as false and sets ErrorCode 110131.
                     if (rsp.Check_pin||rsp.Check_pid)
                     {
                         if (string.IsNullOrEmpty(tokenInfo.result.ProductId) && string.IsNullOrEmpty(rsp.Fac_pin))
@@ -230,9 +230,10 @@ namespace EvriVan.BLL
                             if (rsp.Fac_pin != tokenInfo.result.ProductId)
                             {
                                 logInfo.Message = "生产识别码匹配失败：固件：" + rsp.Fac_pin + " Token：" + tokenInfo.result.ProductId;
-                                logInfo.Result = true;
+                                logInfo.Result = false;
                                 Log.Log.SetInfo(logInfo);
                                 errorMsgInfo.Msg = logInfo.Message;
+                                ErrorCode = "110131";
                                 return false;
                             }
                         }
