@@ -428,7 +428,7 @@ namespace EvriVan.BLL
                 else if (int.Parse(rsp.Recieve) < 18)
                 {
                     logInfo.Message = Function.GetThemeDictionarytostring("Lang_110061") +rsp.Recieve;
-                    logInfo.Result = true;
+                    logInfo.Result = false;
                     Log.Log.SetInfo<LogBurnAuthorizeInfo>(logInfo);
                     errorMsgInfo.Msg = logInfo.Message;
                     ErrorCode = "110061";
@@ -796,7 +796,7 @@ namespace EvriVan.BLL
                     return true;
                 }
                 logInfo.Message = Function.GetThemeDictionarytostring("Lang_110302");
-                logInfo.Result = true;
+                logInfo.Result = false;
                 Log.Log.SetInfo<LogBurnAuthorizeInfo>(logInfo);
                 errorMsgInfo.Msg = logInfo.Message;
                 ErrorCode = "110302";
