@@ -197,22 +197,22 @@ namespace EvriVan.Model
         [XmlElement]
         public string AuthorizeBaudRate
         {
-            // Stores the value before checking it, so a bad value stays in the field.
+            // Checks the value before storing it, so a bad value is not kept in the field.
             get { return authorizeBaudRate; }
             set
             {
-                authorizeBaudRate = value;
+                string baudRate = value;
                 try
                 {
                     // Empty or null falls back to 9600; anything above 1500000 is capped, so
                     // "2000000" becomes "1500000".
-                    if (string.IsNullOrEmpty(authorizeBaudRate))
+                    if (string.IsNullOrEmpty(baudRate))
                     {
-                        authorizeBaudRate = "9600";
+                        baudRate = "9600";
                     }
-                    else if (int.Parse(authorizeBaudRate) > 1500000)
+                    else if (int.Parse(baudRate) > 1500000)
                     {
-                        authorizeBaudRate = "1500000";
+                        baudRate = "1500000";
                     }
                 }
                 catch (System.Exception ex)
@@ -220,6 +220,7 @@ namespace EvriVan.Model
                     System.Console.WriteLine(ex);
                     throw;
                 }
+                authorizeBaudRate = baudRate;
                 this.RaisePropertyChanged(() => AuthorizeBaudRate);
             }
         }
