@@ -65,18 +65,24 @@ namespace EvriVan.Model
             }
         }
         private bool checkSN;
+        [NonSerialized]
+        private bool checkSNRegistered;
         [XmlElement]
         public bool CheckSN
         {
             get { return checkSN; }
             set { checkSN = value;
                 RaisePropertyChanged(() => CheckSN);
-                // Each set also registers a handler with the default messenger, so a bool message
+                // The first set also registers a handler with the default messenger, so a bool message
                 // sent with the "CheckSn" token later sets this property to the sent value.
-                Messenger.Default.Register<bool>(this, "CheckSn", (msg) =>
+                if (!checkSNRegistered)
                 {
-                    CheckSN = msg;
-                });
+                    checkSNRegistered = true;
+                    Messenger.Default.Register<bool>(this, "CheckSn", (msg) =>
+                    {
+                        CheckSN = msg;
+                    });
+                }
             }
         }
 
