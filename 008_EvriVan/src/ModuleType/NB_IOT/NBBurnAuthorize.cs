@@ -542,8 +542,8 @@ namespace EvriVan.ModuleType.NB_IOT
                 //获取和设置无感配网
                 InductiveinfoRsp inductiveinfo = new InductiveinfoRsp();
                 // The non-inductive pairing info is fetched only for order-based tokens. The write
-                // at line 584 checks only SupportNonInductive, so for token-only runs it writes an
-                // InductiveinfoRsp that was never filled in.
+                // and read-back below use the same condition, so they only write an InductiveinfoRsp
+                // that was filled in here.
                 if (tokenInfo.ShowOrderMsg && (tokenInfo.result.SupportNonInductive))
                 {
                     sw.Start();
@@ -657,7 +657,7 @@ namespace EvriVan.ModuleType.NB_IOT
                     setContent("校验FFSCRC32信息", -1, Style.BackgroundColor.DarkOrangeColor);
                 }
 
-                if (tokenInfo.result.SupportNonInductive)
+                if (tokenInfo.ShowOrderMsg && tokenInfo.result.SupportNonInductive)
                 {
                     sw.Start();
                     if (!wiFiAuthorizeBll.SetCurrencyConfig(SetCurrencyConfigEnum.SPInfo, inductiveinfo))
@@ -842,7 +842,7 @@ namespace EvriVan.ModuleType.NB_IOT
                 }
                 #endregion
                 #endregion
-                if (tokenInfo.result.SupportNonInductive)
+                if (tokenInfo.ShowOrderMsg && tokenInfo.result.SupportNonInductive)
                 {
                     sw.Start();
                     if (!wiFiAuthorizeBll.GetCurrencyConfig(SetCurrencyConfigEnum.SPInfo, inductiveinfo))
