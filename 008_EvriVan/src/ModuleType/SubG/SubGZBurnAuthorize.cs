@@ -87,7 +87,7 @@ namespace EvriVan.ModuleType.SubG
             {
                 this.tokenInfo = msg;
                 // Each token message also refreshes the log header with the current port and SN.
-                logInfo.Token = this.tokenInfo.result.Id;
+                logInfo.Token = this.tokenInfo?.result.Id;
                 logInfo.PortName = this.PortName;
                 logInfo.Sn = this.Sn;
             });
