@@ -90,9 +90,12 @@ namespace EvriVan.ModuleType.WiFi
                     else if (step.Equals("烧录固件中") && e.Data.Contains("Downloading"))
                     {
                         // Strips the literal "Downloading --- %" prefix and parses the rest as an
-                        // integer. A line with any other text after the prefix makes int.Parse
-                        // throw inside the output handler.
-                        int a = int.Parse(e.Data.Replace("Downloading --- %", "").Trim());
+                        // integer. A line with any other text after the prefix is skipped.
+                        int a;
+                        if (!int.TryParse(e.Data.Replace("Downloading --- %", "").Trim(), out a))
+                        {
+                            return;
+                        }
 
                         // Maps tool percent 0..100 onto overall 20..100, so 50% downloaded gives
                         // 20 + 0.5*80 = 60, and 60/100 = 0.6 is sent to setContent.
