@@ -147,6 +147,10 @@ namespace EvriVan.ModuleType.WiFi
             // not limit anything.
             if (num != 0) return false;
             int crc32 = FileToCRC32.GetCRC32(buffer);
+            if (string.IsNullOrEmpty(_setModel.BurnBaudRate))
+            {
+                _setModel.BurnBaudRate = "230400";
+            }
             var req = new UpgradeConfigParameterReq
             {
                 Baud = int.Parse(_setModel.BurnBaudRate),
@@ -1123,8 +1127,10 @@ namespace EvriVan.ModuleType.WiFi
             addAuthLogPs.log.hid = getMacAndMuidRsp.Mac;
             addAuthLogPs.log.tokenId = tokenInfo.result.Id;
             addAuthLogPs.log.sn = Sn;
-            // The auth log is uploaded before authStatus and authDepict are set below, so those
-            // later assignments do not appear in the upload.
+            // authStatus and authDepict are set from the validation result before the auth log is
+            // uploaded.
+            addAuthLogPs.log.authStatus = validateRsp.success ? 1 : 0;
+            addAuthLogPs.log.authDepict = validateRsp.success ? "授权成功" : "授权失败";
             var addAuthLogRsp = CalrebexCloudIfLib.CalrebexCloudIf.AddAuthLog(addAuthLogPs,"1.0");
             // Validation success decides whether the unit passes, but a failed log upload also
             // fails the unit.
