@@ -345,11 +345,11 @@ namespace EvriVan.ModuleType.Zigbee
 
         /// <summary>
         /// Runs the TLSR8258 script and returns downloadresult. The output handler sets that field
-        /// from whichever recognized line came last. If no line matches, the value left from an
-        /// earlier call is returned.
+        /// from whichever recognized line came last. If no line matches, false is returned.
         /// </summary>
         public bool TLSR_download()
         {
+            downloadresult = false;
             Process p = new Process();
             p.StartInfo.FileName = @"tools\tlsr82xx_zg\tlsr8258_zg.bat";
             p.StartInfo.Arguments = tokenInfo.FirmwarePath + " " + FilePathHelp.binPath();
@@ -616,6 +616,11 @@ namespace EvriVan.ModuleType.Zigbee
             {
                 while (true)
                 {
+                    if (p.StandardOutput.EndOfStream)
+                    {
+                        setContent(Function.GetThemeDictionarytostring("Lang_BrunFailed"), -1, BackgroundColor.RedColor);
+                        return false;
+                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var cmdContent = p.StandardOutput.ReadLine();
