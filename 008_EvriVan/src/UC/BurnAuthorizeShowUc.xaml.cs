@@ -189,6 +189,10 @@ namespace EvriVan.UC
                             // to the new rows. A WPF element can have only one logical parent, so
                             // adding them first would throw.
                             this.StackPanel.Children.Clear();
+                            (LabelJink.Parent as Panel)?.Children.Remove(LabelJink);
+                            (this.ComboBoxJink.Parent as Panel)?.Children.Remove(this.ComboBoxJink);
+                            (LabelChannel.Parent as Panel)?.Children.Remove(LabelChannel);
+                            (this.TxtChannel.Parent as Panel)?.Children.Remove(this.TxtChannel);
                             this.StackPanel.Orientation = Orientation.Vertical;
                             var sp_10 = new StackPanel();
                             sp_10.Orientation = Orientation.Horizontal;
@@ -1487,8 +1491,8 @@ namespace EvriVan.UC
                     }
                     else
                     {
-                        CheckAutoMationStat(datasItem_Auth);
                         datasItem_Auth.Result = false;
+                        CheckAutoMationStat(datasItem_Auth);
                         return;
                     }
 
