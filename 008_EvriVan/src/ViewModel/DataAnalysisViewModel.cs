@@ -80,10 +80,9 @@ namespace EvriVan.ViewModel
                 // codes, the remaining labels stay null.
                 DataAnalysisM.ErrorTopChartLabals = new string[4];
 
-                // Distinct error codes are taken from failures of all work orders. A code only
-                // seen in other orders still uses a slot and is charted with a count of 0. The
+                // Distinct error codes are taken from failures of the current work order. The
                 // first four met in record order are used, not the four most frequent.
-                var TestRecordChilds = testRecords.Where(Item=>!Item.IsSuccess).
+                var TestRecordChilds = testRecords.Where(Item=>!Item.IsSuccess && Item.WorkOrder == workorder).
                     DistinctBy(p => p.ErrorCode);
                 int k = 0;
                 foreach (var item in TestRecordChilds)
