@@ -355,7 +355,10 @@ namespace EvriVan.ViewModel
                 {
                     if (ComServer.GetConnectExtensions<IComPortSignal>().GetSignal(SignalType.DSR))
                     {
-                        Implement<T>();
+                        if (t == null || t.IsCompleted)
+                        {
+                            Implement<T>();
+                        }
                     }
                     else
                     {
@@ -399,6 +402,8 @@ namespace EvriVan.ViewModel
                 // Posting to the WPF dispatcher rebuilds the item list on the UI thread, which its
                 // binding needs. It resets every selected item to Unongo before the run. Passing
                 // false skips the IsRun guard, because this reset belongs to the run itself.
+                var task = new Task(TestingProcess<T>);
+                t = task;
                 ThreadPool.QueueUserWorkItem(a =>
                 {
                     SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext(
@@ -406,12 +411,12 @@ namespace EvriVan.ViewModel
                     SynchronizationContext.Current.Post(pl =>
                     {
                         IsCheck(false);
+                        task.Start();
                     }, null);
                 });
                 // The test runs on a pool task so the synchronous serial calls do not freeze the
-                // window. IsRun is raised inside the task, not here.
-                t = new Task(TestingProcess<T>);
-                t.Start();
+                // window. It starts once the item list is rebuilt. IsRun is raised inside the task,
+                // not here.
             }
             catch (Exception exception)
             {
