@@ -138,9 +138,10 @@ namespace EvriVan.ViewModel
             Messenger.Default.Send<bool>(result, "LogInViewResult");
             if (result)
             {
-                LogIn.PassWord = Function.DesEncrypt(LogIn.PassWord, "YOUR_KEY");
+                string plainPwd = LogIn.PassWord;
+                LogIn.PassWord = LogIn.RecordPwd ? Function.DesEncrypt(plainPwd, "YOUR_KEY") : string.Empty;
                 Function.ModelToJson<LogInModel>(FilePathHelp.LogInConfigPath(), LogIn);
-                LogIn.PassWord = Function.DesDecrypt(LogIn.PassWord, "YOUR_KEY");
+                LogIn.PassWord = plainPwd;
             }
 
         }
