@@ -178,6 +178,8 @@ namespace EvriVan.ViewModel
         private readonly object o2 = new object();
         private readonly object o3 = new object();
         private readonly object o4 = new object();
+        private readonly object o5 = new object();
+        private bool clientCloseRegistered;
         Calrebex.Module.CommunicationServer client;
         public MainViewModel()
         {
@@ -230,9 +232,10 @@ namespace EvriVan.ViewModel
             {
                 if (File.Exists(FilePathHelp.SettingIniPath()))
                 {
-                    SetModel = Function.ReadConfig<SettingModel>(FilePathHelp.SettingIniPath());
-                    if (SetModel != null)
+                    SettingModel readModel = Function.ReadConfig<SettingModel>(FilePathHelp.SettingIniPath());
+                    if (readModel != null)
                     {
+                        SetModel = readModel;
                         Messenger.Default.Send(SetModel, "MultipleSwitchMsg");
                     }
                     else
@@ -390,9 +393,12 @@ namespace EvriVan.ViewModel
                         lastdata = item;
                         // packDatas stays unique by KeyValue. An item that is already queued keeps
                         // its Result and is not added again.
-                        if (packDatas.FirstOrDefault(p => p.KeyValue == item.KeyValue) == null)
+                        lock (o5)
                         {
-                            packDatas.Add(item);
+                            if (packDatas.FirstOrDefault(p => p.KeyValue == item.KeyValue) == null)
+                            {
+                                packDatas.Add(item);
+                            }
                         }
                     }
                     // Checks the gaps between neighbouring QR positions. If the widest gap is more
@@ -495,12 +501,15 @@ namespace EvriVan.ViewModel
                             datalist.Add(Math.Abs(item.QRPos - firstdata.QRPos));
                         }
                         firstdata = item;
-                        if (packDatas.Where(p => p.KeyValue == item.KeyValue).FirstOrDefault() == null)
+                        lock (o5)
                         {
-                            logInfo.Message = "视觉传来数据：" + text;
-                            logInfo.Result = true;
-                            Log.Log.SetInfo(logInfo);
-                            packDatas.Add(item);
+                            if (packDatas.Where(p => p.KeyValue == item.KeyValue).FirstOrDefault() == null)
+                            {
+                                logInfo.Message = "视觉传来数据：" + text;
+                                logInfo.Result = true;
+                                Log.Log.SetInfo(logInfo);
+                                packDatas.Add(item);
+                            }
                         }
                     }
                     // Needs at least two gaps (three codes) before the ratio test can say
@@ -516,18 +525,19 @@ namespace EvriVan.ViewModel
                         }
                         return;
                     }
-                    // firstPackDatacheck is set when a Pack job is loaded. While it is set, every
-                    // frame with at least two gaps updates the reference spacing to its narrowest
-                    // gap. Nothing in this class clears the flag.
+                    // firstPackDatacheck is set when a Pack job is loaded. While it is set, the
+                    // first frame with at least two gaps sets the reference spacing to its
+                    // narrowest gap and clears the flag.
                     if (firstPackDatacheck && datalist.Count > 1)
                     {
                         distance = datalist.Min();
+                        firstPackDatacheck = false;
                     }
                     num = 0;
                     // Once a reference spacing exists, any gap more than 30% wider than it counts
                     // as a missing code. Example: distance 100 and a gap of 131 counts, while 129
                     // does not. Unlike the other checks, this one also runs when no run is active.
-                    if (!firstPackDatacheck && datalist.Max() > distance * 1.3)
+                    if (!firstPackDatacheck && distance > 0 && datalist.Max() > distance * 1.3)
                     {
                         num3++;
                         if (num3 > 2)
@@ -558,24 +568,27 @@ namespace EvriVan.ViewModel
                     }
 
                     // This collects the frame's codes that are already queued, in frame order.
-                    List<DatasItem> temporary = new List<DatasItem>();
-                    foreach (var item in SnData.Datas)
+                    lock (o5)
                     {
-                        if (packDatas.Where(p => p.KeyValue == item.KeyValue).FirstOrDefault() != null)
-                            temporary.Add(item);
-                    }
-                    int num1 = temporary.Count();
-                    // suctemporary holds the same codes in queue order. If the two orders differ
-                    // at position i, the queued item at that position is marked failed (Result =
-                    // false), so taskpacking will hand it on again. Only the first mismatch is
-                    // handled.
-                    var suctemporary = packDatas.Where(p => temporary.Where(t => p.KeyValue == t.KeyValue).Any()).ToList();
-                    for (int i = 0; i < num1; i++)
-                    {
-                        if (suctemporary[i].KeyValue != temporary[i].KeyValue)
+                        List<DatasItem> temporary = new List<DatasItem>();
+                        foreach (var item in SnData.Datas)
                         {
-                            packDatas.Find(p => p.KeyValue == suctemporary[i].KeyValue).Result = false;
-                            break;
+                            if (packDatas.Where(p => p.KeyValue == item.KeyValue).FirstOrDefault() != null)
+                                temporary.Add(item);
+                        }
+                        int num1 = temporary.Count();
+                        // suctemporary holds the same codes in queue order. If the two orders differ
+                        // at position i, the queued item at that position is marked failed (Result =
+                        // false), so taskpacking will hand it on again. Only the first mismatch is
+                        // handled.
+                        var suctemporary = packDatas.Where(p => temporary.Where(t => p.KeyValue == t.KeyValue).Any()).ToList();
+                        for (int i = 0; i < num1; i++)
+                        {
+                            if (suctemporary[i].KeyValue != temporary[i].KeyValue)
+                            {
+                                packDatas.Find(p => p.KeyValue == suctemporary[i].KeyValue).Result = false;
+                                break;
+                            }
                         }
                     }
                 }
@@ -599,7 +612,7 @@ namespace EvriVan.ViewModel
             try
             {
                 // This loop runs for the life of the app on a background task. Any exception ends
-                // it, and the Stop branch of RunBurnAuthorize restarts it when t3 has faulted.
+                // it, and the Stop branch of RunBurnAuthorize restarts it when t3 has ended.
                 while (true)
                 {
                     // When pack mode is off, the loop just idles every 2 s, so switching
@@ -612,9 +625,12 @@ namespace EvriVan.ViewModel
                     // Once more than 10 items are queued, one finished item (Result true) is
                     // dropped on each pass of about 60 ms. This keeps the list bounded without
                     // losing items still waiting to be packed.
-                    if (packDatas?.Count > 10)
+                    lock (o5)
                     {
-                        packDatas.Remove(packDatas.Find(p => p.Result == true));
+                        if (packDatas?.Count > 10)
+                        {
+                            packDatas.Remove(packDatas.Find(p => p.Result == true));
+                        }
                     }
                     // packing is a one-at-a-time gate. It is set here when an item is sent,
                     // cleared by a passing VisionCMD, and cleared on Stop. Without it, the same
@@ -627,7 +643,11 @@ namespace EvriVan.ViewModel
                         };
                         // This picks the first item not yet packed (Result false). A new DatasItem
                         // is assumed to start with Result false.
-                        var item = packDatas.Find(p => p.Result == false);
+                        DatasItem item;
+                        lock (o5)
+                        {
+                            item = packDatas.Find(p => p.Result == false);
+                        }
                         if (item != null)
                         {
                             logInfo.Message = "正在包装的二维码数据：" + item?.KeyValue;
@@ -655,6 +675,7 @@ namespace EvriVan.ViewModel
         {
             try
             {
+                client?.Stop();
                 Calrebex.Model.TCPClientParas para = new Calrebex.Model.TCPClientParas() { HostName = SetModel.AutomationIP, Port = int.Parse(SetModel.AutomationPort), };
                 client = new Calrebex.Module.CommunicationServerBuilder().UseTCPClient(para).Build<Calrebex.Module.CommunicationServer>();
                 switch (setModel.AutomationTypeObject.Key)
@@ -671,8 +692,9 @@ namespace EvriVan.ViewModel
                         client.DataHandler.RegisterDataReceivedHandler(new Calrebex.Module.TyEventHandler<byte[]>(this.GetData2));
                         break;
                 }
-                if (client.Start())
+                if (client.Start() && !clientCloseRegistered)
                 {
+                    clientCloseRegistered = true;
                     Messenger.Default.Register<string>(this, "CloseTcpSever", msg =>
                     {
                         client.Stop();
@@ -1078,7 +1100,10 @@ namespace EvriVan.ViewModel
                 if (msg.PlatformName == "Pack")
                 {
                     firstPackDatacheck = true;
-                    packDatas.Clear();
+                    lock (o5)
+                    {
+                        packDatas.Clear();
+                    }
                 }
                 Messenger.Default.Send(SetModel, "ChangeSetModel");
             },
@@ -1354,15 +1379,18 @@ namespace EvriVan.ViewModel
                         // A pass from vision marks the item packed and opens the gate for the next
                         // one. A fail drops the item and keeps packing set, so taskpacking sends
                         // nothing more until Stop is pressed or a later pass clears the gate.
-                        if (msg.IsPass)
+                        lock (o5)
                         {
-                            packDatas.Find(p => p?.KeyValue == msg?.SnId).Result = true;
-                            packing = false;
-                        }
-                        else
-                        {
-                            packDatas.Remove(packDatas?.Find(p => p?.KeyValue == msg?.SnId));
-                            packing = true;
+                            if (msg.IsPass)
+                            {
+                                packDatas.Find(p => p?.KeyValue == msg?.SnId).Result = true;
+                                packing = false;
+                            }
+                            else
+                            {
+                                packDatas.Remove(packDatas?.Find(p => p?.KeyValue == msg?.SnId));
+                                packing = true;
+                            }
                         }
                         TcpSendResult(msg);
                     }
@@ -2008,8 +2036,11 @@ namespace EvriVan.ViewModel
                     d = string.Empty;
                     num = 0; num2 = 0; num3 = 0;
                     curSn = string.Empty;
-                    packDatas.RemoveAll(p => p.Result == false);
-                    if (t3.IsFaulted)
+                    lock (o5)
+                    {
+                        packDatas.RemoveAll(p => p.Result == false);
+                    }
+                    if (t3.IsCompleted)
                     {
                         t3 = new Task(taskpacking);
                         t3.Start();
