@@ -269,9 +269,15 @@ namespace EvriVan.ViewModel
         /// </summary>
         void TcpConnect()
         {
-            // int.Parse throws on an empty or non-numeric port, so the port must be a valid number
-            // before the test is run.
-            var parms = new Calrebex.Model.TCPClientParas() { HostName = this.setting.AutomationIP, Port = int.Parse(this.setting.AutomationPort) };
+            // An empty or non-numeric port is reported and the test is not run; the port must be
+            // a valid number before the test is run.
+            int port;
+            if (!int.TryParse(this.setting.AutomationPort, out port))
+            {
+                Messenger.Default.Send<string>("端口格式不正确", "SettingViewShowMsg");
+                return;
+            }
+            var parms = new Calrebex.Model.TCPClientParas() { HostName = this.setting.AutomationIP, Port = port };
             Calrebex.Module.CommunicationServer commutil = new Calrebex.Module.CommunicationServerBuilder()
                 .UseTCPClient(parms)
                 .Build<Calrebex.Module.CommunicationServer>();
