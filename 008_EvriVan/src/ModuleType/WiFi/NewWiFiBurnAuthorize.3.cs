@@ -508,8 +508,8 @@ namespace EvriVan.ModuleType.WiFi
                     }
                 }
                 InductiveinfoRsp inductiveinfoRsp = new InductiveinfoRsp();
-                // Non-inductive info is fetched only in order mode. In token mode inductiveinfoRsp
-                // stays as newly constructed, yet SupportNonInductive below still writes it.
+                // Non-inductive info is fetched only in order mode. The write and read-back below use
+                // the same condition, so a newly constructed inductiveinfoRsp is never written.
                 if ((this.tokenInfo.ShowOrderMsg) && (this.tokenInfo.result.SupportNonInductive))
                 {
                     stopwatch.Start();
@@ -595,9 +595,8 @@ namespace EvriVan.ModuleType.WiFi
                         this.setContent("校验FFSCRC32信息", -1, BackgroundColor.DarkOrangeColor);
                     }
                 }
-                // This write is gated on SupportNonInductive alone, with no order-mode check. It
-                // uses the SPInfo slot, and the read-back later uses the same enum value.
-                if (this.tokenInfo.result.SupportNonInductive)
+                // This write uses the SPInfo slot, and the read-back later uses the same enum value.
+                if (this.tokenInfo.ShowOrderMsg && this.tokenInfo.result.SupportNonInductive)
                 {
                     stopwatch.Start();
                     if (!this.wiFiAuthorizeBll.SetCurrencyConfig(SetCurrencyConfigEnum.SPInfo, inductiveinfoRsp))
@@ -886,7 +885,7 @@ namespace EvriVan.ModuleType.WiFi
                     }
                 }
 
-                if (this.tokenInfo.result.SupportNonInductive)
+                if (this.tokenInfo.ShowOrderMsg && this.tokenInfo.result.SupportNonInductive)
                 {
                     stopwatch.Start();
                     if (!this.wiFiAuthorizeBll.GetCurrencyConfig(SetCurrencyConfigEnum.SPInfo, inductiveinfoRsp))
