@@ -86,7 +86,7 @@ namespace EvriVan.ModuleType.Ble
             Messenger.Default.Register<TokenInfoModel>(this, "BllTokenInfo", msg =>
             {
                 _tokenInfo = msg;
-                _logInfo.Token = _tokenInfo.result?.Id;
+                _logInfo.Token = _tokenInfo?.result?.Id;
                 _logInfo.PortName = PortName;
                 _logInfo.Sn = Sn;
             });

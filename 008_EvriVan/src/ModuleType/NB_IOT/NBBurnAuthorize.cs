@@ -119,7 +119,7 @@ namespace EvriVan.ModuleType.NB_IOT
             {
                 tokenInfo = msg;
                 // tokenInfo.result must not be null in the message, or this handler throws.
-                logInfo.Token = tokenInfo.result.Id;
+                logInfo.Token = tokenInfo?.result.Id;
                 logInfo.PortName = PortName;
                 logInfo.Sn = Sn;
 

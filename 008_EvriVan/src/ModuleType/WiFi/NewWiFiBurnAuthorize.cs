@@ -75,7 +75,7 @@ namespace EvriVan.ModuleType.WiFi
                 tokenInfo = msg;
                 // PortName and Sn are copied into the log at the moment the token arrives, not
                 // when CheckSn runs.
-                logInfo.Token = tokenInfo.result?.Id;
+                logInfo.Token = tokenInfo?.result?.Id;
                 logInfo.PortName = PortName;
                 logInfo.Sn = Sn;
             });

@@ -41,7 +41,7 @@ namespace EvriVan.ModuleType.WiFi
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<TokenInfoModel>(this, "BllTokenInfo", (msg) =>
             {
                 tokenInfo = msg;
-                logInfo.Token = tokenInfo.result?.Id;
+                logInfo.Token = tokenInfo?.result?.Id;
             });
         }
         /// <summary>

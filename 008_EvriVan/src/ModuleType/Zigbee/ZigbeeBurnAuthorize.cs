@@ -90,7 +90,7 @@ namespace EvriVan.ModuleType.Zigbee
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<TokenInfoModel>(this, "BllTokenInfo", msg =>
             {
                 tokenInfo = msg;
-                logInfo.Token = tokenInfo.result.Id;
+                logInfo.Token = tokenInfo?.result.Id;
                 logInfo.PortName = PortName;
                 logInfo.Sn = Sn;
             });
