@@ -120,7 +120,13 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                                 // Real progress has started, so the fake erase progress stops here
                                 // to avoid the two fighting.
                                 EraseTimerStart(false); //终止控制30秒自动进度线程
-                                downloadProgress = int.Parse(e.Data.Replace("Downloading --- %", "").Trim());
+                                // A line with any other text after the prefix is skipped.
+                                int percent;
+                                if (!int.TryParse(e.Data.Replace("Downloading --- %", "").Trim(), out percent))
+                                {
+                                    return;
+                                }
+                                downloadProgress = percent;
                                 // Maps download 0..100% onto overall 20..100. For example, 50%
                                 // gives 20 + 0.5*80 = 60.
                                 progress = (int)(20d + (downloadProgress / 100d) * 80d);
