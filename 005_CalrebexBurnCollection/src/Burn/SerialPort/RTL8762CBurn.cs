@@ -120,7 +120,11 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 process.BeginErrorReadLine();
                 // Unlike the other burners this waits at most 60 seconds, and the process may
                 // still be running afterwards.
-                process.WaitForExit(60000);          // 等待烧录状态，如果状态返回完成则直接关闭进程，否则在小于等于60秒内结束进程
+                if (process.WaitForExit(60000))          // 等待烧录状态，如果状态返回完成则直接关闭进程，否则在小于等于60秒内结束进程
+                {
+                    // Let the async readers drain the remaining output before reading the result.
+                    process.WaitForExit();
+                }
 
                 // Step 20 gives 100 at 5 percent per step, so fewer steps means the run did not
                 // finish.
