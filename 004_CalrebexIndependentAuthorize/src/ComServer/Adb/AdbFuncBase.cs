@@ -120,8 +120,8 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
 
-                p.ErrorDataReceived += (sender, e) => { result.AppendLine(e.Data); };
-                p.OutputDataReceived += (sender, e) => { result.AppendLine(e.Data); };
+                p.ErrorDataReceived += (sender, e) => { lock (result) { result.AppendLine(e.Data); } };
+                p.OutputDataReceived += (sender, e) => { lock (result) { result.AppendLine(e.Data); } };
 
                 p.Start();
                 p.BeginErrorReadLine();
@@ -135,13 +135,19 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                 }
                 else
                 {
-                    p.WaitForExit(timeOut * 1000);
+                    if (p.WaitForExit(timeOut * 1000))
+                    {
+                        p.WaitForExit();
+                    }
 
                 }
                 p.Close();
                 p.Dispose();
 
-                return result.ToString();
+                lock (result)
+                {
+                    return result.ToString();
+                }
             }
             catch (Exception ex)
             {
