@@ -136,7 +136,7 @@ namespace EvriVan.BLL
         {
             // A failed request throws from GetResponse rather than returning null, so the false
             // branch below only covers a response that is not an HttpWebResponse. The response and
-            // its stream are never disposed here.
+            // its stream are closed once the body is read.
             var myResponse =
                             ((HttpWebRequest)WebRequest.Create(takeInfo.result.PowerParamFileUrl)).GetResponse() as HttpWebResponse;
             Stream streamResponse = myResponse?.GetResponseStream();
@@ -145,6 +145,7 @@ namespace EvriVan.BLL
                 using (var memory = new MemoryStream())
                 {
                     streamResponse.CopyTo(memory);
+                    myResponse.Close();
                     var backBytes = memory.ToArray();
                     // Encoding.Default is the machine's ANSI code page, so the exact bytes sent
                     // can differ between PCs for non-ASCII content. GetCountryCodeV2 decodes the

@@ -1024,6 +1024,7 @@ namespace EvriVan.BLL
                 using (var memory = new MemoryStream())
                 {
                     stream.CopyTo(memory);
+                    response.Close();
                     byte[] datas = memory.ToArray();
                     // Encoding.Default is the system ANSI code page. The read-back check decodes
                     // with the same encoding, so the two texts stay comparable on one machine.
