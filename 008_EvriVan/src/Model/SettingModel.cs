@@ -194,24 +194,24 @@ namespace EvriVan.Model
         public string BurnBaudRate { get {
                 return burnBaudRate;
             }
-            // The value is stored before it is checked, so if parsing throws, the field still
-            // holds the rejected text and no change notice is raised.
-            set { burnBaudRate = value;
+            // The value is checked before it is stored, so if parsing throws, the field keeps
+            // its previous value and no change notice is raised.
+            set { string baudRate = value;
                 try
                 {
                     // A null or empty value falls back to "1500000", for example loading a file
                     // without this element gives a burn rate of 1500000.
-                    if (string.IsNullOrEmpty(burnBaudRate))
+                    if (string.IsNullOrEmpty(baudRate))
                     {
                         //优化850000设置 优化保存15000，但是硬件不支持，然后重启失败的BUG
-                        burnBaudRate = "1500000"; //max1500000
+                        baudRate = "1500000"; //max1500000
                     }
                     else
                     {
                         // The parse result is discarded; it only makes a non-numeric or
                         // out-of-range text such as "abc" throw a FormatException or
                         // OverflowException to the caller.
-                        int.Parse(burnBaudRate);
+                        int.Parse(baudRate);
                     }
                 }
                 catch (Exception ex)
@@ -221,6 +221,7 @@ namespace EvriVan.Model
                     // the binding update rather than being silently kept.
                     throw;
                 }
+                burnBaudRate = baudRate;
                 RaisePropertyChanged(() => BurnBaudRate);
             } }
         private string burnBaudRate;
@@ -228,30 +229,30 @@ namespace EvriVan.Model
         [XmlElement]
         public string AuthorizeBaudRate { get { return authorizeBaudRate; } set {
 
-                authorizeBaudRate = value;
+                string baudRate = value;
                 try
                 {
                     // A null or empty value falls back to "9600".
-                    if (string.IsNullOrEmpty(authorizeBaudRate))
+                    if (string.IsNullOrEmpty(baudRate))
                     {
-                        authorizeBaudRate = "9600"; //max1500000
+                        baudRate = "9600"; //max1500000
                     }
-                    else if (int.Parse(authorizeBaudRate) > 1500000) //优化850000设置
+                    else if (int.Parse(baudRate) > 1500000) //优化850000设置
                     {
                         // Rates above 1500000 are clamped, for example "2000000" is stored as
                         // "1500000"; values at or below it, including zero or negatives, are kept
                         // as typed.
-                        authorizeBaudRate = "1500000";
+                        baudRate = "1500000";
                     }
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
-                    // Non-numeric text throws here after the field already holds it, and the
-                    // change notice below is skipped.
+                    // Non-numeric text throws here before the field is set, and the change notice
+                    // below is skipped.
                     throw;
                 }
-                
+                authorizeBaudRate = baudRate;
                 RaisePropertyChanged(() => AuthorizeBaudRate);
             } }
         private string authorizeBaudRate;
