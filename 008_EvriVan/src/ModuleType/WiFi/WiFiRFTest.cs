@@ -216,8 +216,15 @@ namespace EvriVan.ModuleType.WiFi
             {
                 while (true)
                 {
-                    // EndOfStream blocks until data arrives or the pipe closes; after cmd exits it
-                    // stays true, and the loop then spins with the 5 ms sleep.
+                    // EndOfStream blocks until data arrives or the pipe closes; once cmd has exited
+                    // without a pass or fail line the test counts as failed.
+                    if (p.StandardOutput.EndOfStream)
+                    {
+                        logInfo.Message = "RF测试失败";
+                        logInfo.Result = false;
+                        Log.Log.SetInfo(logInfo);
+                        return false;
+                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var line = p.StandardOutput.ReadLine();
