@@ -92,6 +92,7 @@ namespace CalrebexWiFiConnectCom
             {
                 using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true }))
                 {
+                    process.BeginErrorReadLine();
                     string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
                     return output.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();

@@ -122,6 +122,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
                 // &exit closes cmd after the tool finishes, so stdout reaches its end and the read
                 // loop stops.
                 var cmdStr = $"\"{Path.Combine(rootDir, "ExternalTools\\EvkMonitor\\EvkMonitor.exe")}\" -download_tls false  -button down  -gui off &exit";
@@ -279,6 +280,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
 
                 //写入检查脚本命令
                 var cmdStr = $"\"{path}\" sws &exit";

@@ -56,6 +56,7 @@ namespace Calrebex.BurnCollection.Help
                 firmProc.StartInfo.RedirectStandardOutput = true;
                 firmProc.StartInfo.RedirectStandardError = true;
                 firmProc.Start();
+                firmProc.BeginErrorReadLine();
                 // Stdout is read to the end before WaitForExit. Waiting first could block once the
                 // tool fills the pipe.
                 var output = firmProc.StandardOutput.ReadToEnd();
@@ -97,6 +98,7 @@ namespace Calrebex.BurnCollection.Help
                 firmProc.StartInfo.RedirectStandardOutput = true;
                 firmProc.StartInfo.RedirectStandardError = true;
                 firmProc.Start();
+                firmProc.BeginErrorReadLine();
                 var output = firmProc.StandardOutput.ReadToEnd();
                 firmProc.WaitForExit();
                 firmProc.Close();

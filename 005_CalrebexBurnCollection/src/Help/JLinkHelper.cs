@@ -36,6 +36,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
                 // The trailing "&exit" makes cmd.exe quit after the command, so ReadToEnd below
                 // can reach end of stream.
                 string cmd = "\"" + commanderPath + "\"" + " --version" + " &exit";

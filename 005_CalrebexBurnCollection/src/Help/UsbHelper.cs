@@ -54,6 +54,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
                 // No space before "&exit", so the command line ends in "-ports&exit", which is
                 // what the echo check below looks for.
                 string cmd = "\"" + commanderPath + "\"" + " -ports" + "&exit";
@@ -133,6 +134,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
                 string cmd2 = "\"" + path + "\"" + " " + cmd + "&exit";
                 process.StandardInput.WriteLine(cmd2);
                 process.StandardInput.AutoFlush = true;

@@ -50,6 +50,7 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                     };
                     p.Start();
                     p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
                     if (timeOut == 0)
                     {
                         p.WaitForExit();

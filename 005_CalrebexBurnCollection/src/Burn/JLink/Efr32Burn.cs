@@ -71,6 +71,7 @@ namespace Calrebex.BurnCollection.Burn.JLink
                 }
             };
             p.Start();
+            p.BeginErrorReadLine();
             p.StandardInput.WriteLine(command);
             p.StandardInput.AutoFlush = true;
             string output = p.StandardOutput.ReadToEnd();

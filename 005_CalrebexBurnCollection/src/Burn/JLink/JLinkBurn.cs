@@ -94,6 +94,7 @@ namespace Calrebex.BurnCollection.Burn.JLink
             };
             burnProcess.Start();
             burnProcess.BeginOutputReadLine();
+            burnProcess.BeginErrorReadLine();
             burnProcess.WaitForExit();
             burnProcess.Close();
 

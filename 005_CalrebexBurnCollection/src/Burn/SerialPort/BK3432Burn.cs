@@ -91,6 +91,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             process.StartInfo.RedirectStandardError = true;       //重定向错误
             process.StartInfo.CreateNoWindow = true;              //不显示窗口
             process.Start();
+            process.BeginErrorReadLine();
             // The tool runs through cmd.exe, so shell metacharacters in the arguments are escaped
             // with ^. "&exit" closes the shell when the tool ends so the output stream finishes.
             process.StandardInput.WriteLine("\"" + toolPath + "\" " + EscapeShellChars(cmd) + " &exit");

@@ -99,6 +99,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             {
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.WaitForExit();
             }
             catch (Exception ex)

@@ -164,6 +164,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
 
                 process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // There is no timeout, so a hung tool blocks this call indefinitely.
                 process.WaitForExit();
 

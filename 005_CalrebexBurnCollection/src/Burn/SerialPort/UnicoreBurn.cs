@@ -186,6 +186,7 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
             processId = proc.Id;
 
             proc.BeginOutputReadLine();
+            proc.BeginErrorReadLine();
             proc.WaitForExit();
             // Stops the watchdog loop once the tool has exited.
             isEnd = true;

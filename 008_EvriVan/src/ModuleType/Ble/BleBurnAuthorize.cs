@@ -795,6 +795,7 @@ namespace EvriVan.ModuleType.Ble
                 }
             };
             p.Start();
+            p.BeginErrorReadLine();
             if (clear)
             {
                 _setContent(Function.GetThemeDictionarytostring("Lang_Erasure"), 0.1, BackgroundColor.DarkOrangeColor);

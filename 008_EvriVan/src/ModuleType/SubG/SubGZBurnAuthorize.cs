@@ -222,6 +222,7 @@ namespace EvriVan.ModuleType.SubG
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.RedirectStandardOutput = true;         //由调用程序获取输出信息 
             p.Start();
+            p.BeginErrorReadLine();
             this.setContent(Function.GetThemeDictionarytostring("Lang_BrunReady"), 0.1, BackgroundColor.DarkOrangeColor);
             // The firmware path is wrapped in quotes and a path containing a quote was rejected
             // above, so the path stays one argument to cmd.exe; JLinkSN was limited to letters and

@@ -287,6 +287,7 @@ namespace EvriVan.ModuleType.WiFi
             // cmd.exe is started before the validation checks. The early return on a null
             // FirmwarePath leaves it running without Close.
             p.Start();
+            p.BeginErrorReadLine();
 
             // An empty baud rate is replaced with 230400 and written back to the shared settings,
             // so later burns use this value too.

@@ -463,6 +463,7 @@ namespace EvriVan.ModuleType.WiFi
                     }
                 };
                 p.Start();
+                p.BeginErrorReadLine();
                 setContent(Function.GetThemeDictionarytostring("Lang_BrunStart"), 0, BackgroundColor.DarkOrangeColor);
                 try
                 {

@@ -308,6 +308,7 @@ namespace EvriVan.ModuleType.WiFi
             string cmd = $"--port {PortName} -b {_setModel.BurnBaudRate} write_flash {burnMode} --flash_size keep 0x0 \"{tokenInfo.FirmwarePath}\"";
             p.StartInfo.Arguments = cmd;
             p.Start();
+            p.BeginErrorReadLine();
             int index = 0;
             setContent.Invoke("启动烧录", 0, BackgroundColor.DarkOrangeColor);
             try

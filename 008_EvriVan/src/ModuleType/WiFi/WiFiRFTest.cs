@@ -148,6 +148,7 @@ namespace EvriVan.ModuleType.WiFi
                         }
             };
             p.Start();
+            p.BeginErrorReadLine();
 
             var parameter = new BKRFTestNoInstrument()
             {
@@ -189,6 +190,7 @@ namespace EvriVan.ModuleType.WiFi
             p.StartInfo.RedirectStandardError = true;
             p.StartInfo.CreateNoWindow = true;//是否在新窗口中启动进程
             p.Start();
+            p.BeginErrorReadLine();
             
             var parameter = new BKRFTestNoInstrument()
             {

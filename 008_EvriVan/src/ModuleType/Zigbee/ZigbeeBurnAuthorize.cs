@@ -539,6 +539,7 @@ namespace EvriVan.ModuleType.Zigbee
                 }
             };
             p.Start();
+            p.BeginErrorReadLine();
             if (clear)
             {
                 setContent(Function.GetThemeDictionarytostring("Lang_Erasure"), 0.1, BackgroundColor.DarkOrangeColor);
@@ -606,6 +607,7 @@ namespace EvriVan.ModuleType.Zigbee
             /* 设置不显示错误窗口 */
             p.StartInfo.CreateNoWindow = true;
             p.Start();
+            p.BeginErrorReadLine();
             setContent(Function.GetThemeDictionarytostring("Lang_BrunReady"), 0.1, BackgroundColor.DarkOrangeColor);
             // The port name and firmware path are inserted directly into the command line.
             // PortName must be free because Do_download stops the serial server before this runs.
