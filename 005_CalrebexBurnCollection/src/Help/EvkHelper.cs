@@ -113,6 +113,7 @@ namespace Calrebex.BurnCollection.Help
                 #endregion
 
                 #region 写入
+                evkMonitorInfoList.ForEach(o => o.IsCanUse = false);
                 process = new Process();
                 process.StartInfo.FileName = "cmd.exe";
                 process.StartInfo.UseShellExecute = false;
@@ -121,6 +122,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
                 // &exit closes cmd after the tool finishes, so stdout reaches its end and the read
                 // loop stops.
                 var cmdStr = $"\"{Path.Combine(rootDir, "ExternalTools\\EvkMonitor\\EvkMonitor.exe")}\" -download_tls false  -button down  -gui off &exit";
@@ -189,8 +191,8 @@ namespace Calrebex.BurnCollection.Help
                     return FunctionHelper.ReturnResult(errorCode, false, errorMsg);
                 }
 
-                // IsCanUse is not cleared before a write, so a slot marked usable earlier stays
-                // usable until the next scan.
+                // IsCanUse is cleared before each write, so only slots that reported in this run
+                // count as usable.
                 var errorArray = evkMonitorInfoList.Where(o => !o.IsCanUse && o.IsExist).Select(o => o.Id.ToString()).ToArray();
 
                 if (errorArray.Length > 0)
@@ -278,6 +280,7 @@ namespace Calrebex.BurnCollection.Help
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                process.BeginErrorReadLine();
 
                 //写入检查脚本命令
                 var cmdStr = $"\"{path}\" sws &exit";

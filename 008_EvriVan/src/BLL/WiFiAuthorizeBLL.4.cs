@@ -136,7 +136,7 @@ namespace EvriVan.BLL
         {
             // A failed request throws from GetResponse rather than returning null, so the false
             // branch below only covers a response that is not an HttpWebResponse. The response and
-            // its stream are never disposed here.
+            // its stream are closed once the body is read.
             var myResponse =
                             ((HttpWebRequest)WebRequest.Create(takeInfo.result.PowerParamFileUrl)).GetResponse() as HttpWebResponse;
             Stream streamResponse = myResponse?.GetResponseStream();
@@ -145,6 +145,7 @@ namespace EvriVan.BLL
                 using (var memory = new MemoryStream())
                 {
                     streamResponse.CopyTo(memory);
+                    myResponse.Close();
                     var backBytes = memory.ToArray();
                     // Encoding.Default is the machine's ANSI code page, so the exact bytes sent
                     // can differ between PCs for non-ASCII content. GetCountryCodeV2 decodes the
@@ -215,7 +216,7 @@ namespace EvriVan.BLL
                 {
                     // The PIN/PID check applies only when the firmware reports one of these flags.
                     // It passes when both sides are empty or both are equal. A mismatch returns
-                    // false but logs Result as true and leaves ErrorCode unchanged.
+                    // false, logs Result as false and sets ErrorCode 110131.
                     if (rsp.Check_pin||rsp.Check_pid)
                     {
                         if (string.IsNullOrEmpty(tokenInfo.result.ProductId) && string.IsNullOrEmpty(rsp.Fac_pin))
@@ -230,9 +231,10 @@ namespace EvriVan.BLL
                             if (rsp.Fac_pin != tokenInfo.result.ProductId)
                             {
                                 logInfo.Message = "生产识别码匹配失败：固件：" + rsp.Fac_pin + " Token：" + tokenInfo.result.ProductId;
-                                logInfo.Result = true;
+                                logInfo.Result = false;
                                 Log.Log.SetInfo(logInfo);
                                 errorMsgInfo.Msg = logInfo.Message;
+                                ErrorCode = "110131";
                                 return false;
                             }
                         }

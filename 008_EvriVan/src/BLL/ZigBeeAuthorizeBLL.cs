@@ -428,7 +428,7 @@ namespace EvriVan.BLL
                 else if (int.Parse(rsp.Recieve) < 18)
                 {
                     logInfo.Message = Function.GetThemeDictionarytostring("Lang_110061") +rsp.Recieve;
-                    logInfo.Result = true;
+                    logInfo.Result = false;
                     Log.Log.SetInfo<LogBurnAuthorizeInfo>(logInfo);
                     errorMsgInfo.Msg = logInfo.Message;
                     ErrorCode = "110061";
@@ -796,7 +796,7 @@ namespace EvriVan.BLL
                     return true;
                 }
                 logInfo.Message = Function.GetThemeDictionarytostring("Lang_110302");
-                logInfo.Result = true;
+                logInfo.Result = false;
                 Log.Log.SetInfo<LogBurnAuthorizeInfo>(logInfo);
                 errorMsgInfo.Msg = logInfo.Message;
                 ErrorCode = "110302";
@@ -1024,6 +1024,7 @@ namespace EvriVan.BLL
                 using (var memory = new MemoryStream())
                 {
                     stream.CopyTo(memory);
+                    response.Close();
                     byte[] datas = memory.ToArray();
                     // Encoding.Default is the system ANSI code page. The read-back check decodes
                     // with the same encoding, so the two texts stay comparable on one machine.

@@ -43,30 +43,42 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                     p.StartInfo.CreateNoWindow = true;
                     p.OutputDataReceived += (sender, e) =>
                     {
-                        result.AppendLine(e.Data);
+                        lock (result)
+                        {
+                            result.AppendLine(e.Data);
+                        }
                     };
                     p.Start();
                     p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
                     if (timeOut == 0)
                     {
                         p.WaitForExit();
                     }
                     else
                     {
-                        p.WaitForExit(timeOut * 1000);
+                        if (p.WaitForExit(timeOut * 1000))
+                        {
+                            p.WaitForExit();
+                        }
 
                     }
                     // Gives the asynchronous output handler a moment to deliver the last lines
                     // before Close.
                     Thread.Sleep(10);
                     p.Close();
-                    if(string.IsNullOrEmpty(result.ToString()))
+                    string output;
+                    lock (result)
+                    {
+                        output = result.ToString();
+                    }
+                    if(string.IsNullOrEmpty(output))
                     {
                         // Callers receive this text instead of an empty string, so output checks
                         // must not treat non-empty as success.
                         return "Execute cmd without response!";
                     }
-                    return result.ToString();
+                    return output;
                 }
             }
             catch (Exception ex)
@@ -109,8 +121,8 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.RedirectStandardError = true;
 
-                p.ErrorDataReceived += (sender, e) => { result.AppendLine(e.Data); };
-                p.OutputDataReceived += (sender, e) => { result.AppendLine(e.Data); };
+                p.ErrorDataReceived += (sender, e) => { lock (result) { result.AppendLine(e.Data); } };
+                p.OutputDataReceived += (sender, e) => { lock (result) { result.AppendLine(e.Data); } };
 
                 p.Start();
                 p.BeginErrorReadLine();
@@ -124,13 +136,19 @@ namespace Calrebex.IndependentAuthorize.ComServer.Adb
                 }
                 else
                 {
-                    p.WaitForExit(timeOut * 1000);
+                    if (p.WaitForExit(timeOut * 1000))
+                    {
+                        p.WaitForExit();
+                    }
 
                 }
                 p.Close();
                 p.Dispose();
 
-                return result.ToString();
+                lock (result)
+                {
+                    return result.ToString();
+                }
             }
             catch (Exception ex)
             {

@@ -74,9 +74,13 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                     SendBurnLog(e.Data);
                     if (e.Data.Contains("CMD["))
                     {
-                        // Throws FormatException if the text before "]" is not an integer after
-                        // removing "CMD[". The catch turns that into BurnExecAbnormal.
-                        var command = Convert.ToInt32(e.Data.Split(']')[0].Replace("CMD[", ""));
+                        // A line whose text before "]" is not an integer after removing "CMD["
+                        // is ignored.
+                        int command;
+                        if (!int.TryParse(e.Data.Split(']')[0].Replace("CMD[", ""), out command))
+                        {
+                            return;
+                        }
                         // Each command counts 5 percent, e.g. CMD[12] gives 60. Past 100 the bar
                         // holds at 99.
                         progress = 5 * command;
@@ -116,7 +120,11 @@ namespace Calrebex.BurnCollection.Burn.SerialPort
                 process.BeginErrorReadLine();
                 // Unlike the other burners this waits at most 60 seconds, and the process may
                 // still be running afterwards.
-                process.WaitForExit(60000);          // 等待烧录状态，如果状态返回完成则直接关闭进程，否则在小于等于60秒内结束进程
+                if (process.WaitForExit(60000))          // 等待烧录状态，如果状态返回完成则直接关闭进程，否则在小于等于60秒内结束进程
+                {
+                    // Let the async readers drain the remaining output before reading the result.
+                    process.WaitForExit();
+                }
 
                 // Step 20 gives 100 at 5 percent per step, so fewer steps means the run did not
                 // finish.

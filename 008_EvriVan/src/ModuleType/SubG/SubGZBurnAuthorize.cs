@@ -87,7 +87,7 @@ namespace EvriVan.ModuleType.SubG
             {
                 this.tokenInfo = msg;
                 // Each token message also refreshes the log header with the current port and SN.
-                logInfo.Token = this.tokenInfo.result.Id;
+                logInfo.Token = this.tokenInfo?.result.Id;
                 logInfo.PortName = this.PortName;
                 logInfo.Sn = this.Sn;
             });
@@ -222,6 +222,7 @@ namespace EvriVan.ModuleType.SubG
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.RedirectStandardOutput = true;         //由调用程序获取输出信息 
             p.Start();
+            p.BeginErrorReadLine();
             this.setContent(Function.GetThemeDictionarytostring("Lang_BrunReady"), 0.1, BackgroundColor.DarkOrangeColor);
             // The firmware path is wrapped in quotes and a path containing a quote was rejected
             // above, so the path stays one argument to cmd.exe; JLinkSN was limited to letters and

@@ -41,7 +41,7 @@ namespace EvriVan.ModuleType.WiFi
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<TokenInfoModel>(this, "BllTokenInfo", (msg) =>
             {
                 tokenInfo = msg;
-                logInfo.Token = tokenInfo.result?.Id;
+                logInfo.Token = tokenInfo?.result?.Id;
             });
         }
         /// <summary>
@@ -148,6 +148,7 @@ namespace EvriVan.ModuleType.WiFi
                         }
             };
             p.Start();
+            p.BeginErrorReadLine();
 
             var parameter = new BKRFTestNoInstrument()
             {
@@ -189,6 +190,7 @@ namespace EvriVan.ModuleType.WiFi
             p.StartInfo.RedirectStandardError = true;
             p.StartInfo.CreateNoWindow = true;//是否在新窗口中启动进程
             p.Start();
+            p.BeginErrorReadLine();
             
             var parameter = new BKRFTestNoInstrument()
             {
@@ -216,8 +218,15 @@ namespace EvriVan.ModuleType.WiFi
             {
                 while (true)
                 {
-                    // EndOfStream blocks until data arrives or the pipe closes; after cmd exits it
-                    // stays true, and the loop then spins with the 5 ms sleep.
+                    // EndOfStream blocks until data arrives or the pipe closes; once cmd has exited
+                    // without a pass or fail line the test counts as failed.
+                    if (p.StandardOutput.EndOfStream)
+                    {
+                        logInfo.Message = "RF测试失败";
+                        logInfo.Result = false;
+                        Log.Log.SetInfo(logInfo);
+                        return false;
+                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var line = p.StandardOutput.ReadLine();

@@ -90,7 +90,7 @@ namespace EvriVan.ModuleType.Zigbee
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<TokenInfoModel>(this, "BllTokenInfo", msg =>
             {
                 tokenInfo = msg;
-                logInfo.Token = tokenInfo.result.Id;
+                logInfo.Token = tokenInfo?.result.Id;
                 logInfo.PortName = PortName;
                 logInfo.Sn = Sn;
             });
@@ -345,11 +345,11 @@ namespace EvriVan.ModuleType.Zigbee
 
         /// <summary>
         /// Runs the TLSR8258 script and returns downloadresult. The output handler sets that field
-        /// from whichever recognized line came last. If no line matches, the value left from an
-        /// earlier call is returned.
+        /// from whichever recognized line came last. If no line matches, false is returned.
         /// </summary>
         public bool TLSR_download()
         {
+            downloadresult = false;
             Process p = new Process();
             p.StartInfo.FileName = @"tools\tlsr82xx_zg\tlsr8258_zg.bat";
             p.StartInfo.Arguments = tokenInfo.FirmwarePath + " " + FilePathHelp.binPath();
@@ -539,6 +539,7 @@ namespace EvriVan.ModuleType.Zigbee
                 }
             };
             p.Start();
+            p.BeginErrorReadLine();
             if (clear)
             {
                 setContent(Function.GetThemeDictionarytostring("Lang_Erasure"), 0.1, BackgroundColor.DarkOrangeColor);
@@ -606,6 +607,7 @@ namespace EvriVan.ModuleType.Zigbee
             /* 设置不显示错误窗口 */
             p.StartInfo.CreateNoWindow = true;
             p.Start();
+            p.BeginErrorReadLine();
             setContent(Function.GetThemeDictionarytostring("Lang_BrunReady"), 0.1, BackgroundColor.DarkOrangeColor);
             // The port name and firmware path are inserted directly into the command line.
             // PortName must be free because Do_download stops the serial server before this runs.
@@ -616,6 +618,11 @@ namespace EvriVan.ModuleType.Zigbee
             {
                 while (true)
                 {
+                    if (p.StandardOutput.EndOfStream)
+                    {
+                        setContent(Function.GetThemeDictionarytostring("Lang_BrunFailed"), -1, BackgroundColor.RedColor);
+                        return false;
+                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var cmdContent = p.StandardOutput.ReadLine();
