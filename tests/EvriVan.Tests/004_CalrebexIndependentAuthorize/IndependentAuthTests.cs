@@ -149,7 +149,7 @@ namespace EvriVan.Tests.IndependentAuthorize
             File.SetUnixFileMode(Path.Combine(adbDir, "adb.exe"), (UnixFileMode)0x1ED);
             File.WriteAllText(Path.Combine(adbDir, "devices"), "STANDIN01\n");
             string home = Environment.GetEnvironmentVariable("HOME");
-            string tempHome = Path.Combine(Path.GetTempPath(), "i5-adb-home");
+            string tempHome = Path.Combine(Path.GetTempPath(), "evrivan-adb-home");
             var (order, _) = CloudFixture.AddOrder("wifi", 10);
             using var module = new WiFiModule { Family = WiFiFamily.Linux, NeedsPskKey = true, Mac = "" };
             module.ListenTcp(22222);

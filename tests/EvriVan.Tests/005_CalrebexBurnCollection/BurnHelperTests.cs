@@ -12,7 +12,7 @@ using static EvriVan.Tests.BurnCollection.BurnStandIns;
 
 namespace EvriVan.Tests.BurnCollection
 {
-    /// <summary>Job 6: the helpers callers use on their own, and the burns without a tool root.</summary>
+    /// <summary>The helpers callers use on their own, and the burns without a tool root.</summary>
     public class BurnHelperTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using static EvriVan.Tests.BurnCollection.BurnStandIns;
 
 namespace EvriVan.Tests.BurnCollection
 {
-    /// <summary>Job 1: burning over a serial port through each burner class 008 calls (and the other burners written here), against the tool stand-ins.</summary>
+    /// <summary>Burning over a serial port through each burner class 008 calls (and the other burners written here), against the tool stand-ins.</summary>
     public class SerialPortBurnTests
     {
         /// <summary>XR809 image: two sections chained by their headers, as the firmware parser walks them, then ETF data.</summary>

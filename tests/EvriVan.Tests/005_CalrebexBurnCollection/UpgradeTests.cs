@@ -11,7 +11,7 @@ using static EvriVan.Tests.BurnCollection.BurnStandIns;
 
 namespace EvriVan.Tests.BurnCollection
 {
-    /// <summary>Job 5: upgrading a module through UpgradeCollection over serial and TCP, WiFi and Linux protocols.</summary>
+    /// <summary>Upgrading a module through UpgradeCollection over serial and TCP, WiFi and Linux protocols.</summary>
     public class UpgradeTests
     {
         [Theory]
