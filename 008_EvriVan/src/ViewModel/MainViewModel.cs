@@ -162,7 +162,7 @@ namespace EvriVan.ViewModel
         /// </summary>
         private ResourceDictionary resdic;
         private readonly LogBurnAuthorizeInfo logInfo = new LogBurnAuthorizeInfo();
-        private string d = string.Empty;
+        private string lastVisionText = string.Empty;
         private string curSn = string.Empty;
 
         public List<DatasItem> packDatas = new List<DatasItem>();
@@ -174,11 +174,11 @@ namespace EvriVan.ViewModel
         private bool packing = false;
         private bool firstPackDatacheck;
         private float distance;
-        private readonly object o = new object();
-        private readonly object o2 = new object();
-        private readonly object o3 = new object();
-        private readonly object o4 = new object();
-        private readonly object o5 = new object();
+        private readonly object singleResultLock = new object();
+        private readonly object localDataLock = new object();
+        private readonly object visionCmdLock = new object();
+        private readonly object snRequestLock = new object();
+        private readonly object packDatasLock = new object();
         private bool clientCloseRegistered;
         Calrebex.Module.CommunicationServer client;
         public MainViewModel()
@@ -369,15 +369,15 @@ namespace EvriVan.ViewModel
                     // dropped, so repeated frames from the camera are not sent on twice. In pack
                     // mode every frame is processed, because gaps and positions are checked on
                     // each one.
-                    if (string.IsNullOrEmpty(text) || text == d)
+                    if (string.IsNullOrEmpty(text) || text == lastVisionText)
                     {
                         return;
                     }
                 }
                 SnData = JsonConvert.DeserializeObject<SnDataModel>(text);
-                // d is shared with GetData3 and is cleared on Stop. Both vision servers therefore
+                // lastVisionText is shared with GetData3 and is cleared on Stop. Both vision servers therefore
                 // compare against whichever frame arrived last on either of them.
-                d = text;
+                lastVisionText = text;
                 if (setModel.VisionPack)
                 {
                     DatasItem lastdata = new DatasItem();
@@ -393,7 +393,7 @@ namespace EvriVan.ViewModel
                         lastdata = item;
                         // packDatas stays unique by KeyValue. An item that is already queued keeps
                         // its Result and is not added again.
-                        lock (o5)
+                        lock (packDatasLock)
                         {
                             if (packDatas.FirstOrDefault(p => p.KeyValue == item.KeyValue) == null)
                             {
@@ -467,12 +467,12 @@ namespace EvriVan.ViewModel
                 string text = Encoding.Default.GetString(framedata.Data);
                 if (!setModel.VisionPack)
                 {
-                    if (string.IsNullOrEmpty(text) || text == d)
+                    if (string.IsNullOrEmpty(text) || text == lastVisionText)
                     {
                         return;
                     }
                 }
-                d = text;
+                lastVisionText = text;
                 SnData = JsonConvert.DeserializeObject<SnDataModel>(text);
                 if (setModel.VisionPack)
                 {
@@ -501,7 +501,7 @@ namespace EvriVan.ViewModel
                             datalist.Add(Math.Abs(item.QRPos - firstdata.QRPos));
                         }
                         firstdata = item;
-                        lock (o5)
+                        lock (packDatasLock)
                         {
                             if (packDatas.Where(p => p.KeyValue == item.KeyValue).FirstOrDefault() == null)
                             {
@@ -568,7 +568,7 @@ namespace EvriVan.ViewModel
                     }
 
                     // This collects the frame's codes that are already queued, in frame order.
-                    lock (o5)
+                    lock (packDatasLock)
                     {
                         List<DatasItem> temporary = new List<DatasItem>();
                         foreach (var item in SnData.Datas)
@@ -602,7 +602,7 @@ namespace EvriVan.ViewModel
             }
             catch (Exception ex)
             {
-                logInfo.Message = "视觉传来数据异常：" + ex + d;
+                logInfo.Message = "视觉传来数据异常：" + ex + lastVisionText;
                 logInfo.Result = false;
                 Log.Log.SetInfo(logInfo);
             }
@@ -625,7 +625,7 @@ namespace EvriVan.ViewModel
                     // Once more than 10 items are queued, one finished item (Result true) is
                     // dropped on each pass of about 60 ms. This keeps the list bounded without
                     // losing items still waiting to be packed.
-                    lock (o5)
+                    lock (packDatasLock)
                     {
                         if (packDatas?.Count > 10)
                         {
@@ -644,7 +644,7 @@ namespace EvriVan.ViewModel
                         // This picks the first item not yet packed (Result false). A new DatasItem
                         // is assumed to start with Result false.
                         DatasItem item;
-                        lock (o5)
+                        lock (packDatasLock)
                         {
                             item = packDatas.Find(p => p.Result == false);
                         }
@@ -1100,7 +1100,7 @@ namespace EvriVan.ViewModel
                 if (msg.PlatformName == "Pack")
                 {
                     firstPackDatacheck = true;
-                    lock (o5)
+                    lock (packDatasLock)
                     {
                         packDatas.Clear();
                     }
@@ -1122,7 +1122,7 @@ namespace EvriVan.ViewModel
                     {
                         // Results can come in from several test threads at once. The lock keeps
                         // ResultNum, firstnum and the SnData updates consistent.
-                        lock (o)
+                        lock (singleResultLock)
                         {
                             DatasItem data;
                             switch (setModel.AutomationTypeObject.Key)
@@ -1294,7 +1294,7 @@ namespace EvriVan.ViewModel
             {
                 try
                 {
-                    lock (o2)
+                    lock (localDataLock)
                     {
                         // Statistics are kept per SN. A new entry is added on the UI dispatcher
                         // because LocalDataCollections is an ObservableCollection bound to the
@@ -1373,13 +1373,13 @@ namespace EvriVan.ViewModel
             {
                 try
                 {
-                    lock (o3)
+                    lock (visionCmdLock)
                     {
                         dataStates.Add(msg);
                         // A pass from vision marks the item packed and opens the gate for the next
                         // one. A fail drops the item and keeps packing set, so taskpacking sends
                         // nothing more until Stop is pressed or a later pass clears the gate.
-                        lock (o5)
+                        lock (packDatasLock)
                         {
                             if (msg.IsPass)
                             {
@@ -1470,7 +1470,7 @@ namespace EvriVan.ViewModel
             {
                 return;
             }
-            lock (o4)
+            lock (snRequestLock)
             {
                 string serialStr = JsonConvert.SerializeObject(new SendDataModel
                 {
@@ -2033,10 +2033,10 @@ namespace EvriVan.ViewModel
                 if (setModel.VisionPack)
                 {
                     packing = false;
-                    d = string.Empty;
+                    lastVisionText = string.Empty;
                     num = 0; num2 = 0; num3 = 0;
                     curSn = string.Empty;
-                    lock (o5)
+                    lock (packDatasLock)
                     {
                         packDatas.RemoveAll(p => p.Result == false);
                     }
