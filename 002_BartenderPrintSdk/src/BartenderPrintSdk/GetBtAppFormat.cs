@@ -48,7 +48,7 @@ namespace BartenderPrintSdk
                 if (btApp_all == null)
                 {
                     // 只启动一次Bartender应用程序
-                    btApp_all = new BarTender.Application() as BarTender.Application;
+                    btApp_all = new BarTender.Application();
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace BartenderPrintSdk
                     {
                         btApp_all.Quit(BarTender.BtSaveOptions.btDoNotSaveChanges);
                     }
-                    btApp_all = new BarTender.Application() as BarTender.Application;
+                    btApp_all = new BarTender.Application();
 
                 }
             }

@@ -415,12 +415,12 @@ namespace EvriVan.ModuleType.Zigbee
                 }
                 else if (e.Data.Contains("Flash Sector (4K) Erase & Program at address"))
                 {
-                    setContent(Function.GetThemeDictionarytostring("Lang_Burning"), (double)0.3, BackgroundColor.DarkOrangeColor);
+                    setContent(Function.GetThemeDictionarytostring("Lang_Burning"), 0.3, BackgroundColor.DarkOrangeColor);
                     downloadresult = true;
                 }
                 else if (e.Data.Contains("file dowload to 00000000"))
                 {
-                    setContent(Function.GetThemeDictionarytostring("Lang_BrunSuccess"), (double)0.5, BackgroundColor.DarkOrangeColor);
+                    setContent(Function.GetThemeDictionarytostring("Lang_BrunSuccess"), 0.5, BackgroundColor.DarkOrangeColor);
                     downloadresult = true;
                 }
                 else if (e.Data.Contains("connect failed"))
