@@ -133,8 +133,7 @@ namespace Calrebex.BurnCollection.Help
         public static string GetUserDataPath()
         {
             // A fixed subfolder under the roaming AppData of the current user.
-            string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Calrebex\\BurnFirmware";
-            return dir;
+            return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Calrebex\\BurnFirmware";
         }
         public static string GetLogPath()
         {
