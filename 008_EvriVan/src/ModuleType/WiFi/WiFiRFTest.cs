@@ -220,13 +220,6 @@ namespace EvriVan.ModuleType.WiFi
                 {
                     // EndOfStream blocks until data arrives or the pipe closes; once cmd has exited
                     // without a pass or fail line the test counts as failed.
-                    if (p.StandardOutput.EndOfStream)
-                    {
-                        logInfo.Message = "RF测试失败";
-                        logInfo.Result = false;
-                        Log.Log.SetInfo(logInfo);
-                        return false;
-                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var line = p.StandardOutput.ReadLine();
@@ -251,6 +244,13 @@ namespace EvriVan.ModuleType.WiFi
                             Log.Log.SetInfo(logInfo);
                             return true;
                         }
+                    }
+                    else
+                    {
+                        logInfo.Message = "RF测试失败";
+                        logInfo.Result = false;
+                        Log.Log.SetInfo(logInfo);
+                        return false;
                     }
                     Thread.Sleep(5);
                 }

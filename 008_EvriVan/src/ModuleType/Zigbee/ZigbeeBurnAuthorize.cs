@@ -618,11 +618,6 @@ namespace EvriVan.ModuleType.Zigbee
             {
                 while (true)
                 {
-                    if (p.StandardOutput.EndOfStream)
-                    {
-                        setContent(Function.GetThemeDictionarytostring("Lang_BrunFailed"), -1, BackgroundColor.RedColor);
-                        return false;
-                    }
                     if (!p.StandardOutput.EndOfStream)
                     {
                         var cmdContent = p.StandardOutput.ReadLine();
@@ -650,6 +645,11 @@ namespace EvriVan.ModuleType.Zigbee
                         {
                             break;
                         }
+                    }
+                    else
+                    {
+                        setContent(Function.GetThemeDictionarytostring("Lang_BrunFailed"), -1, BackgroundColor.RedColor);
+                        return false;
                     }
                 }
                 setContent(Function.GetThemeDictionarytostring("Lang_BrunSuccess"), 0.5, BackgroundColor.DarkOrangeColor);
