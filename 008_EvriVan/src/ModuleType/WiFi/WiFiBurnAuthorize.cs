@@ -1145,8 +1145,6 @@ namespace EvriVan.ModuleType.WiFi
                 logInfo.Message = "云端校验成功";
                 logInfo.Result = true;
                 Log.Log.SetInfo(logInfo);
-                addAuthLogPs.log.authStatus = 1;
-                addAuthLogPs.log.authDepict = "授权成功";
                 if (addAuthLogRsp.success)
                 {
                     setContent.Invoke("上传授权日志成功", 0.98, BackgroundColor.DarkOrangeColor);
@@ -1167,8 +1165,6 @@ namespace EvriVan.ModuleType.WiFi
             else
             {
                 setContent.Invoke("云端校验失败", -1, BackgroundColor.RedColor);
-                addAuthLogPs.log.authStatus = 0;
-                addAuthLogPs.log.authDepict = "授权失败";
                 logInfo.Message = "云端校验失败" + validateRsp.errorMsg;
                 logInfo.Result = false;
                 Log.Log.SetInfo(logInfo);
