@@ -17,7 +17,7 @@ namespace Automatic_transfer_board
         int dataBits;      // 数据位
         StopBits stopBits;   // 停止位
 
-        static SerialPort port; //串口对象
+        SerialPort port; //串口对象
 
         int bdtype;
         ConcurrentQueue<CommandMsg> CommandQueue;
@@ -468,15 +468,10 @@ namespace Automatic_transfer_board
                     error = "Pinboard data receive fail";
                 }
                 // Type 1 is already power-cycled inside PreburnPresets, so only the other types
-                // reset here. This reset overwrites result, so a failed control command is still
-                // reported as failure only through the error text unless the reset also fails.
+                // reset here. The reset runs even after a failed control command, whose result stays.
                 if (bdtype != 1)
                 {
-                    // The power reset's result replaces the control command's result, so a
-                    // control-command failure reported just above returns 0 if the power cycle
-                    // succeeds, while error still holds the failure text.
-                    result = ChannelPowerReset(channelstr, 0);
-                    if (result != 0)
+                    if (ChannelPowerReset(channelstr, 0) != 0)
                     {
                         result = 1;
                         error = channelstr + " Failed to power back on";
@@ -485,6 +480,9 @@ namespace Automatic_transfer_board
             }
             catch
             {
+                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                result = 1;
+                error = "Pinboard PreBurnMode fail";
             }
             return result;
         }
@@ -645,13 +643,18 @@ namespace Automatic_transfer_board
                     result = 1;
                     error = "Pinboard data receive fail";
                 }
-                // result is overwritten by the power-cycle outcome, so a failed control command
-                // can still return 0 with error set. The same pattern repeats in the other mode
-                // methods. With an empty channelstr the command sent is just "-0" and then "-1".
-                result = ChannelPowerReset(channelstr, 0);
+                // The channel is power-cycled even after a failed control command, whose result
+                // stays. With an empty channelstr the command sent is just "-0" and then "-1".
+                if (ChannelPowerReset(channelstr, 0) != 0)
+                {
+                    result = 1;
+                }
             }
             catch
             {
+                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                result = 1;
+                error = "Pinboard RFMode fail";
             }
             return result;
         }
@@ -811,11 +814,17 @@ namespace Automatic_transfer_board
                     result = 1;
                     error = "Pinboard data receive fail";
                 }
-                // Same as in RFMode: the return value reflects only the power cycle.
-                result = ChannelPowerReset(channelstr, 0);
+                // Same as in RFMode: a failed control command or power cycle fails the switch.
+                if (ChannelPowerReset(channelstr, 0) != 0)
+                {
+                    result = 1;
+                }
             }
             catch
             {
+                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                result = 1;
+                error = "Pinboard AuthorizationMode fail";
             }
             return result;
         }
@@ -976,11 +985,17 @@ namespace Automatic_transfer_board
                     result = 1;
                     error = "Pinboard data receive fail";
                 }
-                // Same as in RFMode: the return value reflects only the power cycle.
-                result = ChannelPowerReset(channelstr, 0);
+                // Same as in RFMode: a failed control command or power cycle fails the switch.
+                if (ChannelPowerReset(channelstr, 0) != 0)
+                {
+                    result = 1;
+                }
             }
             catch
             {
+                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                result = 1;
+                error = "Pinboard UpgradeMode fail";
             }
             return result;
         }
@@ -1222,56 +1237,62 @@ namespace Automatic_transfer_board
                 }
                 if (!CommandQueue.IsEmpty)
                 {
-                    // A new SerialPort is built and opened for every command and closed after it,
-                    // so the port is held only while one exchange is in flight. If Open throws,
-                    // the loop ends with the command still queued and no flag set, and any caller
-                    // spinning on that command waits indefinitely.
-                    port = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
-                    port.ReadBufferSize = 1024;
-                    port.WriteBufferSize = 1024;
-
-                    if (!port.IsOpen)
-                    {
-                        port.Open();
-                    }
                     //取出队首命令
                     CommandMsg temp;
                     // This is the only dequeuer, and the IsEmpty check just above makes TryDequeue
                     // succeed here.
                     CommandQueue.TryDequeue(out temp);
+                    try
+                    {
+                        // A new SerialPort is built and opened for every command and closed after it,
+                        // so the port is held only while one exchange is in flight. If the port cannot
+                        // be opened, written or read, the command fails, so its caller wakes up.
+                        port = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
+                        port.ReadBufferSize = 1024;
+                        port.WriteBufferSize = 1024;
 
-                    byte[] dataarray = Functions.MakeUpCommand(temp);
+                        if (!port.IsOpen)
+                        {
+                            port.Open();
+                        }
 
-                    port.Write(dataarray, 0, dataarray.Length);
-                    // Wait up to about 150 ms for the first reply byte. Thread.Sleep(1) often
-                    // sleeps longer than 1 ms, so the real timeout can be several times that.
-                    int cunt = 150;
-                    while (port.BytesToRead == 0 && cunt > 0)
-                    {
-                        cunt--;
-                        Thread.Sleep(1);
+                        byte[] dataarray = Functions.MakeUpCommand(temp);
+
+                        port.Write(dataarray, 0, dataarray.Length);
+                        // Wait up to about 150 ms for the first reply byte. Thread.Sleep(1) often
+                        // sleeps longer than 1 ms, so the real timeout can be several times that.
+                        int cunt = 150;
+                        while (port.BytesToRead == 0 && cunt > 0)
+                        {
+                            cunt--;
+                            Thread.Sleep(1);
+                        }
+                        if (port.BytesToRead > 0)
+                        {
+                            // After the first byte arrives, pause 50 ms so the rest of the frame is in
+                            // the buffer. The read then takes whatever BytesToRead reports at that
+                            // moment; a reply longer than 50 ms at 9600 baud, which is about 48 bytes,
+                            // would be cut short.
+                            Thread.Sleep(50);
+                            byte[] readBuffer = new byte[port.BytesToRead];
+                            port.Read(readBuffer, 0, readBuffer.Length);
+                            temp.ReceivedataArray = new List<byte>();
+                            temp.ReceivedataArray = readBuffer.ToList();
+                            temp.receiveflag = "success";
+                        }
+                        else
+                        {
+                            // A missing reply is reported as "fail" rather than left empty, so the
+                            // waiting caller always wakes up.
+                            temp.receiveflag = "fail";
+                        }
                     }
-                    if (port.BytesToRead > 0)
+                    catch
                     {
-                        // After the first byte arrives, pause 50 ms so the rest of the frame is in
-                        // the buffer. The read then takes whatever BytesToRead reports at that
-                        // moment; a reply longer than 50 ms at 9600 baud, which is about 48 bytes,
-                        // would be cut short.
-                        Thread.Sleep(50);
-                        byte[] readBuffer = new byte[port.BytesToRead];
-                        port.Read(readBuffer, 0, readBuffer.Length);
-                        temp.ReceivedataArray = new List<byte>();
-                        temp.ReceivedataArray = readBuffer.ToList();
-                        temp.receiveflag = "success";
-                    }
-                    else
-                    {
-                        // A missing reply is reported as "fail" rather than left empty, so the
-                        // waiting caller always wakes up.
                         temp.receiveflag = "fail";
                     }
 
-                    port.Close();
+                    port?.Close();
                 }
                 // Idle poll interval. This also adds up to 20 ms between consecutive commands.
                 Thread.Sleep(20);

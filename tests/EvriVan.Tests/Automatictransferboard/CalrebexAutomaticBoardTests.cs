@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Automatic_transfer_board;
 using Automatic_transfer_board.Helper;
 using EvriVan.Tests.Support;
@@ -123,13 +124,65 @@ namespace EvriVan.Tests.Automatictransferboard
         }
 
         [Fact]
-        public void ABoardThatDoesNotAnswerFailsInit()
+        public void ModesFailWhenTheComIsNotMappedOrTheSwitchIsRefused()
+        {
+            Assert.Equal(0, board.CalrebexAutomaticBoardInit(5, 3, Map("COM10"), ref code, ref error));
+            var modes = new Func<string, int>[]
+            {
+                c => board.PreBurnMode(c, ref code, ref error),
+                c => board.RFMode(c, ref code, ref error),
+                c => board.AuthorizationMode(c, ref code, ref error),
+                c => board.UpgradeMode(c, ref code, ref error),
+            };
+            foreach (var mode in modes)
+                Assert.Equal(1, mode("COM13"));
+
+            // A type-0 board set up on the same device leaves it without the A1 pin that type 3 switches.
+            var other = new CalrebexAutomaticBoard();
+            Assert.Equal(0, other.CalrebexAutomaticBoardInit(5, 0, Map("COM10"), ref code, ref error));
+            other.UnInitialize(ref code, ref error);
+            foreach (var mode in modes)
+            {
+                Assert.Equal(1, mode("COM10"));
+                Assert.Equal("Pinboard hardware failed to execute instruction", error);
+                Assert.Equal(1, device.Level("B12"));
+            }
+        }
+
+        [Fact]
+        public void TwoBoardsWorkAtOnceEachOnItsOwnPort()
+        {
+            using var pty7 = new SocatPty("COM7");
+            using var device7 = new PinBoardDevice(pty7.Far);
+            var other = new CalrebexAutomaticBoard();
+            Assert.Equal(0, board.CalrebexAutomaticBoardInit(5, 0, Map("COM10"), ref code, ref error));
+            Assert.Equal(0, other.CalrebexAutomaticBoardInit(7, 0, Map("COM10"), ref code, ref error));
+            var results = new[] { board, other }.AsParallel().Select(b =>
+            {
+                string c = "", e = "";
+                return Enumerable.Range(0, 20).Sum(i => b.PowerControl("B14", i % 2, ref c, ref e));
+            }).ToList();
+            other.UnInitialize(ref code, ref error);
+            Assert.Equal(new[] { 0, 0 }, results);
+            Assert.Equal(20, device.Frames - 1);
+            Assert.Equal(20, device7.Frames - 1);
+        }
+
+        [Fact]
+        public void ABoardThatDoesNotAnswerOrIsAbsentFailsInit()
         {
             using var silent = new SocatPty("COM6");
             var other = new CalrebexAutomaticBoard();
             Assert.Equal(1, other.CalrebexAutomaticBoardInit(6, 0, Map("COM10"), ref code, ref error));
             Assert.Equal("Pinboard data receive fail", error);
             other.UnInitialize(ref code, ref error);
+
+            var absent = new CalrebexAutomaticBoard();
+            var init = Task.Run(() => absent.CalrebexAutomaticBoardInit(8, 0, Map("COM10"), ref code, ref error));
+            Assert.True(init.Wait(10000), "init still waits on a port that cannot be opened");
+            Assert.Equal(1, init.Result);
+            Assert.Equal("Pinboard data receive fail", error);
+            absent.UnInitialize(ref code, ref error);
         }
     }
 }
