@@ -55,13 +55,13 @@ namespace EvriVan.ModuleType
 
         /// <summary>
         /// Default for module types without this check: it reports through the callback with flag
-        /// true but returns false. Types that support the check override it.
+        /// true and returns true. Types that support the check override it.
         /// </summary>
         [IncomingChcek("FFS检测", "FFSCheck")]
         public virtual bool FFSCheck(Action<string, bool> a)
         {
             a("不需要检测亚马逊授权标识", true);
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace EvriVan.ModuleType
         public virtual bool HomeKitCheck(Action<string, bool> a)
         {
             a("不需要检测亚马逊授权标识", true);
-            return false;
+            return true;
         }
 
     }

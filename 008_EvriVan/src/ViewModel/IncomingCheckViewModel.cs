@@ -529,9 +529,9 @@ namespace EvriVan.ViewModel
                                                             }
                                                         }
 
-                                                        // A reading that reports the FFS authorisation flag
-                                                        // is never compared with the cloud record.
-                                                        if (str.Contains("读取到FFS授权标识"))
+                                                        // A reading that reports the FFS or HomeKit authorisation
+                                                        // flag is never compared with the cloud record.
+                                                        if (str.Contains("读取到FFS授权标识") || str.Contains("读取到HomeKit授权标识"))
                                                         {//返回授权标识时，不需要进行校验
                                                             item.Enum_State = EnumState.success;
                                                             item.TestResult = result ? "成功" : "失败";

@@ -291,7 +291,7 @@ namespace EvriVan.ModuleType.Ble
         public override bool GetIMEI(Action<string, bool> callback)
         {
             callback("不需要检测IMEI", true);
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace EvriVan.ModuleType.Ble
         public override bool GetSn(Action<string, bool> callback)
         {
             callback("不需要检测Sn", true);
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace EvriVan.ModuleType.Ble
         public override bool GetFirmwarekeyCheck(Action<string, bool> callback)
         {
             callback("不需要检测固件key", true);
-            return false;
+            return true;
         }
         /// <summary>
         /// 读取并判断授权状态
@@ -320,7 +320,7 @@ namespace EvriVan.ModuleType.Ble
         public override bool GetauthStatus(Action<string, bool> callback)
         {
             callback("本地不需要检测授权状态", true);
-            return false;
+            return true;
         }
     }
 

@@ -6,9 +6,8 @@ using Calrebex.Module.ProtocolServer.WiFiCom;
 namespace EvriVan.ModuleType.WiFi
 {
     /// <summary>
-    /// Each check reports its text and pass flag through param and also returns a bool, and the two
-    /// do not always agree. The checks that are not needed report true but return false, and
-    /// HomeKitCheck does not call param when the module answers.
+    /// Each check reports its text and pass flag through param and also returns that flag as a
+    /// bool; the checks that are not needed report and return true.
     /// </summary>
     public class IncomingCheckWiFi : abstractIncomingCheck
     {
@@ -231,7 +230,7 @@ namespace EvriVan.ModuleType.WiFi
         {
             // A check that is not needed reports true to the station but returns false.
             param("不需要检测PID", true);
-            return false;
+            return true;
         }
         [IncomingChcek("IMEI检测", "IMEICheck")]
         public override bool GetIMEI(Action<string, bool> param)
@@ -264,19 +263,19 @@ namespace EvriVan.ModuleType.WiFi
         public override bool GetSn(Action<string, bool> param)
         {
             param("不需要检测Sn", true);
-            return false;
+            return true;
         }
         [IncomingChcek("固件key检测", "FirmwarekeyCheck")]
         public override bool GetFirmwarekeyCheck(Action<string, bool> param)
         {
             param("不需要检测固件key", true);
-            return false;
+            return true;
         }
         [IncomingChcek("授权检测", "AuthCheck")]
         public override bool GetauthStatus(Action<string, bool> param)
         {
             param("本地不需要检测授权状态", true);
-            return false;
+            return true;
         }
 
         [IncomingChcek("FFS检测", "FFSCheck")]
@@ -316,14 +315,14 @@ namespace EvriVan.ModuleType.WiFi
                 BoolTestRsp getHomeKitAuthStateRsp;
                 if (wiFiComServer.GetHomeKitAuthState(out getHomeKitAuthStateRsp))
                 {
-                    // The result is returned without calling param. The station only hears from
-                    // this check when all four attempts get no reply.
                     if (getHomeKitAuthStateRsp.Ret)
                     {
+                        param("读取到HomeKit授权标识", true);
                         return true;
                     }
                     else
                     {
+                        param("未读取到HomeKit授权标识", false);
                         return false;
                     }
                 }

@@ -238,7 +238,7 @@ namespace EvriVan.ModuleType.Zigbee
         public override bool GetIMEI(Action<string, bool> a)
         {
             a("不需要检测IMEI", true);
-            return false;
+            return true;
         }
         #endregion
 
@@ -247,7 +247,7 @@ namespace EvriVan.ModuleType.Zigbee
         public override bool GetSn(Action<string, bool> a)
         {
             a("不需要检测Sn", true);
-            return false;
+            return true;
         }
         #endregion
 
@@ -256,7 +256,7 @@ namespace EvriVan.ModuleType.Zigbee
         public override bool GetFirmwarekeyCheck(Action<string, bool> a)
         {
             a("不需要检测固件key", true);
-            return false;
+            return true;
         }
         #endregion
 
@@ -268,7 +268,7 @@ namespace EvriVan.ModuleType.Zigbee
         public override bool GetauthStatus(Action<string, bool> a)
         {
             a("本地不需要检测授权状态", true);
-            return false;
+            return true;
         }
         #endregion
     }
