@@ -165,7 +165,7 @@ namespace EvriVan.ModuleType.WiFi
                 SN="12345"
             };
             string str = JsonConvert.SerializeObject(parameter);
-           string command = @"tools\BK\run.exe " + str+ "\"&exit";
+           string command = @"tools\BK\run.exe """ + str.Replace("\"", "\\\"") + "\"&exit";
             p.StandardInput.WriteLine(command);
             p.StandardInput.AutoFlush = true;
             // All output is drained and discarded, and the method returns false whatever the tool
@@ -209,9 +209,9 @@ namespace EvriVan.ModuleType.WiFi
             string str = JsonConvert.SerializeObject(parameter);
             string command;
 
-            // The JSON is written straight after the exe name without added quoting, so cmd splits
-            // it wherever it contains spaces or quotes.
-            command = @"tools\BK\bekenRFTest.exe " + str + @" &exit";//&exit加了这个之后不报BrokenPipe: write错误
+            // The JSON goes in one quoted argument with its own quotes escaped, so the tool gets it
+            // as serialized.
+            command = @"tools\BK\bekenRFTest.exe """ + str.Replace("\"", "\\\"") + @""" &exit";//&exit加了这个之后不报BrokenPipe: write错误
             p.StandardInput.WriteLine(command);
             p.StandardInput.AutoFlush = true;
             try
