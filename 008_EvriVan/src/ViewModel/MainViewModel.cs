@@ -732,6 +732,7 @@ namespace EvriVan.ViewModel
                 data = JsonConvert.DeserializeObject<SnDataModel>(str);
                 if (data.Datas.Any())
                 {
+                    bool batchSent = false;
                     foreach (var item in data.Datas)
                     {
                         // Only KeyNames found in SNXList are sent to testing and acknowledged with
@@ -739,10 +740,12 @@ namespace EvriVan.ViewModel
                         // knows which slots were refused.
                         if (SingletonInfo.GetInstance().SNXList.Find(p => p == item.KeyName) != null)
                         {
-                            if (setModel.PlatformName != "Pack")
+                            if (setModel.PlatformName != "Pack" && !batchSent)
                             {
                                 // On the Pack platform the batch is not sent to testing here. Only
-                                // the acknowledgement goes out.
+                                // the acknowledgement goes out. Elsewhere it goes once, with the
+                                // first accepted item.
+                                batchSent = true;
                                 Messenger.Default.Send(data, "GetSnData");
                             }
                             // This 200 ms pause comes after the data is handed to the test side
@@ -821,12 +824,14 @@ namespace EvriVan.ViewModel
                 SnData = JsonConvert.DeserializeObject<SnDataModel>(str);
                 if (SnData.Datas.Any())
                 {
+                    bool batchSent = false;
                     foreach (var item in SnData.Datas)
                     {
                         if (SingletonInfo.GetInstance().SNXList.Find(p => p == item.KeyName) != null)
                         {
-                            if (setModel.PlatformName != "Pack")
+                            if (setModel.PlatformName != "Pack" && !batchSent)
                             {
+                                batchSent = true;
                                 Messenger.Default.Send(SnData, "GetSnData");
                             }
                             Thread.Sleep(200);
