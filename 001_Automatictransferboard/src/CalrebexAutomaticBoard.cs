@@ -480,7 +480,8 @@ namespace Automatic_transfer_board
             }
             catch
             {
-                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                // An exception, such as for a COM name with no channel in the mapping, means the
+                // switch did not happen.
                 result = 1;
                 error = "Pinboard PreBurnMode fail";
             }
@@ -652,7 +653,8 @@ namespace Automatic_transfer_board
             }
             catch
             {
-                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                // An exception, such as for a COM name with no channel in the mapping, means the
+                // switch did not happen.
                 result = 1;
                 error = "Pinboard RFMode fail";
             }
@@ -822,7 +824,8 @@ namespace Automatic_transfer_board
             }
             catch
             {
-                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                // An exception, such as for a COM name with no channel in the mapping, means the
+                // switch did not happen.
                 result = 1;
                 error = "Pinboard AuthorizationMode fail";
             }
@@ -993,7 +996,8 @@ namespace Automatic_transfer_board
             }
             catch
             {
-                // An exception, such as for a COM name with no channel in the mapping, means the switch did not happen.
+                // An exception, such as for a COM name with no channel in the mapping, means the
+                // switch did not happen.
                 result = 1;
                 error = "Pinboard UpgradeMode fail";
             }

@@ -228,7 +228,6 @@ namespace EvriVan.ModuleType.WiFi
         [IncomingChcek("PID检测", "PidCheck")]
         public override bool GetPid(Action<string, bool> param)
         {
-            // A check that is not needed reports true to the station but returns false.
             param("不需要检测PID", true);
             return true;
         }
